@@ -1,0 +1,11 @@
+namespace Vuforia
+{
+    using UnityEngine;
+
+    /// <summary>
+    /// Adds no members; all behaviour is inherited from the abstract base.
+    /// </summary>
+    public class WebCamBehaviour : WebCamAbstractBehaviour
+    {
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Xml.Linq;
+using Mirora.R3D.Common;
+using Mirora.R3D.Core.PluginUtils;
+
+namespace Mirora.R3D.Core.OperativeProcedure
+{
+    /// <summary>
+    /// Global info extended with action type, expected time and the chosen game action.
+    /// </summary>
+    public class ActionInfo : GlobalInfo
+    {
+        internal const string ACTION_INFO_TYPE = "type";
+        internal const string ACTION_INFO_EXPECTED_EXECUTION_TIME = "expected_execution_time";
+        internal const string ACTION_INFO_SELECTEDGAMEACTION_ID = "game_action_id";
+        internal const string ACTION_INFO_SELECTEDGAMEACTION_TITLE = "game_action_title";
+
+        public ActionTypes Type { get; set; }
+        public double ExpectedExecutionTime { get; set; }
+        public long SelectedGameActionId { get; set; }
+        public string SelectedGameActionTitle { get; set; }
+
+        public ActionInfo() : base() { }
+
+        public override string ToString()
+        {
+            return base.ToString();
+        }
+
+        public override void Deserialize(XElement element)
+        {
+            base.Deserialize(element);
+
+            XAttribute enumElement = element.Attribute(XName.Get(ACTION_INFO_TYPE));
+            if (enumElement != null)
+            {
+                // Enum.Parse throws if the stored text is not an ActionTypes name or number.
+                this.Type = (ActionTypes)Enum.Parse(typeof(ActionTypes), enumElement.Value);
+            }
+
+            enumElement = element.Attribute(XName.Get(ACTION_INFO_EXPECTED_EXECUTION_TIME));
+
+            double expectedExecutionValue;
+            // double.TryParse uses the current culture, so a file written with another decimal
+            // separator may keep the default time.
+            if (enumElement != null && double.TryParse(enumElement.Value, out expectedExecutionValue))
+                ExpectedExecutionTime = expectedExecutionValue;
+
+            enumElement = element.Attribute(XName.Get(ACTION_INFO_SELECTEDGAMEACTION_ID));
+            long actionPluginIdValue;
+            if (enumElement != null)
+                SelectedGameActionId = long.TryParse(enumElement.Value, out actionPluginIdValue) ? actionPluginIdValue : -1;
+
+            enumElement = element.Attribute(XName.Get(ACTION_INFO_SELECTEDGAMEACTION_TITLE));
+            if (enumElement != null)
+
+                SelectedGameActionTitle = enumElement.Value;
+
+        }
+
+        public override XElement Serialize()
+        {
+            XElement element = base.Serialize();
+
+            element.Add(new XAttribute(XName.Get(ACTION_INFO_TYPE), this.Type));
+            element.Add(new XAttribute(XName.Get(ACTION_INFO_EXPECTED_EXECUTION_TIME), this.ExpectedExecutionTime));
+            element.Add(new XAttribute(XName.Get(ACTION_INFO_SELECTEDGAMEACTION_ID), this.SelectedGameActionId));
+                // A null title is written as an empty string, so a load gives "" and not null.
+                element.Add(new XAttribute(XName.Get(ACTION_INFO_SELECTEDGAMEACTION_TITLE), string.IsNullOrEmpty(this.SelectedGameActionTitle)?"": this.SelectedGameActionTitle));
+            return element;
+        }
+
+    }
+}

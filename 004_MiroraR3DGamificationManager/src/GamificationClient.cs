@@ -1,0 +1,218 @@
+using System;
+
+using Mirora.R3D.Protocols.Web.Rest.Json;
+using Mirora.R3D.Common;
+using Newtonsoft.Json;
+
+
+namespace Mirora.R3D.GamificationManager
+{
+    public class GamificationClient
+    {
+
+        #region attributes
+        private JsonClient _client;
+        private Configuration.Settings _settings;
+
+        #endregion attributes
+        private int postNotifyUserAction(string apiUrl, string userGameId, string gameTitle, string actionTitle)
+        {
+            // Placeholders are out of order on purpose: {2} is gameTitle and {3} is actionTitle,
+            // so the query lists actionTitle before gameTitle. Values are inserted unescaped, so a
+            // title with '&' or spaces changes the query.
+            string apiCompleteUrl = String.Format("{0}/jsonws/gamification-portlet.gamification/notify-user-action?userGameId={1}&actionTitle={3}&gameTitle={2}", apiUrl, userGameId, gameTitle, actionTitle);
+            string apiResult = string.Empty;
+            // The response body is ignored; only the transport result code reaches the caller.
+            return _client.ExecutePostGamificationRequest(apiCompleteUrl, null, ref apiResult).ReturnCode;
+        }
+
+        private int postNotifyUserActionById(string apiUrl, string userGameId, int gameId, int actionId)
+        {
+            // Same placeholder swap as the title variant: {3} is actionId and {2} is gameId.
+            string apiCompleteUrl = String.Format("{0}/jsonws/gamification-portlet.gamification/notify-user-action-by-id?userGameId={1}&actionId={3}&gameId={2}", apiUrl, userGameId, gameId, actionId);
+            string apiResult = string.Empty;
+            return _client.ExecutePostGamificationRequest(apiCompleteUrl, null, ref apiResult).ReturnCode;
+        }
+
+        private int postGetUserScore(string apiUrl, string userId, string gameId, out int score)
+        {
+            // Stays -1 on any failure path, so callers can tell no score was read.
+            score = -1;
+            string apiCompleteUrl = String.Format("{0}/jsonws/gamification-portlet.gamification/get-user-score?userGameId={1}&gameId={2}", apiUrl, userId, gameId);
+            string apiResult = string.Empty;
+            MethodResult rl;
+            // Assigning rl inside the condition keeps the failed result available for the return
+            // below.
+            if ((rl = _client.ExecutePostGamificationRequest(apiCompleteUrl, null, ref apiResult)).IsSuccess)
+            {
+                if (!string.IsNullOrEmpty(apiResult))
+                {
+                    // A body without "attributes" deserializes with a null attributes, and the
+                    // next line then throws; GetUserScore turns that into UNEXPECTED_ERROR.
+                    Entities.PlayerScore.RootObject playerScore = JsonConvert.DeserializeObject<Entities.PlayerScore.RootObject>(apiResult);
+                    // Returns the score itself as the result code, so GetUserScore reports a score
+                    // of 5 as return code 5, not OPERATION_SUCCESS.
+                    return score = playerScore.attributes.score;
+                }
+                else return (int)ErrorCode.CANNOT_GET_SCORE;
+            }
+            return rl.ReturnCode;
+        }
+
+        #region public interfaces
+        /// <summary>
+        /// Carica le impostazioni di configurazione dalla stringa xml passata come parametro e setta
+        /// </summary>
+        public MethodResult Initialize(string xmlConfig)
+        {
+            // A constructor never yields null, so this test always passes and
+            // CANNOT_INIT_JSON_CLIENT is never returned.
+            if ((_client = new JsonClient()) != null)
+            {
+                try
+                {
+                    if (!string.IsNullOrEmpty(xmlConfig))
+                    {
+                        try
+                        {
+                            // Parse exceptions are swallowed here; a failed parse is reported only
+                            // through _settings staying null below.
+                            _settings = Configuration.Settings.ApiSettings.DeserializeSettings(xmlConfig);
+                        }
+                        catch (Exception ex) { }
+
+                        // _settings keeps any value from an earlier Initialize or Init, so after
+                        // one success a later bad XML still returns OPERATION_SUCCESS with the old
+                        // settings.
+                        if (_settings == null)
+                            return new MethodResult((int)ErrorCode.CANNOT_PARSE_CONFIG_FILE, ErrorCode.CANNOT_PARSE_CONFIG_FILE.ToDescriptionString());
+                        else return new MethodResult((int) ErrorCode.OPERATION_SUCCESS, ErrorCode.OPERATION_SUCCESS.ToDescriptionString());
+                    }
+                    else return new MethodResult((int) ErrorCode.CONFIGURATION_EMPTY, ErrorCode.CONFIGURATION_EMPTY.ToDescriptionString());
+                }
+                catch (Exception ex)
+                {
+                    return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+                }
+            }
+            else return new MethodResult((int) ErrorCode.CANNOT_INIT_JSON_CLIENT, ErrorCode.CANNOT_INIT_JSON_CLIENT.ToDescriptionString());
+        }
+
+        /// <summary>
+        /// Builds settings from a base URL alone; the training ids and titles are left null, not
+        /// set to the defaults.
+        /// </summary>
+        public MethodResult Init(string apiURL)
+        {
+            if ((_client = new JsonClient()) != null)
+            {
+                try
+                {
+                    if (!string.IsNullOrEmpty(apiURL))
+                    {
+                        try
+                        {
+                            // Nothing here can fail, so _settings is never null afterwards and
+                            // only an empty URL is rejected.
+                            _settings = new Configuration.Settings();
+                            _settings.apiSettings = new Configuration.Settings.ApiSettings();
+                            _settings.apiSettings.ApiBaseUrl = apiURL;
+                        }
+                        catch (Exception ex) { }
+
+                        if (_settings == null)
+                            return new MethodResult((int)ErrorCode.CANNOT_PARSE_CONFIG_FILE, ErrorCode.CANNOT_PARSE_CONFIG_FILE.ToDescriptionString());
+                        else return new MethodResult((int)ErrorCode.OPERATION_SUCCESS, ErrorCode.OPERATION_SUCCESS.ToDescriptionString());
+                    }
+                    else return new MethodResult((int)ErrorCode.CONFIGURATION_EMPTY, ErrorCode.CONFIGURATION_EMPTY.ToDescriptionString());
+                }
+                catch (Exception ex)
+                {
+                    return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+                }
+            }
+            else return new MethodResult((int)ErrorCode.CANNOT_INIT_JSON_CLIENT, ErrorCode.CANNOT_INIT_JSON_CLIENT.ToDescriptionString());
+        }
+
+
+
+        /// <summary>
+        /// Call Initialize or Init first: otherwise _settings is null and the access below throws,
+        /// which is returned as UNEXPECTED_ERROR.
+        /// </summary>
+        public MethodResult GetUserScore(string userId, string currentGameId, out int playerScore)
+        {
+            playerScore = -1;
+
+            try
+            {
+                // Unlike the notify methods, there is no _client null check here; currentGameId
+                // may be empty and is still sent.
+                if (!string.IsNullOrEmpty(userId))
+                {
+                    int backendErrorCode = -1;
+                    int tmp = this.postGetUserScore(_settings.apiSettings.ApiBaseUrl, userId, currentGameId, out playerScore);
+                    backendErrorCode = tmp;
+                    // The raw code is cast to ErrorCode for its description even when it is a
+                    // score.
+                    return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
+                }
+                else return new MethodResult((int)ErrorCode.INCOMPLETE_REQUEST, ErrorCode.INCOMPLETE_REQUEST.ToDescriptionString());
+            }
+            catch (Exception ex)
+            {
+                return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+            }
+        }
+
+        public MethodResult NotifyUserAction(string userId, string currentGameTitle, string currentActionTitle)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(userId))
+                {
+                    // Checks the client but not _settings, so an uninitialized client fails with
+                    // UNEXPECTED_ERROR, not JSON_CLIENT_NOT_INIT.
+                    if (_client != null)
+                    {
+                        int backendErrorCode = -1;
+                        int tmp = this.postNotifyUserAction(_settings.apiSettings.ApiBaseUrl, userId, currentGameTitle, currentActionTitle);
+                        backendErrorCode = tmp;
+                        return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
+                    }
+                    else return new MethodResult((int)ErrorCode.JSON_CLIENT_NOT_INIT, ErrorCode.JSON_CLIENT_NOT_INIT.ToDescriptionString());
+                }
+                else return new MethodResult((int)ErrorCode.INCOMPLETE_REQUEST, ErrorCode.INCOMPLETE_REQUEST.ToDescriptionString());
+            }
+            catch (Exception ex)
+            {
+                return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+            }
+        }
+
+        public MethodResult NotifyUserActionById(string userId, int currentGameId, int currentActionId)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(userId))
+                {
+                    if (_client != null)
+                    {
+                        int backendErrorCode = -1;
+                        int tmp = this.postNotifyUserActionById(_settings.apiSettings.ApiBaseUrl, userId, currentGameId, currentActionId);
+                        backendErrorCode = tmp;
+                        return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
+                    }
+                    else return new MethodResult((int)ErrorCode.JSON_CLIENT_NOT_INIT, ErrorCode.JSON_CLIENT_NOT_INIT.ToDescriptionString());
+                }
+                else return new MethodResult((int)ErrorCode.INCOMPLETE_REQUEST, ErrorCode.INCOMPLETE_REQUEST.ToDescriptionString());
+            }
+            catch (Exception ex)
+            {
+                return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+            }
+        }
+        #endregion public interfaces
+    }
+
+}
