@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace Mirora.R3D.Common
 {
@@ -117,7 +118,7 @@ namespace Mirora.R3D.Common
             }
         }
 
-        public T GetValue<T>(string propertyName)
+        public T GetValue<T>([CallerMemberName] string propertyName = null)
         {
             properties.TryGetValue(propertyName, out object value);
 
@@ -144,6 +145,14 @@ namespace Mirora.R3D.Common
 
             // Always true, since adding and overwriting both succeed.
             return true;
+        }
+
+        /// <summary>
+        /// Sets the value of the calling property.
+        /// </summary>
+        public bool SetValue(object value, [CallerMemberName] string propertyName = null)
+        {
+            return SetValue<object>(propertyName, value);
         }
 
         /// <summary>

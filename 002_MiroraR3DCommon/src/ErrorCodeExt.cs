@@ -9,7 +9,7 @@ namespace Mirora.R3D.Common
     public static class ErrorCodeExt
     {
         /// <summary>
-        /// Filled once by the static constructor and not changed anywhere else in this class.
+        /// Filled once by the static constructor and read by ToDescriptionString.
         /// </summary>
         private static Dictionary<ErrorCode, string> _errorCodeDescription;
 
@@ -87,15 +87,12 @@ namespace Mirora.R3D.Common
         #endregion Constructor
 
         /// <summary>
-        /// Reads the DescriptionAttribute on the enum field through reflection, not the table
-        /// above. A member without the attribute gives an empty string, and inherited attributes
-        /// are not searched.
+        /// Reads the description table above. A code without an entry gives an empty string.
         /// </summary>
         public static string ToDescriptionString(this ErrorCode val)
         {
-            // The field is looked up by the member name that ToString returns.
-            var attributes = (System.ComponentModel.DescriptionAttribute[])val.GetType().GetField(val.ToString()).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
-            return attributes.Length > 0 ? attributes[0].Description : String.Empty;
+            string description;
+            return _errorCodeDescription.TryGetValue(val, out description) ? description : String.Empty;
         }
     }
 }

@@ -32,6 +32,21 @@ namespace Mirora.R3D.Common
         /// <summary>
         /// Plugin on "failed" state has a problem
         /// </summary>
-        Failed=4
+        Failed=4,
+
+        /// <summary>
+        /// The manager has not been initialized
+        /// </summary>
+        NotInitialized = 5,
+
+        /// <summary>
+        /// The manager's initialization was aborted by an error
+        /// </summary>
+        Abort = 6,
+
+        /// <summary>
+        /// The manager is ready
+        /// </summary>
+        Ok = 7
     }
 }

@@ -54,7 +54,7 @@ namespace Mirora.R3D.GamificationManager
                     // of 5 as return code 5, not OPERATION_SUCCESS.
                     return score = playerScore.attributes.score;
                 }
-                else return (int)ErrorCode.CANNOT_GET_SCORE;
+                else return (int)ErrorCode.SCORE_NOT_FOUND;
             }
             return rl.ReturnCode;
         }
@@ -85,17 +85,17 @@ namespace Mirora.R3D.GamificationManager
                         // one success a later bad XML still returns OPERATION_SUCCESS with the old
                         // settings.
                         if (_settings == null)
-                            return new MethodResult((int)ErrorCode.CANNOT_PARSE_CONFIG_FILE, ErrorCode.CANNOT_PARSE_CONFIG_FILE.ToDescriptionString());
-                        else return new MethodResult((int) ErrorCode.OPERATION_SUCCESS, ErrorCode.OPERATION_SUCCESS.ToDescriptionString());
+                            return new MethodResult((int)ErrorCode.CREATE_SETTINGS_ERROR, ErrorCode.CREATE_SETTINGS_ERROR.ToDescriptionString());
+                        else return new MethodResult((int) ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                     }
-                    else return new MethodResult((int) ErrorCode.CONFIGURATION_EMPTY, ErrorCode.CONFIGURATION_EMPTY.ToDescriptionString());
+                    else return new MethodResult((int) ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                 }
                 catch (Exception ex)
                 {
-                    return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+                    return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                 }
             }
-            else return new MethodResult((int) ErrorCode.CANNOT_INIT_JSON_CLIENT, ErrorCode.CANNOT_INIT_JSON_CLIENT.ToDescriptionString());
+            else return new MethodResult((int) ErrorCode.CLIENT_CREATION_FAILED, ErrorCode.CLIENT_CREATION_FAILED.ToDescriptionString());
         }
 
         /// <summary>
@@ -121,17 +121,17 @@ namespace Mirora.R3D.GamificationManager
                         catch (Exception ex) { }
 
                         if (_settings == null)
-                            return new MethodResult((int)ErrorCode.CANNOT_PARSE_CONFIG_FILE, ErrorCode.CANNOT_PARSE_CONFIG_FILE.ToDescriptionString());
-                        else return new MethodResult((int)ErrorCode.OPERATION_SUCCESS, ErrorCode.OPERATION_SUCCESS.ToDescriptionString());
+                            return new MethodResult((int)ErrorCode.CREATE_SETTINGS_ERROR, ErrorCode.CREATE_SETTINGS_ERROR.ToDescriptionString());
+                        else return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                     }
-                    else return new MethodResult((int)ErrorCode.CONFIGURATION_EMPTY, ErrorCode.CONFIGURATION_EMPTY.ToDescriptionString());
+                    else return new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                 }
                 catch (Exception ex)
                 {
-                    return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+                    return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                 }
             }
-            else return new MethodResult((int)ErrorCode.CANNOT_INIT_JSON_CLIENT, ErrorCode.CANNOT_INIT_JSON_CLIENT.ToDescriptionString());
+            else return new MethodResult((int)ErrorCode.CLIENT_CREATION_FAILED, ErrorCode.CLIENT_CREATION_FAILED.ToDescriptionString());
         }
 
 
@@ -157,11 +157,11 @@ namespace Mirora.R3D.GamificationManager
                     // score.
                     return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
                 }
-                else return new MethodResult((int)ErrorCode.INCOMPLETE_REQUEST, ErrorCode.INCOMPLETE_REQUEST.ToDescriptionString());
+                else return new MethodResult((int)ErrorCode.MISSING_PARAMETER, ErrorCode.MISSING_PARAMETER.ToDescriptionString());
             }
             catch (Exception ex)
             {
-                return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+                return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
         }
 
@@ -180,13 +180,13 @@ namespace Mirora.R3D.GamificationManager
                         backendErrorCode = tmp;
                         return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
                     }
-                    else return new MethodResult((int)ErrorCode.JSON_CLIENT_NOT_INIT, ErrorCode.JSON_CLIENT_NOT_INIT.ToDescriptionString());
+                    else return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
                 }
-                else return new MethodResult((int)ErrorCode.INCOMPLETE_REQUEST, ErrorCode.INCOMPLETE_REQUEST.ToDescriptionString());
+                else return new MethodResult((int)ErrorCode.MISSING_PARAMETER, ErrorCode.MISSING_PARAMETER.ToDescriptionString());
             }
             catch (Exception ex)
             {
-                return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+                return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
         }
 
@@ -203,13 +203,13 @@ namespace Mirora.R3D.GamificationManager
                         backendErrorCode = tmp;
                         return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
                     }
-                    else return new MethodResult((int)ErrorCode.JSON_CLIENT_NOT_INIT, ErrorCode.JSON_CLIENT_NOT_INIT.ToDescriptionString());
+                    else return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
                 }
-                else return new MethodResult((int)ErrorCode.INCOMPLETE_REQUEST, ErrorCode.INCOMPLETE_REQUEST.ToDescriptionString());
+                else return new MethodResult((int)ErrorCode.MISSING_PARAMETER, ErrorCode.MISSING_PARAMETER.ToDescriptionString());
             }
             catch (Exception ex)
             {
-                return new MethodResult((int)ErrorCode.UNEXPECTED_ERROR, ex.ToString());
+                return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
         }
         #endregion public interfaces

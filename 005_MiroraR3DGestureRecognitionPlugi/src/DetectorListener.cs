@@ -34,18 +34,18 @@ namespace Mirora.R3D.GestureRecognitionPlugin
                 // A missing key leaves _providerId null and _isInitialized false, so a later call
                 // can retry with corrected parameters.
                 if (!configurationParameters.TryGetValue("GestureRecognitionId", out _providerId))
-                    return new MethodResult((int)ErrorCode.Gesture_Received_No_Driver, ErrorCode.Gesture_Received_No_Driver.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.PROVIDER_ID_PARAM_MISSING, ErrorCode.PROVIDER_ID_PARAM_MISSING.ToDescriptionString());
 
                 // The host integration is read once here; if it was not yet available,
                 // initialization fails and can be retried.
                 if ((_deviceManager = PluginLoader.MiddlewareIntegration) == null)
-                    return new MethodResult((int)ErrorCode.Gesture_Detector_Unknown_Driver, ErrorCode.Gesture_Detector_Unknown_Driver.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.DEVICE_MANAGER_NULL, ErrorCode.DEVICE_MANAGER_NULL.ToDescriptionString());
 
                 _isInitialized = true;
 
-                return new MethodResult((int)ErrorCode.Result_OK, ErrorCode.Result_OK.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
             }
-            return new MethodResult((int)ErrorCode.Device_Already_Initialized, ErrorCode.Device_Already_Initialized.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_ALREADY_INITIALIZED, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
 
         }
 
@@ -62,10 +62,10 @@ namespace Mirora.R3D.GestureRecognitionPlugin
                 StopDetect();
                 _isInitialized = false;
 
-                return new MethodResult((int)ErrorCode.Result_OK, ErrorCode.Result_OK.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
             }
 
-            return new MethodResult((int)ErrorCode.Device_Not_Initialized, ErrorCode.Device_Not_Initialized.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -92,10 +92,10 @@ namespace Mirora.R3D.GestureRecognitionPlugin
                     return result;
                 }
 
-                return new MethodResult((int)ErrorCode.Gesture_Detector_Already_Started, ErrorCode.Gesture_Detector_Already_Started.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.ALREADY_STARTED, ErrorCode.ALREADY_STARTED.ToDescriptionString());
             }
 
-            return new MethodResult((int)ErrorCode.Device_Not_Initialized, ErrorCode.Device_Not_Initialized.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }       
 
         /// <summary>
@@ -124,10 +124,10 @@ namespace Mirora.R3D.GestureRecognitionPlugin
                     return result;
                 }
 
-                return new MethodResult((int)ErrorCode.Gesture_Detector_Not_Started, ErrorCode.Gesture_Detector_Not_Started.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.ALREADY_STOPPED, ErrorCode.ALREADY_STOPPED.ToDescriptionString());
             }
             
-            return new MethodResult((int)ErrorCode.Device_Not_Initialized, ErrorCode.Device_Not_Initialized.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         #endregion

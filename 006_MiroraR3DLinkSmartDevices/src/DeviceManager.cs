@@ -633,12 +633,12 @@ namespace Mirora.R3D.LinkSmartDevices
                         }
                         else
                         {
-                            result = new MethodResult((int)ErrorCode.FAIL_READ_CONFIG_FILE, ErrorCode.FAIL_READ_CONFIG_FILE.ToDescriptionString());
+                            result = new MethodResult((int)ErrorCode.LINKSMART_CLIENT_FAILED, ErrorCode.LINKSMART_CLIENT_FAILED.ToDescriptionString());
                         }
                     }
                     else
                     {
-                        result = new MethodResult((int)ErrorCode.FAIL_READ_CONFIG_FILE, ErrorCode.FAIL_READ_CONFIG_FILE.ToDescriptionString());
+                        result = new MethodResult((int)ErrorCode.LINKSMART_CLIENT_FAILED, ErrorCode.LINKSMART_CLIENT_FAILED.ToDescriptionString());
                     }
 
 
@@ -650,7 +650,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             else
             {
-                result = new MethodResult((int)ErrorCode.INITILIZED_ALREADY, ErrorCode.INITILIZED_ALREADY.ToDescriptionString());
+                result = new MethodResult((int)ErrorCode.PLUGIN_ALREADY_INITIALIZED, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
             }
 
             return result;
@@ -722,7 +722,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             else
             {
-                result = new MethodResult((int)ErrorCode.NOT_INITILIZED_YET, ErrorCode.NOT_INITILIZED_YET.ToDescriptionString());
+                result = new MethodResult((int)ErrorCode.UNINITIALIZED, ErrorCode.UNINITIALIZED.ToDescriptionString());
             }
             return result;
         }
@@ -800,26 +800,26 @@ namespace Mirora.R3D.LinkSmartDevices
                             if ((protocols = GetProtocols(myNewProvider.LinkSmart.Id, myNewProvider.LinkSmart.Type)) != null)
                             {
                                 myNewProvider.IsInitialized = SubscribeByProtocols(protocols, myNewProvider.LinkSmart.Id, false, true, myNewProvider.LinkSmart.Type);
-                                return myNewProvider.IsInitialized ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.FAIL_SUBSCRIBE_RESOURCE, ErrorCode.FAIL_SUBSCRIBE_RESOURCE.ToDescriptionString());
+                                return myNewProvider.IsInitialized ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.SUBSCRIPTION_FAILED, ErrorCode.SUBSCRIPTION_FAILED.ToDescriptionString());
                             }
                             else
                             {
-                                return new MethodResult((int)ErrorCode.UNEXISTENT_RESOURCE, ErrorCode.UNEXISTENT_RESOURCE.ToDescriptionString());
+                                return new MethodResult((int)ErrorCode.INVALID_DEVICE_PROTOCOLS, ErrorCode.INVALID_DEVICE_PROTOCOLS.ToDescriptionString());
                             }
                         }
                         else
                         {
-                            return new MethodResult((int)ErrorCode.INVALID_XML, ErrorCode.INVALID_XML.ToDescriptionString());
+                            return new MethodResult((int)ErrorCode.DATA_PROVIDER_PARSING_ERROR, ErrorCode.DATA_PROVIDER_PARSING_ERROR.ToDescriptionString());
                         }
                     }
                     else
                     {
-                        return new MethodResult((int)ErrorCode.ALREADY_REGISTERED, ErrorCode.ALREADY_REGISTERED.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.DATA_PROVIDER_ALREADY_PRESENT, ErrorCode.DATA_PROVIDER_ALREADY_PRESENT.ToDescriptionString());
                     }
                 }
                 else
                 {
-                    return new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                 }
             }
             catch (Exception e)
@@ -838,7 +838,7 @@ namespace Mirora.R3D.LinkSmartDevices
                     DataProvider thisProvider = null;
                     if (!_dataProviders.TryGetValue(providerId, out thisProvider))
                     {
-                        return new MethodResult((int)ErrorCode.ID_NOT_FOUND, ErrorCode.ID_NOT_FOUND.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.DATA_PROVIDER_NOT_FOUND, ErrorCode.DATA_PROVIDER_NOT_FOUND.ToDescriptionString());
                     }
 
                     if (thisProvider != null)
@@ -853,11 +853,11 @@ namespace Mirora.R3D.LinkSmartDevices
                             IList<Protocol> protocols = null;
                             if ((protocols = GetProtocols(thisProvider.LinkSmart.Id, thisProvider.LinkSmart.Type)) != null)
                             {
-                                return UnsuscribeByProtocols(thisProvider.LinkSmart.Id, protocols, true) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.FAIL_UNSUBSCRIBE_RESOURCE, ErrorCode.FAIL_UNSUBSCRIBE_RESOURCE.ToDescriptionString());
+                                return UnsuscribeByProtocols(thisProvider.LinkSmart.Id, protocols, true) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.UNSUSCRIBE_FAILED, ErrorCode.UNSUSCRIBE_FAILED.ToDescriptionString());
                             }
                             else
                             {
-                                return new MethodResult((int)ErrorCode.UNEXISTENT_RESOURCE, ErrorCode.UNEXISTENT_RESOURCE.ToDescriptionString());
+                                return new MethodResult((int)ErrorCode.INVALID_DEVICE_PROTOCOLS, ErrorCode.INVALID_DEVICE_PROTOCOLS.ToDescriptionString());
                             }
                         }
                         else
@@ -867,12 +867,12 @@ namespace Mirora.R3D.LinkSmartDevices
                     }
                     else
                     {
-                        return new MethodResult((int)ErrorCode.ID_NOT_FOUND, ErrorCode.ID_NOT_FOUND.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.DATA_PROVIDER_NOT_FOUND, ErrorCode.DATA_PROVIDER_NOT_FOUND.ToDescriptionString());
                     }
                 }
                 else
                 {
-                    return new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                 }
 
 
@@ -901,7 +901,7 @@ namespace Mirora.R3D.LinkSmartDevices
                     DataProvider thisProvider = null;
                     if (!_dataProviders.TryGetValue(providerId, out thisProvider))
                     {
-                        return new MethodResult((int)ErrorCode.ID_NOT_FOUND, ErrorCode.ID_NOT_FOUND.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.DATA_PROVIDER_NOT_FOUND, ErrorCode.DATA_PROVIDER_NOT_FOUND.ToDescriptionString());
                     }
 
                     switch (thisProvider.LinkSmart.Type)
@@ -914,14 +914,14 @@ namespace Mirora.R3D.LinkSmartDevices
                             break;
                         case LinkSmartType.Device:
                         default:
-                            return new MethodResult((int)ErrorCode.WRONG_TYPE_ARGUMENT, ErrorCode.WRONG_TYPE_ARGUMENT.ToDescriptionString());
+                            return new MethodResult((int)ErrorCode.INVALID_TYPE, ErrorCode.INVALID_TYPE.ToDescriptionString());
                     }
 
                     result = new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
                 else
                 {
-                    result = new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                    result = new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                 }
             }
             catch (Exception e)
@@ -954,7 +954,7 @@ namespace Mirora.R3D.LinkSmartDevices
                     DataProvider thisProvider = null;
                     if (!_dataProviders.TryGetValue(providerId, out thisProvider))
                     {
-                        return new MethodResult((int)ErrorCode.ID_NOT_FOUND, ErrorCode.ID_NOT_FOUND.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.DATA_PROVIDER_NOT_FOUND, ErrorCode.DATA_PROVIDER_NOT_FOUND.ToDescriptionString());
                     }
 
                     if ((protocols = GetProtocols(thisProvider.LinkSmart.Id, thisProvider.LinkSmart.Type)) != null)
@@ -969,26 +969,26 @@ namespace Mirora.R3D.LinkSmartDevices
                             }
                             else
                             {
-                                LogDataRequest(thisProvider.LinkSmart.Id, ErrorCode.FAIL_READ_VALUE.ToDescriptionString(), start, DateTime.Now);
-                                result = new MethodResult((int)ErrorCode.FAIL_READ_VALUE, ErrorCode.FAIL_READ_VALUE.ToDescriptionString());
+                                LogDataRequest(thisProvider.LinkSmart.Id, ErrorCode.GET_VALUE_FAILED.ToDescriptionString(), start, DateTime.Now);
+                                result = new MethodResult((int)ErrorCode.GET_VALUE_FAILED, ErrorCode.GET_VALUE_FAILED.ToDescriptionString());
                             }
                         }
                         else
                         {
-                            result = new MethodResult((int)ErrorCode.UNEXISTENT_RESOURCE, ErrorCode.UNEXISTENT_RESOURCE.ToDescriptionString());
+                            result = new MethodResult((int)ErrorCode.INVALID_DEVICE_PROTOCOLS, ErrorCode.INVALID_DEVICE_PROTOCOLS.ToDescriptionString());
                         }
                     }
                     else
                     {
                         // A catalogue miss here returns NULL_OR_EMPTY_ARGUMENT, not
                         // UNEXISTENT_RESOURCE.
-                        result = new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                        result = new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                     }
 
                 }
                 else
                 {
-                    result = new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                    result = new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                 }
             }
             catch (Exception e)
@@ -1012,29 +1012,29 @@ namespace Mirora.R3D.LinkSmartDevices
                     DataProvider thisProvider = null;
                     if (!_dataProviders.TryGetValue(providerId, out thisProvider))
                     {
-                        return new MethodResult((int)ErrorCode.ID_NOT_FOUND, ErrorCode.ID_NOT_FOUND.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.DATA_PROVIDER_NOT_FOUND, ErrorCode.DATA_PROVIDER_NOT_FOUND.ToDescriptionString());
                     }
 
                     if ((protocols = GetProtocols(thisProvider.LinkSmart.Id, thisProvider.LinkSmart.Type)) != null)
                     {
                         if (protocols.Count > 0)
                         {
-                            result = SetValueByProtocols(protocols, data) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.FAIL_WRITE_VALUE, ErrorCode.FAIL_WRITE_VALUE.ToDescriptionString());
+                            result = SetValueByProtocols(protocols, data) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.SET_VALUE_FAILED, ErrorCode.SET_VALUE_FAILED.ToDescriptionString());
                         }
                         else
                         {
-                            result = new MethodResult((int)ErrorCode.UNEXISTENT_RESOURCE, ErrorCode.UNEXISTENT_RESOURCE.ToDescriptionString());
+                            result = new MethodResult((int)ErrorCode.INVALID_DEVICE_PROTOCOLS, ErrorCode.INVALID_DEVICE_PROTOCOLS.ToDescriptionString());
                         }
 
                     }
                     else
                     {
-                        result = new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                        result = new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                     }
                 }
                 else
                 {
-                    result = new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                    result = new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                 }
             }
             catch (Exception e)
@@ -1063,21 +1063,21 @@ namespace Mirora.R3D.LinkSmartDevices
                     DataProvider thisProvider = null;
                     if (!_dataProviders.TryGetValue(providerId, out thisProvider))
                     {
-                        return new MethodResult((int)ErrorCode.ID_NOT_FOUND, ErrorCode.ID_NOT_FOUND.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.DATA_PROVIDER_NOT_FOUND, ErrorCode.DATA_PROVIDER_NOT_FOUND.ToDescriptionString());
                     }
 
                     if ((protocols = GetProtocols(thisProvider.LinkSmart.Id, thisProvider.LinkSmart.Type)) != null)
                     {
-                        result = SubscribeByProtocols(protocols, thisProvider.LinkSmart.Id, true, false, thisProvider.LinkSmart.Type) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.FAIL_SUBSCRIBE_RESOURCE, ErrorCode.FAIL_SUBSCRIBE_RESOURCE.ToDescriptionString());
+                        result = SubscribeByProtocols(protocols, thisProvider.LinkSmart.Id, true, false, thisProvider.LinkSmart.Type) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.SUBSCRIPTION_FAILED, ErrorCode.SUBSCRIPTION_FAILED.ToDescriptionString());
                     }
                     else
                     {
-                        result = new MethodResult((int)ErrorCode.UNEXISTENT_RESOURCE, ErrorCode.UNEXISTENT_RESOURCE.ToDescriptionString());
+                        result = new MethodResult((int)ErrorCode.INVALID_DEVICE_PROTOCOLS, ErrorCode.INVALID_DEVICE_PROTOCOLS.ToDescriptionString());
                     }
                 }
                 else
                 {
-                    result = new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                    result = new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                 }
             }
             catch (Exception e)
@@ -1102,23 +1102,23 @@ namespace Mirora.R3D.LinkSmartDevices
                     DataProvider thisProvider = null;
                     if (!_dataProviders.TryGetValue(providerId, out thisProvider))
                     {
-                        return new MethodResult((int)ErrorCode.ID_NOT_FOUND, ErrorCode.ID_NOT_FOUND.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.DATA_PROVIDER_NOT_FOUND, ErrorCode.DATA_PROVIDER_NOT_FOUND.ToDescriptionString());
                     }
 
                     if ((protocols = GetProtocols(thisProvider.LinkSmart.Id, thisProvider.LinkSmart.Type)) != null)
                     {
                         // Passes isDispose false. MQTT stays connected with events off, while REST
                         // polling is stopped and removed.
-                        result = UnsuscribeByProtocols(thisProvider.LinkSmart.Id, protocols, false) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.FAIL_UNSUBSCRIBE_RESOURCE, ErrorCode.FAIL_UNSUBSCRIBE_RESOURCE.ToDescriptionString());
+                        result = UnsuscribeByProtocols(thisProvider.LinkSmart.Id, protocols, false) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.UNSUSCRIBE_FAILED, ErrorCode.UNSUSCRIBE_FAILED.ToDescriptionString());
                     }
                     else
                     {
-                        result = new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                        result = new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                     }
                 }
                 else
                 {
-                    result = new MethodResult((int)ErrorCode.NULL_OR_EMPTY_ARGUMENT, ErrorCode.NULL_OR_EMPTY_ARGUMENT.ToDescriptionString());
+                    result = new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                 }
             }
             catch (Exception e)

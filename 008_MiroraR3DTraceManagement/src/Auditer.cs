@@ -18,7 +18,7 @@ namespace Mirora.R3D.TraceManagement
             {
                 return _tracer.BeginTrace(name, allowChildEvents, out eventId);
             }
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         public MethodResult StopEvent(string eventId)
@@ -27,7 +27,7 @@ namespace Mirora.R3D.TraceManagement
             {
                 return _tracer.EndTrace(eventId);
             }
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Mirora.R3D.TraceManagement
             {
                 return _tracer.TraceIn(parentEvenId, name, message);
             }
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         public MethodResult TraceInfo(string name, string message)
@@ -49,7 +49,7 @@ namespace Mirora.R3D.TraceManagement
             {
                 return _tracer.Trace(name, message);
             }
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Mirora.R3D.TraceManagement
             {
                 return _tracer.GetTraceXml(out auditXml);
             }
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Mirora.R3D.TraceManagement
                 // can land inside an open audit block.
                 return _tracer.Trace("error", message);
             }
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         public MethodResult LogInformation(string message)
@@ -25,7 +25,7 @@ namespace Mirora.R3D.TraceManagement
             {
                 return _tracer.Trace("information", message);
             }
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         public MethodResult LogWarning(string message)
@@ -34,7 +34,7 @@ namespace Mirora.R3D.TraceManagement
             {
                 return _tracer.Trace("warning", message);
             }
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
     }
 }

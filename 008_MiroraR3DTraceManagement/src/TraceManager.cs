@@ -102,14 +102,14 @@ namespace Mirora.R3D.TraceManagement
                     // methods returning ErrTracerNotInitialize.
                     _isInitialized = true;
 
-                    return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
 
-                return new MethodResult((int)ErrorCode.ErrAlreadyInitialize, ErrorCode.ErrAlreadyInitialize.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.PLUGIN_ALREADY_INITIALIZED, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
             }
             catch (Exception ex)
             {
-                return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
         }
 
@@ -143,14 +143,14 @@ namespace Mirora.R3D.TraceManagement
 
                     _isInitialized = false;
 
-                    return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
 
-                return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
             }
             catch (Exception ex)
             {
-                return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
         }
 
@@ -170,14 +170,14 @@ namespace Mirora.R3D.TraceManagement
                     tracer = new T();
                     _customTracers.SyncAdd(name, tracer);
 
-                    return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
 
-                return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
             }
             catch (Exception ex)
             {
-                return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
         }
 
@@ -195,14 +195,14 @@ namespace Mirora.R3D.TraceManagement
                 {
                     tracer = _customTracers.SyncGet(name) as T;
 
-                    return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
 
-                return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
             }
             catch (Exception ex)
             {
-                return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
         }
 
@@ -218,14 +218,14 @@ namespace Mirora.R3D.TraceManagement
                 {
                     _customTracers.SyncDelete(name);
 
-                    return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
 
-                return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
             }
             catch (Exception ex)
             {
-                return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
         }
     }

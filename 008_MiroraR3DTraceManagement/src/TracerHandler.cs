@@ -30,7 +30,7 @@ namespace Mirora.R3D.TraceManagement
                     return new MethodResult(100, "Name parameter not found");
 
             }
-            return new MethodResult((int)ErrorCode.ErrAlreadyInitialize, ErrorCode.ErrAlreadyInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_ALREADY_INITIALIZED, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Mirora.R3D.TraceManagement
                 return _tracer.CloseSession();
             }
 
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace Mirora.R3D.TraceManagement
             {
                 return _tracer.Save(path);
             }
-            return new MethodResult((int)ErrorCode.ErrTracerNotInitialize, ErrorCode.ErrTracerNotInitialize.ToDescriptionString());
+            return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
     }
 }

@@ -123,7 +123,7 @@ namespace Mirora.R3D.TraceManagement
             lock (_lockObj)
             {
                 if (IsSessionOpen())
-                    return new MethodResult((int)ErrorCode.ErrSessionAlreadyOpened, ErrorCode.ErrSessionAlreadyOpened.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.SESSION_OPEN, ErrorCode.SESSION_OPEN.ToDescriptionString());
 
                 try
                 {
@@ -145,10 +145,10 @@ namespace Mirora.R3D.TraceManagement
                 }
                 catch (Exception ex)
                 {
-                    return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                    return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                 }
 
-                return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
             }
         }
 
@@ -161,10 +161,10 @@ namespace Mirora.R3D.TraceManagement
                     _xmlDoc = null;
                     _sessionName = string.Empty;
 
-                    return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                    return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
 
-                return new MethodResult((int)ErrorCode.ErrNoSessionOpened, ErrorCode.ErrNoSessionOpened.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SESSION_CLOSED, ErrorCode.SESSION_CLOSED.ToDescriptionString());
             }
         }
 
@@ -188,19 +188,19 @@ namespace Mirora.R3D.TraceManagement
                         // the order of BeginTrace calls sets the tree.
                         var root = FindLastNestedOpenNode(_xmlDoc.DocumentElement);
                         if (root == null)
-                            return new MethodResult((int)ErrorCode.ErrMalformedXml, ErrorCode.ErrMalformedXml.ToDescriptionString());
+                            return new MethodResult((int)ErrorCode.XMLDOC_MALFORMED, ErrorCode.XMLDOC_MALFORMED.ToDescriptionString());
 
                         root.AppendChild(startNode);
 
-                        return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                     }
                     catch (Exception ex)
                     {
-                        return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                        return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                     }
                 }
 
-                return new MethodResult((int)ErrorCode.ErrNoSessionOpened, ErrorCode.ErrNoSessionOpened.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SESSION_CLOSED, ErrorCode.SESSION_CLOSED.ToDescriptionString());
             }
 
         }
@@ -221,17 +221,17 @@ namespace Mirora.R3D.TraceManagement
                             // to the next open ancestor. Ending an already closed id still returns
                             // Success.
                             if ((atOpen = trace.Attributes["open"]) != null) atOpen.Value = "false";
-                            return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                            return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                         }
-                        return new MethodResult((int)ErrorCode.ErrTraceNotFound, ErrorCode.ErrTraceNotFound.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.NODE_NOT_FOUND, ErrorCode.NODE_NOT_FOUND.ToDescriptionString());
                     }
                     catch (Exception ex)
                     {
-                        return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                        return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                     }
                 }
 
-                return new MethodResult((int)ErrorCode.ErrNoSessionOpened, ErrorCode.ErrNoSessionOpened.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SESSION_CLOSED, ErrorCode.SESSION_CLOSED.ToDescriptionString());
             }
 
         }
@@ -248,7 +248,7 @@ namespace Mirora.R3D.TraceManagement
 
                         var root = FindLastNestedOpenNode(_xmlDoc.DocumentElement);
                         if (root == null)
-                            return new MethodResult((int)ErrorCode.ErrMalformedXml, ErrorCode.ErrMalformedXml.ToDescriptionString());
+                            return new MethodResult((int)ErrorCode.XMLDOC_MALFORMED, ErrorCode.XMLDOC_MALFORMED.ToDescriptionString());
 
                         // Plain entries get an id but are stored closed and childless, so they
                         // never become insertion points.
@@ -257,14 +257,14 @@ namespace Mirora.R3D.TraceManagement
 
                         root.AppendChild(ae);
 
-                        return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                     }
                     catch (Exception ex)
                     {
-                        return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                        return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                     }
                 }
-                return new MethodResult((int)ErrorCode.ErrNoSessionOpened, ErrorCode.ErrNoSessionOpened.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SESSION_CLOSED, ErrorCode.SESSION_CLOSED.ToDescriptionString());
             }
 
         }
@@ -291,10 +291,10 @@ namespace Mirora.R3D.TraceManagement
                             if ((atOpen = trace.Attributes["open"]) != null)
                             {
                                 if (atOpen.Value != "true")
-                                    return new MethodResult((int)ErrorCode.ErrTraceNotOpened, ErrorCode.ErrTraceNotOpened.ToDescriptionString());
+                                    return new MethodResult((int)ErrorCode.NODE_CLOSED, ErrorCode.NODE_CLOSED.ToDescriptionString());
                             }
                             else
-                                return new MethodResult((int)ErrorCode.ErrTraceNoState, ErrorCode.ErrTraceNoState.ToDescriptionString());
+                                return new MethodResult((int)ErrorCode.OPEN_ATTRIBUTE_NOT_FOUND, ErrorCode.OPEN_ATTRIBUTE_NOT_FOUND.ToDescriptionString());
 
                             var id = Guid.NewGuid().ToString("N");
                             var ae = CreateNode(traceName, id, false, false, message);
@@ -302,17 +302,17 @@ namespace Mirora.R3D.TraceManagement
                             // checked.
                             trace.AppendChild(ae);
 
-                            return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                            return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                         }
-                        return new MethodResult((int)ErrorCode.ErrParentTraceNotFound, ErrorCode.ErrParentTraceNotFound.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.PARENT_NODE_NOT_FOUND, ErrorCode.PARENT_NODE_NOT_FOUND.ToDescriptionString());
                     }
                     catch (Exception ex)
                     {
-                        return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                        return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                     }
                 }
 
-                return new MethodResult((int)ErrorCode.ErrNoSessionOpened, ErrorCode.ErrNoSessionOpened.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SESSION_CLOSED, ErrorCode.SESSION_CLOSED.ToDescriptionString());
             }
         }
 
@@ -326,15 +326,15 @@ namespace Mirora.R3D.TraceManagement
                     {
                         // Persist with true always saves the stripped copy, so files never hold
                         // internal attributes.
-                        return (Persist(path, true) ? new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString()) : new MethodResult((int)ErrorCode.ErrInvalidDataSource, ErrorCode.ErrInvalidDataSource.ToDescriptionString()));
+                        return (Persist(path, true) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.INVALID_PATH, ErrorCode.INVALID_PATH.ToDescriptionString()));
                     }
                     catch (Exception ex)
                     {
-                        return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                        return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                     }
                 }
 
-                return new MethodResult((int)ErrorCode.ErrNoSessionOpened, ErrorCode.ErrNoSessionOpened.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SESSION_CLOSED, ErrorCode.SESSION_CLOSED.ToDescriptionString());
             }
         }
 
@@ -359,17 +359,17 @@ namespace Mirora.R3D.TraceManagement
 
                         // Only the root element is returned, without the XML declaration.
                         if (string.IsNullOrEmpty(auditXml = cloneDoc.DocumentElement.OuterXml))
-                            return new MethodResult((int)ErrorCode.ErrWrongAuditXml, ErrorCode.ErrWrongAuditXml.ToDescriptionString());
+                            return new MethodResult((int)ErrorCode.TRACE_NODE_EMPTY, ErrorCode.TRACE_NODE_EMPTY.ToDescriptionString());
 
-                        return new MethodResult((int)ErrorCode.Success, ErrorCode.Success.ToDescriptionString());
+                        return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                     }
                     catch (Exception ex)
                     {
-                        return new MethodResult((int)ErrorCode.ErrGeneric, ex.ToString());
+                        return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                     }
                 }
 
-                return new MethodResult((int)ErrorCode.ErrNoSessionOpened, ErrorCode.ErrNoSessionOpened.ToDescriptionString());
+                return new MethodResult((int)ErrorCode.SESSION_CLOSED, ErrorCode.SESSION_CLOSED.ToDescriptionString());
             }
         }
 

@@ -207,7 +207,7 @@ namespace Mirora.R3D.ViewChannel
             if (parameters.TryGetValue("MqttServerAddress", out s))
                 _mqttServerAddress = s;
             else
-                return new MethodResult((Int32)ErrorCode.SYSTEM_MISSING_PARAMETER_EXCEPTION, "MqttServerAddress parameter not found");
+                return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "MqttServerAddress parameter not found");
 
             Int32 temp;
             // The inner else belongs to TryParse and the outer else belongs to TryGetValue.
@@ -215,9 +215,9 @@ namespace Mirora.R3D.ViewChannel
                 if (Int32.TryParse(s, out temp))
                     _mqttServerPort = temp;
                 else
-                    return new MethodResult((Int32)ErrorCode.SYSTEM_MISSING_PARAMETER_EXCEPTION, "MqttServerPort must be a valid int");
+                    return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "MqttServerPort must be a valid int");
             else
-                return new MethodResult((Int32)ErrorCode.SYSTEM_MISSING_PARAMETER_EXCEPTION, "MqttServerPort parameter not found");
+                return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "MqttServerPort parameter not found");
 
             // This timeout, in milliseconds, bounds how long Dispose waits for the two worker
             // threads.
@@ -225,24 +225,24 @@ namespace Mirora.R3D.ViewChannel
                 if (Int32.TryParse(s, out temp))
                     _waitThreadEndTimeoutMs = temp;
                 else
-                    return new MethodResult((Int32)ErrorCode.SYSTEM_MISSING_PARAMETER_EXCEPTION, "WaitThreadEndToMs must be a valid int");
+                    return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "WaitThreadEndToMs must be a valid int");
             else
-                return new MethodResult((Int32)ErrorCode.SYSTEM_MISSING_PARAMETER_EXCEPTION, "WaitThreadEndToMs parameter not found");
+                return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "WaitThreadEndToMs parameter not found");
 
             if (parameters.TryGetValue("MessageTopic", out s))
                 _messageTopic = s;
             else
-                return new MethodResult((Int32)ErrorCode.SYSTEM_MISSING_PARAMETER_EXCEPTION, "MessageTopic parameter not found");
+                return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "MessageTopic parameter not found");
 
             if (parameters.TryGetValue("AnnouncementTopic", out s))
                 _announcementTopic = s;
             else
-                return new MethodResult((Int32)ErrorCode.SYSTEM_MISSING_PARAMETER_EXCEPTION, "AnnouncementTopic parameter not found");
+                return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "AnnouncementTopic parameter not found");
 
             if (parameters.TryGetValue("Address", out s))
                 _myAddress = s;
             else
-                return new MethodResult((Int32)ErrorCode.SYSTEM_MISSING_PARAMETER_EXCEPTION, "Address parameter not found");
+                return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "Address parameter not found");
 
             // The last-will payload is an ANNOUNCEMENT addressed to "ALL" with content "OFFLINE;"
             // plus this address, e.g. "OFFLINE;WS01" for address WS01. It is handed to Connect so
@@ -250,7 +250,7 @@ namespace Mirora.R3D.ViewChannel
             _willMessage = 
                 new VCMessage(_myAddress, new List<string>() { "ALL" }, MessageSeverities.ANNOUNCEMENT, MessageContentTypes.ANNOUNCEMENT, "OFFLINE;" + _myAddress.ToString()).ToString();
 
-            return new MethodResult((Int32)ErrorCode.ALL_RIGHT, ErrorCode.ALL_RIGHT.ToDescriptionString());
+            return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace Mirora.R3D.ViewChannel
                 _mqttClient = new MqttClientWrapper();
 
                 if (!_mqttClient.Connect(_myAddress, _mqttServerAddress, _mqttServerPort, _willMessage, _announcementTopic))
-                    return new MethodResult((Int32)ErrorCode.MQTT_CONNECT_EXCEPTION, ErrorCode.MQTT_CONNECT_EXCEPTION.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.CONNECTION_MQTT_FAILED, ErrorCode.CONNECTION_MQTT_FAILED.ToDescriptionString());
                 else
                 {
                     // The handler is attached only after Connect succeeds. On failure _isConnected
@@ -274,11 +274,11 @@ namespace Mirora.R3D.ViewChannel
                     _mqttClient.MessagePublished += new MqttClientWrapper.MessagePublishedHanlder(Mqtt_MessagePublished);
 
                     _isConnected = true;
-                    return new MethodResult((Int32)ErrorCode.ALL_RIGHT, ErrorCode.ALL_RIGHT.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.MQTT_CONNECTION_ALREADY_OPENED_EXCEPTION, ErrorCode.MQTT_CONNECTION_ALREADY_OPENED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.CLIENT_ALREADY_CONNECTED, ErrorCode.CLIENT_ALREADY_CONNECTED.ToDescriptionString());
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace Mirora.R3D.ViewChannel
             {
                 // If Disconnect fails, _isConnected stays true and the handler stays attached.
                 if (!_mqttClient.Disconnect())
-                    return new MethodResult((Int32)ErrorCode.MQTT_CONNECT_EXCEPTION, ErrorCode.MQTT_CONNECT_EXCEPTION.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.CONNECTION_MQTT_FAILED, ErrorCode.CONNECTION_MQTT_FAILED.ToDescriptionString());
                 else
                 {
                     // Removing a new delegate instance works because delegates compare equal when
@@ -299,11 +299,11 @@ namespace Mirora.R3D.ViewChannel
                     _mqttClient.MessagePublished -= new MqttClientWrapper.MessagePublishedHanlder(Mqtt_MessagePublished);
 
                     _isConnected = false;
-                    return new MethodResult((Int32)ErrorCode.ALL_RIGHT, ErrorCode.ALL_RIGHT.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.MQTT_CONNECTION_ALREADY_CLOSED_EXCEPTION, ErrorCode.MQTT_CONNECTION_ALREADY_CLOSED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.CLIENT_DICONNECTED, ErrorCode.CLIENT_DICONNECTED.ToDescriptionString());
         }
 
         /// <summary>
@@ -587,9 +587,9 @@ namespace Mirora.R3D.ViewChannel
 
                     // Subscribing to all reserved MQTT topic
                     if (!_mqttClient.Subscribe(_announcementTopic))
-                        return new MethodResult((Int32)ErrorCode.MQTT_SUBSCRIBE_ANNOUNCEMENT_EXCEPTION, ErrorCode.MQTT_SUBSCRIBE_ANNOUNCEMENT_EXCEPTION.ToDescriptionString());
+                        return new MethodResult((Int32)ErrorCode.CANT_SUBSCRIBE_ANNOUNCEMENT, ErrorCode.CANT_SUBSCRIBE_ANNOUNCEMENT.ToDescriptionString());
                     if (!_mqttClient.Subscribe(_messageTopic))
-                        return new MethodResult((Int32)ErrorCode.MQTT_SUBSCRIBE_MESSAGE_EXCEPTION, ErrorCode.MQTT_SUBSCRIBE_MESSAGE_EXCEPTION.ToDescriptionString());
+                        return new MethodResult((Int32)ErrorCode.CANT_SUBSCRIBE_MESSAGE, ErrorCode.CANT_SUBSCRIBE_MESSAGE.ToDescriptionString());
 
                     // The threads start only after both subscriptions succeed.
                     _dispatcherThread.Start();
@@ -597,15 +597,15 @@ namespace Mirora.R3D.ViewChannel
 
                     _isInitialized = true;
 
-                    return new MethodResult((Int32)ErrorCode.ALL_RIGHT, ErrorCode.ALL_RIGHT.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_ALREADY_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_ALREADY_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_ALREADY_INITIALIZED, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
         }
 
         public MethodResult Dispose()
@@ -628,9 +628,9 @@ namespace Mirora.R3D.ViewChannel
 
                     // Unsubscribing to all reserved MQTT topic
                     if (!_mqttClient.Unsubscribe(_announcementTopic))
-                        return new MethodResult((Int32)ErrorCode.MQTT_UNSUBSCRIBE_ANNOUNCEMENT_EXCEPTION, ErrorCode.MQTT_UNSUBSCRIBE_ANNOUNCEMENT_EXCEPTION.ToDescriptionString());
+                        return new MethodResult((Int32)ErrorCode.CANT_UNSUBSCRIBE_ANNOUNCEMENT, ErrorCode.CANT_UNSUBSCRIBE_ANNOUNCEMENT.ToDescriptionString());
                     if (!_mqttClient.Unsubscribe(_messageTopic))
-                        return new MethodResult((Int32)ErrorCode.MQTT_UNSUBSCRIBE_MESSAGE_EXCEPTION, ErrorCode.MQTT_UNSUBSCRIBE_MESSAGE_EXCEPTION.ToDescriptionString());
+                        return new MethodResult((Int32)ErrorCode.CANT_UNSUBSCRIBE_MESSAGE, ErrorCode.CANT_UNSUBSCRIBE_MESSAGE.ToDescriptionString());
 
                     // Disconnessione dal bus MQTT con i paramteri definiti in SetSettings
                     MethodResult res;
@@ -653,18 +653,18 @@ namespace Mirora.R3D.ViewChannel
 
                         _isInitialized = false;
 
-                        return new MethodResult((Int32)ErrorCode.ALL_RIGHT, ErrorCode.ALL_RIGHT.ToDescriptionString());
+                        return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                     }
                     else
                         return res;
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -683,15 +683,15 @@ namespace Mirora.R3D.ViewChannel
                     message.Sender = _myAddress;
                     EnqueueMessageToSend((VCMessage)message);
 
-                    return new MethodResult((Int32)ErrorCode.ALL_RIGHT, ErrorCode.ALL_RIGHT.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         public MethodResult Send(IList<string> receiversAddresses, MessageSeverities severity, MessageContentTypes type, string content)
@@ -706,11 +706,11 @@ namespace Mirora.R3D.ViewChannel
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
         #endregion
     }

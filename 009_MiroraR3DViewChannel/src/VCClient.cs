@@ -108,15 +108,15 @@ namespace Mirora.R3D.ViewChannel
                         return res;
 
                     _isInitialized = true;
-                    return new MethodResult((Int32)ErrorCode.ALL_RIGHT, ErrorCode.ALL_RIGHT.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_ALREADY_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_ALREADY_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_ALREADY_INITIALIZED, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -148,15 +148,15 @@ namespace Mirora.R3D.ViewChannel
                         return res;
 
                     _isInitialized = false;
-                    return new MethodResult((Int32)ErrorCode.ALL_RIGHT, ErrorCode.ALL_RIGHT.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -177,11 +177,11 @@ namespace Mirora.R3D.ViewChannel
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -202,11 +202,11 @@ namespace Mirora.R3D.ViewChannel
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         public MethodResult SendMessage(List<IContact> receiversContacts, MessageSeverities severity, MessageContentTypes type, string content)
@@ -221,11 +221,11 @@ namespace Mirora.R3D.ViewChannel
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -248,11 +248,11 @@ namespace Mirora.R3D.ViewChannel
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -269,11 +269,11 @@ namespace Mirora.R3D.ViewChannel
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         public MethodResult GetAllContacts(out IList<IContact> addressList)
@@ -290,11 +290,11 @@ namespace Mirora.R3D.ViewChannel
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         public MethodResult GetContactByAddress(string address, out IContact contact)
@@ -311,11 +311,11 @@ namespace Mirora.R3D.ViewChannel
                 }
                 catch (Exception e)
                 {
-                    return new MethodResult((Int32)ErrorCode.UNMANAGED_EXCEPTION, e.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
-                return new MethodResult((Int32)ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION, ErrorCode.VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
         #endregion
     }

@@ -145,7 +145,7 @@ namespace Mirora.R3D.ViewChannel
                 }
             }
             else
-                return new MethodResult(103, ErrorCode.ALREADY_INITIALIZED.ToDescriptionString());
+                return new MethodResult(103, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace Mirora.R3D.ViewChannel
                 }
             }
             else
-                return new MethodResult(102, ErrorCode.NOT_INITIALIZED.ToDescriptionString());
+                return new MethodResult(102, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
         #endregion
 
@@ -216,7 +216,7 @@ namespace Mirora.R3D.ViewChannel
                 }
             }
             else
-                return new MethodResult(102, ErrorCode.NOT_INITIALIZED.ToDescriptionString());
+                return new MethodResult(102, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace Mirora.R3D.ViewChannel
                         return new MethodResult(0, ErrorCode.SUCCESS.ToDescriptionString());
                     }
                     else
-                        return new MethodResult(809, ErrorCode.CONTACT_NOT_EXISTS.ToDescriptionString());
+                        return new MethodResult(809, ErrorCode.CONTACT_NOT_FOUND.ToDescriptionString());
                 }
                 catch (Exception ex)
                 {
@@ -252,7 +252,7 @@ namespace Mirora.R3D.ViewChannel
                 }
             }
             else
-                return new MethodResult(102, ErrorCode.NOT_INITIALIZED.ToDescriptionString());
+                return new MethodResult(102, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
         #endregion
     }

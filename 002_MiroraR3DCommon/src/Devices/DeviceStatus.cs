@@ -6,6 +6,8 @@ namespace Mirora.R3D.Common.Devices
     public enum DeviceStatus
     {
         ONLINE, 
-        OFFLINE
+        OFFLINE,
+        OK,
+        ERROR
     }
 }

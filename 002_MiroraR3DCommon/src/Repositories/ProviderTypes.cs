@@ -12,6 +12,7 @@ namespace Mirora.R3D.Common.Repositories
         DB = 0,
         FileSystem = 1,
         Service = 2,
+        SQLite = 3,
     }
 
 }

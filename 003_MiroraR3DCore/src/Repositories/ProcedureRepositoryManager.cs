@@ -35,7 +35,7 @@ namespace Mirora.R3D.Core.Repositories
         public IEnumerable<RepositoryInfo> GetElements()
         {
             // extract current repository info
-            (repositoryInfo as FileSystemRepositoryInfo).Data = FileSystemRepositoryInfo.ApplicationData.Procedure;
+            (repositoryInfo as FileSystemRepositoryInfo).Data = FileSystemRepositoryInfo.ApplicationData.Procedures;
 
             // try to get all elements
             return RepositoryManager.GetElements<Procedure>(repositoryInfo.ProviderType);
@@ -48,7 +48,7 @@ namespace Mirora.R3D.Core.Repositories
         public Procedure Load(RepositoryInfo info)
         {
             // extract current repository info
-            (repositoryInfo as FileSystemRepositoryInfo).Data = FileSystemRepositoryInfo.ApplicationData.Procedure;
+            (repositoryInfo as FileSystemRepositoryInfo).Data = FileSystemRepositoryInfo.ApplicationData.Procedures;
 
             // try to get the procedure
             return RepositoryManager.Get<Procedure>(info);
@@ -85,7 +85,7 @@ namespace Mirora.R3D.Core.Repositories
                     var fileSystemRepo = repositoryInfo as FileSystemRepositoryInfo;
                     // The shared repository info may still point at the export folder from a
                     // previous Export call, so the data area is reset before saving.
-                    fileSystemRepo.Data = FileSystemRepositoryInfo.ApplicationData.Procedure;
+                    fileSystemRepo.Data = FileSystemRepositoryInfo.ApplicationData.Procedures;
 
                     // compose file name
                     var fileName = string.Empty;
@@ -136,7 +136,7 @@ namespace Mirora.R3D.Core.Repositories
         public MethodResult Delete(RepositoryInfo info)
         {
             // extract current repository info
-            (repositoryInfo as FileSystemRepositoryInfo).Data = FileSystemRepositoryInfo.ApplicationData.Procedure;
+            (repositoryInfo as FileSystemRepositoryInfo).Data = FileSystemRepositoryInfo.ApplicationData.Procedures;
 
             // delete the procedure
             return RepositoryManager.Delete<Procedure>(info);

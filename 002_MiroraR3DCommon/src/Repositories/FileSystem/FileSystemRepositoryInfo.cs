@@ -20,8 +20,8 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
     public class FileSystemRepositoryInfo : RepositoryInfo
     {
         /// <summary>
-        /// Selects the base folder ComposePath returns; only Resources and Package also combine the
-        /// instance Path, and Unknown falls to the application base directory.
+        /// Selects the base folder ComposePath returns; only Resources, Package and Folder also
+        /// combine the instance Path, and Unknown falls to the application base directory.
         /// </summary>
         public enum ApplicationData
         {
@@ -30,7 +30,8 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
             Resources,
             EnrichedData,
             Package,
-            ItemsByPath
+            ItemsByPath,
+            Folder
         }
 
         #region Members and Props
@@ -114,8 +115,8 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
         }
 
         /// <summary>
-        /// Procedures, EnrichedData and ItemsByPath ignore the instance Path; only Resources and
-        /// Package append it.
+        /// Procedures, EnrichedData and ItemsByPath ignore the instance Path; only Resources,
+        /// Package and Folder append it.
         /// </summary>
         public string ComposePath()
         {
@@ -131,6 +132,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
                     return EnrichedDataPath;
 
                 case ApplicationData.Package:
+                case ApplicationData.Folder:
                     return System.IO.Path.Combine(PackagedProceduresPath, Path);
 
                 case ApplicationData.ItemsByPath:

@@ -446,7 +446,7 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
 
                             // FileName keeps the whole stem so the file can be found again; Name
                             // keeps only the second part.
-                            repos.Add(new FileSystemRepositoryInfo(FileSystemRepositoryInfo.ApplicationData.Procedure)
+                            repos.Add(new FileSystemRepositoryInfo(FileSystemRepositoryInfo.ApplicationData.Procedures)
                             {
                                 // id
                                 ID = parts[0],

@@ -1,0 +1,21 @@
+using System;
+
+namespace Mirora.R3D.Examples
+{
+    /// <summary>
+    /// One short subcommand per library: dotnet run --project examples -- &lt;command&gt; ...
+    /// </summary>
+    public static partial class Program
+    {
+        public static int Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0] : "")
+            {
+                case "trace": return Trace(args);
+                default:
+                    Console.Error.WriteLine("usage: examples <trace> ...");
+                    return 2;
+            }
+        }
+    }
+}
