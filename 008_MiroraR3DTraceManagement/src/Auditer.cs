@@ -5,7 +5,7 @@ namespace Mirora.R3D.TraceManagement
 
     /// <summary>
     /// Facade over one XmlTracer session for nested audit events; every call returns
-    /// ErrTracerNotInitialize until Initialize has created the tracer.
+    /// PLUGIN_UNINITIALIZED until Initialize has created the tracer.
     /// </summary>
     public class Auditer : TracerHandler, IAudit
     {

@@ -99,7 +99,7 @@ namespace Mirora.R3D.TraceManagement
                         return new MethodResult(702, tlResult.ReturnMessage);
 
                     // Set only after both tracers succeed, so a failed start leaves the other
-                    // methods returning ErrTracerNotInitialize.
+                    // methods returning PLUGIN_UNINITIALIZED.
                     _isInitialized = true;
 
                     return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
@@ -134,7 +134,7 @@ namespace Mirora.R3D.TraceManagement
                         return new MethodResult(703, tlResult.ReturnMessage);
 
                     // Entries are cast to TracerHandler; an ITracerHandler of any other type
-                    // throws InvalidCastException, which the catch turns into ErrGeneric.
+                    // throws InvalidCastException, which the catch turns into EXCEPTION.
                     foreach (TracerHandler item in _customTracers.Values)
                     {
                         if (!(tlResult = item.Dispose()).IsSuccess)
@@ -156,7 +156,7 @@ namespace Mirora.R3D.TraceManagement
 
         /// <summary>
         /// The new tracer comes back uninitialized: the caller must call Initialize on it. A
-        /// duplicate name makes SyncAdd throw, reported as ErrGeneric, and the out value still
+        /// duplicate name makes SyncAdd throw, reported as EXCEPTION, and the out value still
         /// holds the unregistered instance.
         /// </summary>
         public MethodResult CreatTracer<T>(string name, out T tracer) where T : class, ITracerHandler, new()

@@ -34,7 +34,7 @@ namespace Mirora.R3D.TraceManagement
         }
 
         /// <summary>
-        /// After this the tracer object remains; calls through it return ErrNoSessionOpened.
+        /// After this the tracer object remains; calls through it return SESSION_CLOSED.
         /// </summary>
         public MethodResult Dispose()
         {

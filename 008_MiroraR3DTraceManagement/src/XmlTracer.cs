@@ -23,7 +23,7 @@ namespace Mirora.R3D.TraceManagement
         /// <summary>
         /// Walks down the single open, child-allowing element at each level. With none, the current
         /// node is the insertion point; with more than one, null, which callers report as
-        /// ErrMalformedXml.
+        /// XMLDOC_MALFORMED.
         /// </summary>
         private XmlNode FindLastNestedOpenNode(XmlNode root)
         {
