@@ -8,6 +8,9 @@ namespace Mirora.R3D.Core.OperativeProcedure
         Undefined = -1,
         Node = 0,
         Structure = 1,
+        // The graph's own names for the node and relation kinds.
+        Vertex = Node,
+        Edge = Relation,
         Relation = 2
     }
 }

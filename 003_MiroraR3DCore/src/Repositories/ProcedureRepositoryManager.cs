@@ -2,6 +2,7 @@ using Mirora.R3D.Common;
 using Mirora.R3D.Common.Repositories;
 using Mirora.R3D.Common.Repositories.FileSystem;
 using Mirora.R3D.Core.OperativeProcedure;
+using Mirora.R3D.Core.Repositories.FileSystem;
 using System;
 using System.Collections.Generic;
 
@@ -14,12 +15,29 @@ namespace Mirora.R3D.Core.Repositories
     // =================================================
     public class ProcedureRepositoryManager : BaseManager, ILoader<Procedure>, ISaver<Procedure>
     {
+        /// <summary>
+        /// Extension of the procedure files, "&lt;ID&gt;_$_&lt;name&gt;.d3r".
+        /// </summary>
+        public const string FILE_EXTENSION = ".d3r";
+
         // IManager
         // ================================================
         #region IManager
+        /// <summary>
+        /// Registers Procedure with the repository and its file serializer, once per process, and
+        /// takes the registered repository info as the shared one: procedure files in the
+        /// Procedures folder.
+        /// </summary>
         public override void Initialize()
         {
-            // do nothing...
+            if (!RepositoryManager.TryGetRepositoryInfo<Procedure>(out repositoryInfo))
+                repositoryInfo = RepositoryManager.RegisterType<Procedure>(ProviderType);
+            FileSerializer.RegisterSerializer<Procedure>(new FileProcedureSerializer());
+
+            var fileSystemRepo = repositoryInfo as FileSystemRepositoryInfo;
+            fileSystemRepo.Data = FileSystemRepositoryInfo.ApplicationData.Procedures;
+            fileSystemRepo.FileExtension = FILE_EXTENSION;
+            Status = ManagerState.Ok;
         }
         #endregion
 

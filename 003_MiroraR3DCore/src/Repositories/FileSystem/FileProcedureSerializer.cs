@@ -157,10 +157,10 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
             root.Attribute(XName.Get(ROOT_INFO_RELATION_COUNT));
 
 
-            // Procedure: the first node in the root
-            XElement element = root.FirstNode as XElement;
-            // If root.FirstNode is not an element, for example a comment or whitespace, element is
-            // null and this line throws. The procedure type is chosen from its internal_id.
+            // Procedure: the first element in the root
+            XElement element = root.Elements().FirstOrDefault();
+            // Whitespace and comments before it are skipped. The procedure type is chosen from its
+            // internal_id.
             Procedure procedure = ProcedureLocator.CreateProcedure(element.Attribute(XName.Get("internal_id")).Value) as Procedure;
             // read the procedure information
             procedure.Deserialize(element);
@@ -410,14 +410,28 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
         // Get all elements
         public IEnumerable<RepositoryInfo> GetElements()
         {
+            return GetElements(() =>
+            {
+                RepositoryInfo registered;
+                return RepositoryManager.TryGetRepositoryInfo<Procedure>(out registered) ? registered : null;
+            });
+        }
+
+        /// <summary>
+        /// Lists the procedure files in the folder of the repository info the function gives, for
+        /// example a FileSystemRepositoryInfo of a package folder; GetElements() gives the one
+        /// registered for Procedure. The infos returned carry the same data area and path.
+        /// </summary>
+        public IEnumerable<RepositoryInfo> GetElements(Func<RepositoryInfo> fiterFunction)
+        {
             // create a collector
             List<RepositoryInfo> repos = new List<RepositoryInfo>();
             
             // get repository info for Procedure
-            RepositoryInfo repo;
-            // When no repository info is registered for Procedure, or it is not file-system based,
-            // the result is an empty list, not an error.
-            if (RepositoryManager.TryGetRepositoryInfo<Procedure>(out repo))
+            RepositoryInfo repo = fiterFunction();
+            // When the function gives no repository info (none is registered for Procedure), or it
+            // is not file-system based, the result is an empty list, not an error.
+            if (repo != null)
             {
                 // get file system information for the Procedure
                 var fileSystemRepo = repo as FileSystemRepositoryInfo;
@@ -446,8 +460,10 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
 
                             // FileName keeps the whole stem so the file can be found again; Name
                             // keeps only the second part.
-                            repos.Add(new FileSystemRepositoryInfo(FileSystemRepositoryInfo.ApplicationData.Procedures)
+                            repos.Add(new FileSystemRepositoryInfo(fileSystemRepo.Data)
                             {
+                                // same folder
+                                Path = fileSystemRepo.Path,
                                 // id
                                 ID = parts[0],
                                 // file name
