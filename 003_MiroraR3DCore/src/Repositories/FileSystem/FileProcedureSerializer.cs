@@ -272,7 +272,7 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                     var resourcesDirectory = rootDirectory.CreateSubdirectory("resources_byPath");
 
                     // update default reference from absolute path to relative path
-                    var baseUri = new Uri(resourcesDirectory.FullName, UriKind.Absolute);
+                    var baseUri = new Uri(resourcesDirectory.FullName + Path.DirectorySeparatorChar, UriKind.Absolute);
 
                     // procedure bytype ExportByPath
                     var procedureElement = root.Descendants("procedure").FirstOrDefault();
@@ -309,9 +309,11 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                                 // A Path layer that has a type but no value attribute throws here
                                 // and aborts the export.
                                 var resourcePath = descriptive.Attribute("value").Value;
-                                Uri pathExist = new Uri(resourcePath, UriKind.RelativeOrAbsolute);
+                                Uri pathExist = new Uri(resourcePath, Path.IsPathRooted(resourcePath) ? UriKind.Absolute : UriKind.RelativeOrAbsolute);
                                 // Relative values are treated as already exported and are left
-                                // unchanged, so an export can run again on its own output.
+                                // unchanged, so an export can run again on its own output. A
+                                // rooted path is asked for as absolute, since RelativeOrAbsolute
+                                // reads "/dir/file" as relative on Unix.
                                 if (pathExist.IsAbsoluteUri)
                                 {
                                     // identify filename and extension
@@ -354,7 +356,7 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                                 var type = descriptive.Attribute("artarget_type");
                                 if (type != null)
                                 {
-                                    var pathExist = new Uri(arTarget.Value, UriKind.RelativeOrAbsolute);
+                                    var pathExist = new Uri(arTarget.Value, Path.IsPathRooted(arTarget.Value) ? UriKind.Absolute : UriKind.RelativeOrAbsolute);
                                     if (pathExist.IsAbsoluteUri)
                                     {
                                         var resourceFilename = Path.GetFileNameWithoutExtension(arTarget.Value);
