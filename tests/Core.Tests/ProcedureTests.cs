@@ -56,6 +56,12 @@ namespace Mirora.R3D.Core.Tests
             return relation;
         }
 
+        private Handle NewAction(Handle procedure)
+        {
+            var step = Node(Node(procedure, GraphElementSpecification.NodeOperation, "Op"), GraphElementSpecification.NodeStep, "Step");
+            return Node(step, GraphElementSpecification.NodeAction, "Act");
+        }
+
         private string Media(string name)
         {
             var path = Path.Combine(media, name);
@@ -221,8 +227,7 @@ namespace Mirora.R3D.Core.Tests
         public void InventoryElementsAreAddedUpdatedAndRemovedAndOnlyTheseReachActions()
         {
             var procedure = manager.NewProcedure("maintenance");
-            var action = Node(Node(Node(procedure, GraphElementSpecification.NodeOperation, "Op"), GraphElementSpecification.NodeStep, "Step"),
-                GraphElementSpecification.NodeAction, "Act");
+            var action = NewAction(procedure);
             var inventory = manager.Editor.InventoryManager;
             var bolt = inventory.AddElement(procedure, ElementType.Component, "B8", "Bolt", null, null, null, 4);
 
@@ -238,9 +243,7 @@ namespace Mirora.R3D.Core.Tests
         [Fact]
         public void DescriptiveLayersRefuseIdValuesAndAreUpdatedAndRemovedByType()
         {
-            var procedure = manager.NewProcedure("maintenance");
-            var action = Node(Node(Node(procedure, GraphElementSpecification.NodeOperation, "Op"), GraphElementSpecification.NodeStep, "Step"),
-                GraphElementSpecification.NodeAction, "Act");
+            var action = NewAction(manager.NewProcedure("maintenance"));
             var actions = manager.Editor.ActionManager;
 
             Assert.Equal(-1, actions.AddDescriptiveLayer(action, DescriptiveLayerType.Image, ItemReferenceType.Id, "img-1"));
