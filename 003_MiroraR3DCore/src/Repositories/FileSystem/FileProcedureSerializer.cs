@@ -157,10 +157,10 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
             root.Attribute(XName.Get(ROOT_INFO_RELATION_COUNT));
 
 
-            // Procedure: the first node in the root
-            XElement element = root.FirstNode as XElement;
-            // If root.FirstNode is not an element, for example a comment or whitespace, element is
-            // null and this line throws. The procedure type is chosen from its internal_id.
+            // Procedure: the first element in the root
+            XElement element = root.Elements().FirstOrDefault();
+            // Whitespace and comments before it are skipped. The procedure type is chosen from its
+            // internal_id.
             Procedure procedure = ProcedureLocator.CreateProcedure(element.Attribute(XName.Get("internal_id")).Value) as Procedure;
             // read the procedure information
             procedure.Deserialize(element);
@@ -272,7 +272,7 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                     var resourcesDirectory = rootDirectory.CreateSubdirectory("resources_byPath");
 
                     // update default reference from absolute path to relative path
-                    var baseUri = new Uri(resourcesDirectory.FullName, UriKind.Absolute);
+                    var baseUri = new Uri(resourcesDirectory.FullName + Path.DirectorySeparatorChar, UriKind.Absolute);
 
                     // procedure bytype ExportByPath
                     var procedureElement = root.Descendants("procedure").FirstOrDefault();
@@ -309,9 +309,11 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                                 // A Path layer that has a type but no value attribute throws here
                                 // and aborts the export.
                                 var resourcePath = descriptive.Attribute("value").Value;
-                                Uri pathExist = new Uri(resourcePath, UriKind.RelativeOrAbsolute);
+                                Uri pathExist = new Uri(resourcePath, Path.IsPathRooted(resourcePath) ? UriKind.Absolute : UriKind.RelativeOrAbsolute);
                                 // Relative values are treated as already exported and are left
-                                // unchanged, so an export can run again on its own output.
+                                // unchanged, so an export can run again on its own output. A
+                                // rooted path is asked for as absolute, since RelativeOrAbsolute
+                                // reads "/dir/file" as relative on Unix.
                                 if (pathExist.IsAbsoluteUri)
                                 {
                                     // identify filename and extension
@@ -354,7 +356,7 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                                 var type = descriptive.Attribute("artarget_type");
                                 if (type != null)
                                 {
-                                    var pathExist = new Uri(arTarget.Value, UriKind.RelativeOrAbsolute);
+                                    var pathExist = new Uri(arTarget.Value, Path.IsPathRooted(arTarget.Value) ? UriKind.Absolute : UriKind.RelativeOrAbsolute);
                                     if (pathExist.IsAbsoluteUri)
                                     {
                                         var resourceFilename = Path.GetFileNameWithoutExtension(arTarget.Value);
@@ -410,14 +412,28 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
         // Get all elements
         public IEnumerable<RepositoryInfo> GetElements()
         {
+            return GetElements(() =>
+            {
+                RepositoryInfo registered;
+                return RepositoryManager.TryGetRepositoryInfo<Procedure>(out registered) ? registered : null;
+            });
+        }
+
+        /// <summary>
+        /// Lists the procedure files in the folder of the repository info the function gives, for
+        /// example a FileSystemRepositoryInfo of a package folder; GetElements() gives the one
+        /// registered for Procedure. The infos returned carry the same data area and path.
+        /// </summary>
+        public IEnumerable<RepositoryInfo> GetElements(Func<RepositoryInfo> fiterFunction)
+        {
             // create a collector
             List<RepositoryInfo> repos = new List<RepositoryInfo>();
             
             // get repository info for Procedure
-            RepositoryInfo repo;
-            // When no repository info is registered for Procedure, or it is not file-system based,
-            // the result is an empty list, not an error.
-            if (RepositoryManager.TryGetRepositoryInfo<Procedure>(out repo))
+            RepositoryInfo repo = fiterFunction();
+            // When the function gives no repository info (none is registered for Procedure), or it
+            // is not file-system based, the result is an empty list, not an error.
+            if (repo != null)
             {
                 // get file system information for the Procedure
                 var fileSystemRepo = repo as FileSystemRepositoryInfo;
@@ -446,8 +462,10 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
 
                             // FileName keeps the whole stem so the file can be found again; Name
                             // keeps only the second part.
-                            repos.Add(new FileSystemRepositoryInfo(FileSystemRepositoryInfo.ApplicationData.Procedures)
+                            repos.Add(new FileSystemRepositoryInfo(fileSystemRepo.Data)
                             {
+                                // same folder
+                                Path = fileSystemRepo.Path,
                                 // id
                                 ID = parts[0],
                                 // file name
