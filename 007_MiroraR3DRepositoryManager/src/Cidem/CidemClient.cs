@@ -271,7 +271,7 @@ namespace Mirora.R3D.RepositoryManager.Cidem
             }
             else
             {
-                throw new ArgumentException("Entity name cannot be null or empty.", "entityName");
+                throw new MethodNotFoundException(entityName, operation, null);
             }
 
             return response;
