@@ -13,8 +13,9 @@ namespace Mirora.R3D.Examples
             {
                 case "trace": return Trace(args);
                 case "procedure": return Procedure(args);
+                case "repository": return Repository(args);
                 default:
-                    Console.Error.WriteLine("usage: examples <trace|procedure> ...");
+                    Console.Error.WriteLine("usage: examples <trace|procedure|repository> ...");
                     return 2;
             }
         }
