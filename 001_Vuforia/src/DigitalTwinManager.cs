@@ -27,6 +27,11 @@ public class DigitalTwinManager : MonoBehaviour
     void OnEnable()
     {
         // Every enable reloads the URL, so the page restarts each time this object is shown again.
+        // The first enable comes before Start, which does the first load.
+        if (webView == null)
+        {
+            return;
+        }
         webView.Load(digital_twin_url);
         webView.Show();
     }

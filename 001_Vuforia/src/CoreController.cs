@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using UnityEngine;
+
+/// <summary>
+/// The app's core, on the "zController" object where the other scripts look for it: the model
+/// shown in each mode, its placement kept across starts in ModelPlacements.json, and its
+/// animations.
+/// </summary>
+public class CoreController : MonoBehaviour
+{
+    /// <summary>
+    /// The model shown in each mode, indexed by ModelMode; an empty slot has no model.
+    /// </summary>
+    public GameObject[] currentModels = new GameObject[5];
+
+    /// <summary>
+    /// Placements by "mode/model name", as the last move or the saved file left them.
+    /// </summary>
+    private Dictionary<string, ModelPlacement> m_Placements = new Dictionary<string, ModelPlacement>();
+
+    [Serializable]
+    public class ModelPlacement
+    {
+        public Vector3 position;
+        public Vector3 rotation;
+        public Vector3 scale;
+    }
+
+    void Start()
+    {
+        string sFilePath = PlacementsPath();
+        if (File.Exists(sFilePath))
+        {
+            try
+            {
+                m_Placements = JsonConvert.DeserializeObject<Dictionary<string, ModelPlacement>>(File.ReadAllText(sFilePath)) ?? m_Placements;
+            }
+            catch (JsonException e)
+            {
+                R3DMsgHandler("CoreController model placements not read: " + e.Message);
+            }
+        }
+        foreach (ModelMode mode in Enum.GetValues(typeof(ModelMode)))
+        {
+            ApplySavedPlacement(mode);
+        }
+    }
+
+    private static string PlacementsPath()
+    {
+        return Path.Combine(Application.persistentDataPath, "ModelPlacements.json");
+    }
+
+    public GameObject GetCurrentModel(ModelMode mode)
+    {
+        int i = (int)mode;
+        return (i >= 0 && i < currentModels.Length) ? currentModels[i] : null;
+    }
+
+    /// <summary>
+    /// Puts the mode's model where it was saved; a model never saved stays as it is.
+    /// </summary>
+    public void ApplySavedPlacement(ModelMode mode)
+    {
+        GameObject model = GetCurrentModel(mode);
+        ModelPlacement placement;
+        if (null != model && m_Placements.TryGetValue(mode + "/" + model.name, out placement))
+        {
+            SetPlacement(model, placement);
+        }
+    }
+
+    private static void SetPlacement(GameObject model, ModelPlacement placement)
+    {
+        model.transform.localPosition = placement.position;
+        model.transform.localEulerAngles = placement.rotation;
+        model.transform.localScale = placement.scale;
+    }
+
+    /// <summary>
+    /// Places the mode's model at the given local position, rotation (degrees) and scale; these
+    /// are what SaveCurrentModels keeps. Nothing happens when the mode shows no model.
+    /// </summary>
+    public void MoveCurrentModel(ModelMode mode, Vector3 position, Vector3 rotation, Vector3 scale)
+    {
+        GameObject model = GetCurrentModel(mode);
+        if (null == model)
+        {
+            return;
+        }
+        ModelPlacement placement = new ModelPlacement { position = position, rotation = rotation, scale = scale };
+        m_Placements[mode + "/" + model.name] = placement;
+        SetPlacement(model, placement);
+    }
+
+    /// <summary>
+    /// Writes the placements of the models, so the next start shows them where they are now.
+    /// </summary>
+    public void SaveCurrentModels()
+    {
+        File.WriteAllText(PlacementsPath(), JsonConvert.SerializeObject(m_Placements, Formatting.Indented));
+        R3DMsgHandler("CoreController model placements saved");
+    }
+
+    public void StopAnimations()
+    {
+        foreach (Animation animation in ModelAnimations())
+        {
+            animation.Stop();
+        }
+    }
+
+    public void PlayAnimations()
+    {
+        foreach (Animation animation in ModelAnimations())
+        {
+            animation.Play();
+        }
+    }
+
+    private List<Animation> ModelAnimations()
+    {
+        List<Animation> animations = new List<Animation>();
+        foreach (GameObject model in currentModels)
+        {
+            if (null != model)
+            {
+                animations.AddRange(model.transform.GetComponentsInChildren<Animation>(true));
+            }
+        }
+        return animations;
+    }
+
+    /// <summary>
+    /// Writes to the log and appends to VT_Log.txt in persistentDataPath.
+    /// </summary>
+    public static void R3DMsgHandler(string Msg)
+    {
+        Debug.Log("VT_LOG: " + Msg);
+        string logLine = "\r\nVT_LOG " + string.Format("{0}: {1}", DateTime.Now.ToShortTimeString(), Msg) + Environment.NewLine;
+        File.AppendAllText(Path.Combine(Application.persistentDataPath, "VT_Log.txt"), logLine);
+    }
+}

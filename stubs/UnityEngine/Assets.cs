@@ -1,0 +1,259 @@
+// Stand-in for the Unity engine's rendering, media and asset types. Nothing is drawn or played:
+// cameras, renderers, colliders, materials, audio and animations only hold their values. Textures
+// keep their size and pixels; the web camera is a device stand-in giving frames of the size asked
+// for; an asset bundle is a zip file whose entries are its text assets.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public int eventMask { get; set; } = -1;
+    }
+
+    public class Renderer : Component
+    {
+        public Material material { get; set; }
+        public bool enabled { get; set; } = true;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+    }
+
+    /// <summary>
+    /// A model's animations: playing is a state, nothing moves.
+    /// </summary>
+    public class Animation : Behaviour
+    {
+        public bool isPlaying { get; private set; }
+
+        public bool Play()
+        {
+            isPlaying = true;
+            return true;
+        }
+
+        public void Stop()
+        {
+            isPlaying = false;
+        }
+    }
+
+    public class AudioSource : Behaviour
+    {
+    }
+
+    public class AudioListener : Behaviour
+    {
+    }
+
+    public class AudioClip : Object
+    {
+    }
+
+    public class Material : Object
+    {
+        public Texture mainTexture { get; set; }
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; protected set; }
+        public virtual int height { get; protected set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        private Color[] pixels;
+
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color[width * height];
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            pixels = (Color[])colors.Clone();
+        }
+
+        public Color[] GetPixels()
+        {
+            return (Color[])pixels.Clone();
+        }
+
+        /// <summary>
+        /// The JPEG encoder joins with the remote-assistance stream, its only user.
+        /// </summary>
+        public byte[] EncodeToJPG(int quality)
+        {
+            throw new NotSupportedException("JPEG encoding is not part of this stand-in yet");
+        }
+
+        /// <summary>
+        /// Takes the size of a PNG or JPEG image; pixels are not decoded, nothing draws them.
+        /// Other data leaves the texture as it was and gives false.
+        /// </summary>
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 24)
+            {
+                return false;
+            }
+            if (data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
+            {
+                Resize((data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19], (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23]);
+                return true;
+            }
+            for (int i = 2; data[0] == 0xFF && data[1] == 0xD8 && i + 8 < data.Length && data[i] == 0xFF; i += 2 + ((data[i + 2] << 8) | data[i + 3]))
+            {
+                if (data[i + 1] >= 0xC0 && data[i + 1] <= 0xC3)
+                {
+                    Resize((data[i + 7] << 8) | data[i + 8], (data[i + 5] << 8) | data[i + 6]);
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private void Resize(int w, int h)
+        {
+            width = w;
+            height = h;
+            pixels = new Color[w * h];
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite { texture = texture, rect = rect, name = texture.name };
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset(byte[] bytes)
+        {
+            this.bytes = bytes;
+        }
+
+        public byte[] bytes { get; private set; }
+        public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
+    }
+
+    public struct WebCamDevice
+    {
+        public string name;
+        public bool isFrontFacing;
+    }
+
+    /// <summary>
+    /// The device camera: 16x16 until it plays, then frames of the size asked for, a pattern that
+    /// moves with time. The host sets the device list.
+    /// </summary>
+    public class WebCamTexture : Texture
+    {
+        private readonly int requestedWidth;
+        private readonly int requestedHeight;
+
+        public static WebCamDevice[] devices { get; set; } = { new WebCamDevice { name = "Camera" } };
+
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
+        {
+            name = deviceName;
+            this.requestedWidth = requestedWidth;
+            this.requestedHeight = requestedHeight;
+            width = 16;
+            height = 16;
+        }
+
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
+            : this(deviceName, requestedWidth, requestedHeight)
+        {
+        }
+
+        public bool isPlaying { get; private set; }
+
+        public void Play()
+        {
+            isPlaying = true;
+            width = requestedWidth;
+            height = requestedHeight;
+        }
+
+        public void Pause()
+        {
+            isPlaying = false;
+        }
+
+        public void Stop()
+        {
+            isPlaying = false;
+        }
+
+        public Color[] GetPixels()
+        {
+            Color[] frame = new Color[width * height];
+            float shift = Time.time;
+            for (int i = 0; i < frame.Length; i++)
+            {
+                float v = ((i % width) / (float)width + shift) % 1f;
+                frame[i] = new Color(v, (i / width) / (float)height, 1f - v);
+            }
+            return frame;
+        }
+    }
+
+    public class AssetBundle : Object
+    {
+        private readonly List<Object> content = new List<Object>();
+
+        /// <summary>
+        /// Reads a bundle file: a zip whose entries become text assets named as the entry without
+        /// extension. Other data gives null.
+        /// </summary>
+        internal static AssetBundle FromBytes(byte[] data, string name)
+        {
+            try
+            {
+                AssetBundle bundle = new AssetBundle { name = name };
+                using (ZipArchive zip = new ZipArchive(new MemoryStream(data)))
+                {
+                    foreach (ZipArchiveEntry entry in zip.Entries.Where(e => e.Length > 0))
+                    {
+                        MemoryStream bytes = new MemoryStream();
+                        entry.Open().CopyTo(bytes);
+                        bundle.content.Add(new TextAsset(bytes.ToArray()) { name = Path.GetFileNameWithoutExtension(entry.Name) });
+                    }
+                }
+                return bundle;
+            }
+            catch (InvalidDataException)
+            {
+                return null;
+            }
+        }
+
+        public T[] LoadAllAssets<T>() where T : Object
+        {
+            return content.OfType<T>().ToArray();
+        }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            destroyed = true;
+        }
+    }
+}
