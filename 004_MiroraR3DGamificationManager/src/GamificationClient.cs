@@ -48,11 +48,10 @@ namespace Mirora.R3D.GamificationManager
                 if (!string.IsNullOrEmpty(apiResult))
                 {
                     // A body without "attributes" deserializes with a null attributes, and the
-                    // next line then throws; GetUserScore turns that into UNEXPECTED_ERROR.
+                    // next line then throws; GetUserScore turns that into EXCEPTION.
                     Entities.PlayerScore.RootObject playerScore = JsonConvert.DeserializeObject<Entities.PlayerScore.RootObject>(apiResult);
-                    // Returns the score itself as the result code, so GetUserScore reports a score
-                    // of 5 as return code 5, not OPERATION_SUCCESS.
-                    return score = playerScore.attributes.score;
+                    score = playerScore.attributes.score;
+                    return (int)ErrorCode.SUCCESS;
                 }
                 else return (int)ErrorCode.SCORE_NOT_FOUND;
             }
@@ -66,7 +65,7 @@ namespace Mirora.R3D.GamificationManager
         public MethodResult Initialize(string xmlConfig)
         {
             // A constructor never yields null, so this test always passes and
-            // CANNOT_INIT_JSON_CLIENT is never returned.
+            // CLIENT_CREATION_FAILED is never returned.
             if ((_client = new JsonClient()) != null)
             {
                 try
@@ -82,7 +81,7 @@ namespace Mirora.R3D.GamificationManager
                         catch (Exception ex) { }
 
                         // _settings keeps any value from an earlier Initialize or Init, so after
-                        // one success a later bad XML still returns OPERATION_SUCCESS with the old
+                        // one success a later bad XML still returns SUCCESS with the old
                         // settings.
                         if (_settings == null)
                             return new MethodResult((int)ErrorCode.CREATE_SETTINGS_ERROR, ErrorCode.CREATE_SETTINGS_ERROR.ToDescriptionString());
@@ -138,7 +137,7 @@ namespace Mirora.R3D.GamificationManager
 
         /// <summary>
         /// Call Initialize or Init first: otherwise _settings is null and the access below throws,
-        /// which is returned as UNEXPECTED_ERROR.
+        /// which is returned as EXCEPTION.
         /// </summary>
         public MethodResult GetUserScore(string userId, string currentGameId, out int playerScore)
         {
@@ -153,8 +152,6 @@ namespace Mirora.R3D.GamificationManager
                     int backendErrorCode = -1;
                     int tmp = this.postGetUserScore(_settings.apiSettings.ApiBaseUrl, userId, currentGameId, out playerScore);
                     backendErrorCode = tmp;
-                    // The raw code is cast to ErrorCode for its description even when it is a
-                    // score.
                     return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
                 }
                 else return new MethodResult((int)ErrorCode.MISSING_PARAMETER, ErrorCode.MISSING_PARAMETER.ToDescriptionString());
@@ -172,7 +169,7 @@ namespace Mirora.R3D.GamificationManager
                 if (!string.IsNullOrEmpty(userId))
                 {
                     // Checks the client but not _settings, so an uninitialized client fails with
-                    // UNEXPECTED_ERROR, not JSON_CLIENT_NOT_INIT.
+                    // EXCEPTION, not PLUGIN_UNINITIALIZED.
                     if (_client != null)
                     {
                         int backendErrorCode = -1;
