@@ -5,4 +5,5 @@ set -e
 cd "$(dirname "$0")"
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
+python3 stubs/gamification/server.py >/dev/null 2>&1 & pids+=($!)
 dotnet test MiroraR3D.sln
