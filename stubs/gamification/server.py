@@ -34,6 +34,8 @@ lock = Lock()
 
 
 class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"  # keeps the connection the client pools
+
     def do_POST(self):
         url = urlsplit(self.path)
         method = url.path[url.path.find(PREFIX) + len(PREFIX):] if PREFIX in url.path else None
