@@ -14,8 +14,9 @@ namespace Mirora.R3D.Examples
                 case "trace": return Trace(args);
                 case "procedure": return Procedure(args);
                 case "repository": return Repository(args);
+                case "gamification": return Gamification(args);
                 default:
-                    Console.Error.WriteLine("usage: examples <trace|procedure|repository> ...");
+                    Console.Error.WriteLine("usage: examples <trace|procedure|repository|gamification> ...");
                     return 2;
             }
         }
