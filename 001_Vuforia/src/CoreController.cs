@@ -17,6 +17,17 @@ public class CoreController : MonoBehaviour
     public GameObject[] currentModels = new GameObject[5];
 
     /// <summary>
+    /// The logged-in user and the session; loginInfo is the same value.
+    /// </summary>
+    public LoginInfo LoginInfo = new LoginInfo();
+
+    public LoginInfo loginInfo
+    {
+        get { return LoginInfo; }
+        set { LoginInfo = value; }
+    }
+
+    /// <summary>
     /// Placements by "mode/model name", as the last move or the saved file left them.
     /// </summary>
     private Dictionary<string, ModelPlacement> m_Placements = new Dictionary<string, ModelPlacement>();
