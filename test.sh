@@ -7,4 +7,5 @@ pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
 python3 stubs/cidem/server.py >/dev/null 2>&1 & pids+=($!)
 python3 stubs/gamification/server.py >/dev/null 2>&1 & pids+=($!)
+python3 stubs/content/server.py >/dev/null 2>&1 & pids+=($!)
 dotnet test MiroraR3D.sln

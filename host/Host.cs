@@ -27,6 +27,7 @@ public sealed class Host
     private readonly bool realtime;
     private readonly Dictionary<string, Type> components = new Dictionary<string, Type>();
     private readonly Stopwatch clock = Stopwatch.StartNew();
+    private readonly string configDir;
     private float waitUntil;
 
     /// <summary>
@@ -41,6 +42,7 @@ public sealed class Host
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         PlayerLoop.Reset();
         UnityEngine.Resources.folder = Path.Combine(baseDir, "Resources");
+        configDir = Path.Combine(baseDir, "Config");
         foreach (Assembly a in new[] { typeof(CoreController).Assembly, typeof(GameObject).Assembly, typeof(TrackableBehaviour).Assembly, typeof(UniWebView).Assembly })
         {
             foreach (Type t in a.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t)))
@@ -66,7 +68,9 @@ public sealed class Host
     /// <summary>
     /// One line of a scene or settings file: "[!]path [Component ...]" makes the object (and its
     /// parents) with those components, inactive after "!"; "path Component.member = value" sets an
-    /// inspector field; "Type.member = value" sets an engine value. '#' starts a comment.
+    /// inspector field; "Type.member = value" sets an engine value. '#' starts a comment. Objects
+    /// under "Prefabs/" are the assets Resources.Load gives by their path below it; "path
+    /// Button.onClick = object Component.Method [args]" binds a button as the inspector does.
     /// </summary>
     public void Apply(string line)
     {
@@ -81,6 +85,10 @@ public sealed class Host
         {
             bool inactive = words[0].StartsWith("!");
             GameObject go = Make(words[0].TrimStart('!'));
+            if (words[0].TrimStart('!').StartsWith("Prefabs/"))
+            {
+                UnityEngine.Resources.assets[words[0].TrimStart('!').Substring("Prefabs/".Length)] = go;
+            }
             foreach (string name in words.Skip(1))
             {
                 go.AddComponent(ComponentType(name));
@@ -96,13 +104,40 @@ public sealed class Host
             if (words[0] == "Application.persistentDataPath")
             {
                 value = Directory.CreateDirectory(value).FullName;
+                InstallConfig(value);
             }
             SetMember(type, null, tm[1], value);
             return;
         }
         string[] cm = words[1].Split('.');
         Component c = Part(Find(words[0]), cm[0]);
+        if (c is Button button && cm[1] == "onClick")
+        {
+            button.onClick.AddListener(() => Execute("call " + value));
+            return;
+        }
         SetMember(c.GetType(), c, cm[1], value);
+    }
+
+    /// <summary>
+    /// Puts the app's configuration files (the host's Config folder) into the data folder's
+    /// Config, as installing the app would; files already there are kept.
+    /// </summary>
+    private void InstallConfig(string dataPath)
+    {
+        if (!Directory.Exists(configDir))
+        {
+            return;
+        }
+        string target = Directory.CreateDirectory(Path.Combine(dataPath, "Config")).FullName;
+        foreach (string file in Directory.GetFiles(configDir))
+        {
+            string copy = Path.Combine(target, Path.GetFileName(file));
+            if (!File.Exists(copy))
+            {
+                File.Copy(file, copy);
+            }
+        }
     }
 
     private void SetMember(Type type, object target, string member, string value)
@@ -149,13 +184,18 @@ public sealed class Host
     }
 
     /// <summary>
-    /// The object at a path of names from a root, inactive ones included.
+    /// The object at a path of names from a root, inactive ones included; "name#k" is the k-th
+    /// child of that name, as the screen numbers objects of the same name.
     /// </summary>
     public static GameObject Find(string path)
     {
-        string[] names = path.Split(new[] { '/' }, 2);
-        GameObject root = PlayerLoop.Roots.FirstOrDefault(r => r.name == names[0]);
-        Transform found = root == null ? null : names.Length == 1 ? root.transform : root.transform.Find(names[1]);
+        string[] names = path.Split('/');
+        Transform found = PlayerLoop.Roots.FirstOrDefault(r => r.name == names[0])?.transform;
+        foreach (string name in names.Skip(1).TakeWhile(n => found != null))
+        {
+            string[] numbered = name.Split('#');
+            found = found.Cast<Transform>().Where(c => c.name == numbered[0]).Skip(numbered.Length > 1 ? int.Parse(numbered[1]) - 1 : 0).FirstOrDefault();
+        }
         if (found == null)
         {
             throw new ArgumentException("no object " + path);
@@ -333,7 +373,8 @@ public sealed class Host
 
     /// <summary>
     /// call path Component.Method [args]: as a button bound in the inspector; "GameObject" names
-    /// the object itself, an argument "@file" is that file's text.
+    /// the object itself, an argument "@file" is that file's text. A field or property given one
+    /// value is set, as another script would set it.
     /// </summary>
     private void Call(string[] a)
     {
@@ -342,6 +383,11 @@ public sealed class Host
         object target = cm[0] == "GameObject" ? go : Part(go, cm[0]);
         string[] args = a.Skip(3).Select(x => x.StartsWith("@") ? File.ReadAllText(x.Substring(1)) : x).ToArray();
         MethodInfo m = target.GetType().GetMethods(Members).FirstOrDefault(x => x.Name == cm[1] && x.GetParameters().Length == args.Length);
+        if (m == null && args.Length == 1 && !(target is GameObject) && target.GetType().GetMethods(Members).All(x => x.Name != cm[1]))
+        {
+            SetMember(target.GetType(), target, cm[1], args[0]);
+            return;
+        }
         if (m == null)
         {
             throw new ArgumentException(cm[0] + " has no " + cm[1] + " taking " + args.Length + " arguments");
@@ -450,7 +496,8 @@ public sealed class Host
         {
             if (child.gameObject.activeSelf)
             {
-                Print(child.gameObject, path + "/" + child.name);
+                int same = t.Cast<Transform>().TakeWhile(c => c != child).Count(c => c.name == child.name);
+                Print(child.gameObject, path + "/" + child.name + (same > 0 ? "#" + (same + 1) : string.Empty));
             }
         }
     }
@@ -469,7 +516,7 @@ public sealed class Host
             case Dropdown x:
                 return " dropdown=" + x.value;
             case Image x:
-                return " image=" + (x.sprite != null ? x.sprite.name : "none");
+                return " image=" + (x.sprite != null ? x.sprite.name ?? x.sprite.texture.width + "x" + x.sprite.texture.height : "none");
             case RawImage x:
                 return " raw=" + Texture(x.texture);
             case Button x:

@@ -6,9 +6,9 @@ using UnityEngine.Events;
 using UnityEngine.Networking;
 using System;
 using System.IO;
-using Mirora.R3D.Core.Common;
-using Mirora.R3D.Core.RepositoryManager;
-using static Mirora.R3D.Core.RepositoryManager.ResourcesRepoIO;
+using Mirora.R3D.Common;
+using Mirora.R3D.Common.Repositories;
+using static Mirora.R3D.Common.Repositories.FileSystem.FileSystemRepositoryManager;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
@@ -371,6 +371,7 @@ public class AssetBundleController : MonoBehaviour {
 			_proceduresList = new List<Procedure> ();
 		if (_local == false) {
 			_proceduresList.Clear ();
+			remoteProcedureNames.Clear ();
 			//ONLINE: DOWNLOADED
 			SimpleJSON.JSONNode procedures = SimpleJSON.JSON.Parse (PreviewLabs.PlayerPrefs.GetString ("procedures"));
 			for (int i = 0; i < procedures ["procedures"].Count; i++) {

@@ -1,8 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
+using Mirora.R3D.Core.Repositories.FileSystem;
 using Newtonsoft.Json;
 using UnityEngine;
+using UnityEngine.UI;
+using CoreAction = Mirora.R3D.Core.OperativeProcedure.Action;
+using CoreProcedure = Mirora.R3D.Core.OperativeProcedure.Procedure;
+using DescriptiveLayerType = Mirora.R3D.Core.OperativeProcedure.DescriptiveLayerType;
 
 /// <summary>
 /// The app's core, on the "zController" object where the other scripts look for it: the model
@@ -114,6 +121,120 @@ public class CoreController : MonoBehaviour
     {
         File.WriteAllText(PlacementsPath(), JsonConvert.SerializeObject(m_Placements, Formatting.Indented));
         R3DMsgHandler("CoreController model placements saved");
+    }
+
+    /// <summary>
+    /// The procedure being played (Core's, read from the opened bundle), its actions in the order
+    /// of its operations and steps, and the one shown.
+    /// </summary>
+    private CoreProcedure m_Procedure;
+    private List<CoreAction> m_Actions = new List<CoreAction>();
+    private int m_ActionIndex = -1;
+    private bool m_Paused;
+
+    /// <summary>
+    /// Reads AssetBundleController.currentXML (Core's procedure format) into a procedure, lists
+    /// its actions and shows the first one on the procedure canvas.
+    /// </summary>
+    public void InstantiateProcedure()
+    {
+        string xml = GetComponent<AssetBundleController>().currentXML;
+        using (StreamReader reader = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(xml))))
+        {
+            m_Procedure = (CoreProcedure)new FileProcedureSerializer().Deserialize(reader);
+        }
+        m_Actions = m_Procedure.Operations.SelectMany(o => o.Steps).SelectMany(s => s.Actions).ToList();
+        m_Paused = false;
+        R3DMsgHandler("CoreController procedure " + m_Procedure.Info.Name + " with " + m_Actions.Count + " actions");
+        AuditController.Instance().TraceInfo("Procedure", m_Procedure.Info.Name);
+        ShowAction(0);
+    }
+
+    /// <summary>
+    /// Moves through the open procedure: Next after its last action ends it as completed, Abort
+    /// ends it at once; while paused only Resume and Abort act.
+    /// </summary>
+    public void Navigate(UserNavigationActions action)
+    {
+        if (null == m_Procedure || (m_Paused && action != UserNavigationActions.Resume && action != UserNavigationActions.Abort))
+        {
+            return;
+        }
+        switch (action)
+        {
+            case UserNavigationActions.Previous:
+                if (m_ActionIndex > 0)
+                {
+                    ShowAction(m_ActionIndex - 1);
+                }
+                break;
+            case UserNavigationActions.Next:
+                if (m_ActionIndex < m_Actions.Count - 1)
+                {
+                    ShowAction(m_ActionIndex + 1);
+                }
+                else
+                {
+                    EndProcedure("Completed");
+                }
+                break;
+            case UserNavigationActions.Pause:
+            case UserNavigationActions.Resume:
+                m_Paused = action == UserNavigationActions.Pause;
+                AuditController.Instance().TraceInfo(action.ToString(), m_Procedure.Info.Name);
+                ProcedurePart("Paused").SetActive(m_Paused);
+                break;
+            case UserNavigationActions.Abort:
+                EndProcedure("Aborted");
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Shows the action at index with its operation, step, texts and place in the procedure.
+    /// </summary>
+    private void ShowAction(int index)
+    {
+        m_ActionIndex = index;
+        CoreAction action = index < m_Actions.Count ? m_Actions[index] : null;
+        var place = m_Procedure.Operations.SelectMany(o => o.Steps.Select(s => new { Operation = o, Step = s })).FirstOrDefault(x => x.Step.Actions.Contains(action));
+        ProcedurePart("Paused").SetActive(false);
+        ProcedureText("Title", m_Procedure.Info.Name);
+        ProcedureText("Operation", null == place ? string.Empty : place.Operation.Info.Name);
+        ProcedureText("Step", null == place ? string.Empty : place.Step.Info.Name);
+        ProcedureText("Action", null == action ? string.Empty : action.Info.Name);
+        ProcedureText("Description", null != action && action.DescriptiveLayers.DescriptiveLayersKeys.Contains(DescriptiveLayerType.Textual)
+            ? string.Join(" ", action.DescriptiveLayers[DescriptiveLayerType.Textual].Select(l => l.Value)) : string.Empty);
+        ProcedureText("Progress", Math.Min(index + 1, m_Actions.Count) + "/" + m_Actions.Count);
+        if (null != action)
+        {
+            AuditController.Instance().TraceInfo("Action", action.Info.Name);
+        }
+    }
+
+    /// <summary>
+    /// Records how the procedure ended, closes its canvas and hands back to the catalogue, which
+    /// plays the session's next procedure or shows the carousel.
+    /// </summary>
+    private void EndProcedure(string how)
+    {
+        R3DMsgHandler("CoreController procedure " + m_Procedure.Info.Name + " " + how.ToLower());
+        AuditController.Instance().TraceInfo(how, m_Procedure.Info.Name);
+        m_Procedure = null;
+        m_Actions.Clear();
+        m_ActionIndex = -1;
+        GetComponent<UIController>().CloseProcedure();
+        GetComponent<AssetBundleController>().Reset();
+    }
+
+    private GameObject ProcedurePart(string path)
+    {
+        return GetComponent<UIController>().procedureCanvas.transform.Find(path).gameObject;
+    }
+
+    private void ProcedureText(string path, string text)
+    {
+        ProcedurePart(path).GetComponent<Text>().text = text;
     }
 
     public void StopAnimations()

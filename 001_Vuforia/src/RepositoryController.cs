@@ -4,16 +4,29 @@ using Mirora.R3D.Core;
 using System.Collections.Generic;
 using Mirora.R3D.Common;
 using Mirora.R3D.Core.Plugin;
-using Mirora.R3D.Core.Plugin.Resources;
-using Mirora.R3D.Core.Plugin.Resources.Repository;
-using Mirora.R3D.Core.Plugin.Resources.Object;
+using Mirora.R3D.Resource;
+using Mirora.R3D.RepositoryManager;
+using Mirora.R3D.Core.OperativeProcedure;
 using UnityEngine.Networking;
-using Mirora.R3D.Common.CorePlugins.Common;
-using Mirora.R3D.Core.Shared;
+using Mirora.R3D.Common.Repositories;
+using Mirora.R3D.Core.PluginUtils;
 
 public class RepositoryController : MonoBehaviour
 {
     private static RepositoryController _instance;
+
+    /// <summary>
+    /// Hands the repository configuration, Config/Repositories.xml in persistentDataPath, to the
+    /// plug-in loader, which initializes the repositories with it on their first use.
+    /// </summary>
+    void Awake()
+    {
+        string configPath = System.IO.Path.Combine(Application.persistentDataPath, "Config", "Repositories.xml");
+        if (System.IO.File.Exists(configPath))
+            Mirora.R3D.Core.Plugin.PluginLoader.Initialize("IRepositories", System.IO.File.ReadAllText(configPath));
+        else
+            Debug.LogError("No repository configuration at " + configPath);
+    }
 
     /// <summary>
     /// Finds the scene's RepositoryController on first use and caches it. Unity's overloaded bool

@@ -19,4 +19,48 @@ public class UIController : MonoBehaviour
         }
         fsDescription.SetActive(bShow);
     }
+
+    /// <summary>
+    /// The canvas of the procedure catalogue (carousel and its popups), the canvas an open
+    /// procedure is played on, and the canvas of each visualization mode, indexed by ModelMode.
+    /// </summary>
+    public GameObject chooseProcedureCanvas;
+    public GameObject procedureCanvas;
+    public GameObject[] modeCanvases = new GameObject[5];
+
+    /// <summary>
+    /// Leaves the catalogue for the procedure canvas.
+    /// </summary>
+    public void OpenProcedure()
+    {
+        chooseProcedureCanvas.SetActive(false);
+        procedureCanvas.SetActive(true);
+    }
+
+    /// <summary>
+    /// Leaves the procedure canvas for the catalogue.
+    /// </summary>
+    public void CloseProcedure()
+    {
+        procedureCanvas.SetActive(false);
+        chooseProcedureCanvas.SetActive(true);
+    }
+
+    /// <summary>
+    /// Shows the canvas of the default mode saved in the settings (the dropdown's entries are the
+    /// modes after Unknown) and hides the other modes' canvases.
+    /// </summary>
+    public void SetDefaultMode()
+    {
+        Settings settings = GetComponent<Settings>();
+        settings.Load();
+        ModelMode mode = (ModelMode)(settings.iDefault + 1);
+        for (int i = 0; i < modeCanvases.Length; i++)
+        {
+            if (null != modeCanvases[i])
+            {
+                modeCanvases[i].SetActive(i == (int)mode);
+            }
+        }
+    }
 }

@@ -20,10 +20,15 @@ public sealed class AppRun : IDisposable
     /// </summary>
     public readonly List<string> Settings = new List<string>();
 
+    /// <summary>
+    /// Frames at the real pace, for runs that wait on servers.
+    /// </summary>
+    public bool Realtime;
+
     public string Start(params string[] actions)
     {
         StringWriter output = new StringWriter();
-        Host host = new Host(output, AppContext.BaseDirectory, false);
+        Host host = new Host(output, AppContext.BaseDirectory, Realtime);
         host.Read(Path.Combine(AppContext.BaseDirectory, "scene.txt"));
         host.Read(Path.Combine(AppContext.BaseDirectory, "settings.txt"));
         host.Apply("Application.persistentDataPath = " + Data);
