@@ -5,4 +5,5 @@ set -e
 cd "$(dirname "$0")"
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
+/usr/bin/python3 stubs/linksmart/linksmart.py stubs/linksmart/catalogue.json & pids+=($!)
 dotnet test MiroraR3D.sln

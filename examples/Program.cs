@@ -12,6 +12,7 @@ namespace Mirora.R3D.Examples
             switch (args.Length > 0 ? args[0] : "")
             {
                 case "trace": return Trace(args);
+                case "devices": return Devices(args);
                 default:
                     Console.Error.WriteLine("usage: examples <trace> ...");
                     return 2;

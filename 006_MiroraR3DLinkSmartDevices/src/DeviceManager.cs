@@ -451,7 +451,7 @@ namespace Mirora.R3D.LinkSmartDevices
             if (_mqttSubscriptions != null)
             {
                 MqttSubscription sub = null;
-                if ((sub = _mqttSubscriptions.Single(e => e.Id == id && e.Topic == topic)) != null)
+                if ((sub = _mqttSubscriptions.SingleOrDefault(e => e.Id == id && e.Topic == topic)) != null)
                 {
                     if (isDispose)
                     {
@@ -495,7 +495,7 @@ namespace Mirora.R3D.LinkSmartDevices
             if (_restSubscriptions != null)
             {
                 RestSubscription sub = null;
-                if ((sub = _restSubscriptions.Single(e => e.Id == id)) != null)
+                if ((sub = _restSubscriptions.SingleOrDefault(e => e.Id == id)) != null)
                 {
                     sub.Manager.Stop();
                     // The handler is detached after Stop so that no poll completing in between is
