@@ -5,4 +5,8 @@ set -e
 cd "$(dirname "$0")"
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
+# MQTT broker (plain 1883, TLS 8883); the tests read its CA from $MQTT_CERTS/ca.crt.
+export MQTT_CERTS="${MQTT_CERTS:-/tmp/mirora-mqtt}"
+stubs/mqtt/start.sh "$MQTT_CERTS" > /dev/null 2>&1 & pids+=($!)
+for i in $(seq 50); do (: > /dev/tcp/127.0.0.1/8883) 2>/dev/null && break; sleep 0.2; done
 dotnet test MiroraR3D.sln
