@@ -42,6 +42,8 @@ def load(path):
 
 
 class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"
+
     def answer(self, code, body, content_type="text/plain"):
         data = body.encode("utf-8")
         self.send_response(code)
