@@ -15,8 +15,9 @@ namespace Mirora.R3D.Examples
                 case "procedure": return Procedure(args);
                 case "repository": return Repository(args);
                 case "gamification": return Gamification(args);
+                case "devices": return Devices(args);
                 default:
-                    Console.Error.WriteLine("usage: examples <trace|procedure|repository|gamification> ...");
+                    Console.Error.WriteLine("usage: examples <trace|procedure|repository|gamification|devices> ...");
                     return 2;
             }
         }
