@@ -16,8 +16,9 @@ namespace Mirora.R3D.Examples
                 case "repository": return Repository(args);
                 case "gamification": return Gamification(args);
                 case "devices": return Devices(args);
+                case "gesture": return Gesture(args);
                 default:
-                    Console.Error.WriteLine("usage: examples <trace|procedure|repository|gamification|devices> ...");
+                    Console.Error.WriteLine("usage: examples <trace|procedure|repository|gamification|devices|gesture> ...");
                     return 2;
             }
         }
