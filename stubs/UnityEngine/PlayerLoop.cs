@@ -473,7 +473,25 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public virtual bool isDone { get; internal set; }
+        private volatile bool finished;
+        private float seenAt = -1f;
+
+        /// <summary>
+        /// Work finished on another thread counts as done from the frame after the main thread
+        /// first sees it, as the engine updates its operations between frames.
+        /// </summary>
+        public virtual bool isDone
+        {
+            get
+            {
+                if (finished && seenAt < 0f)
+                {
+                    seenAt = Time.time;
+                }
+                return finished && Time.time > seenAt;
+            }
+            internal set { finished = value; }
+        }
         public virtual float progress { get { return isDone ? 1f : 0f; } }
     }
 }

@@ -162,11 +162,14 @@ public class CatalogueTests
             string output = app.Start(new[] { "wait 2", "call zController AssetBundleController.Reconnect", "wait 2", Scan }
                 .Concat(QR("SN-PUMP-01")).Concat(new[] { "screen", "click ProcedureCanvas/Pause", "click ProcedureCanvas/Next", "screen",
                 "click ProcedureCanvas/Resume", "click ProcedureCanvas/Exit", "click ProcedureCanvas/ExitPopup/Yes", "wait 0.5", Scan })
+                .Concat(QR("SN-PUMP-01")).Concat(new[] { "screen", "click ProcedureCanvas/Exit", "click ProcedureCanvas/ExitPopup/Yes", "wait 0.5", Scan })
                 .Concat(QR("SN-FAN-02")).Concat(new[] { "screen", Scan }).Concat(QR("SN-NOT-KNOWN")).Concat(new[] { "screen" }).ToArray());
             Assert.Equal("\"Pump check\"", AppRun.Shown(output, "ProcedureCanvas/Title", 0));
             Assert.Equal("\"1/3\"", AppRun.Shown(output, "ProcedureCanvas/Progress", 1));
             Assert.Equal("\"Paused\"", AppRun.Shown(output, "ProcedureCanvas/Paused", 1));
-            Assert.Equal("Fan replacement,Fan inspection", Titles(output, 2));
+            Assert.Equal("\"Pump check\"", AppRun.Shown(output, "ProcedureCanvas/Title", 2));
+            Assert.Null(AppRun.Shown(output, "ChooseProcedureCanvas", 2));
+            Assert.Equal("Fan replacement,Fan inspection", Titles(output, 3));
             Assert.Equal("\"Scan the QR code\"", AppRun.Shown(output, "ScanCanvas/Message"));
             Assert.Null(AppRun.Shown(output, "ProcedureCanvas"));
             Assert.Contains("<Pause>Pump check</Pause><Resume>Pump check</Resume><Aborted>Pump check</Aborted>", Audit(user));
