@@ -41,7 +41,7 @@ public sealed class Host
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         PlayerLoop.Reset();
         UnityEngine.Resources.folder = Path.Combine(baseDir, "Resources");
-        foreach (Assembly a in new[] { typeof(CoreController).Assembly, typeof(GameObject).Assembly, typeof(TrackableBehaviour).Assembly, typeof(UniWebView).Assembly })
+        foreach (Assembly a in new[] { typeof(CoreController).Assembly, typeof(GameObject).Assembly, typeof(TrackableBehaviour).Assembly, typeof(UniWebView).Assembly, typeof(UnityMainThreadDispatcher).Assembly })
         {
             foreach (Type t in a.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t)))
             {
@@ -462,6 +462,8 @@ public sealed class Host
     {
         switch (c)
         {
+            case RectTransform x when x.sizeDelta.x != 0 || x.sizeDelta.y != 0:
+                return " size=" + x.sizeDelta + " anchor=" + x.anchorMin;
             case Text x:
                 return " \"" + x.text + "\"";
             case Toggle x:
@@ -487,7 +489,7 @@ public sealed class Host
             case TrackableBehaviour x:
                 return " target=" + x.CurrentStatus;
             case VuforiaAbstractBehaviour x:
-                return " vuforia player=" + (x.UnityPlayer != null ? x.UnityPlayer.GetType().Name : "none");
+                return " vuforia=" + (x.enabled ? "on" : "off") + " player=" + (x.UnityPlayer != null ? x.UnityPlayer.GetType().Name : "none");
             case UniWebView x:
                 return " web=" + (x.Shown ? "shown " : "hidden ") + x.Url + " frame=" + x.Frame;
             default:

@@ -38,7 +38,7 @@ public class websocketStream : MonoBehaviour
 {
     public UIController uiScript;
     public RemoteAssistanceManager remoteAssistanceManager;
-    WebSocketSharp.WebSocket ws;
+    internal WebSocketSharp.WebSocket ws;
     public bool fullscreen;
     //WebCamTexture on android phone
     private WebCamTexture webCam;
@@ -91,12 +91,16 @@ public class websocketStream : MonoBehaviour
         // runs.
         ws = new WebSocketSharp.WebSocket("wss://" + apiURL + "/liferaysocket/satisfactory-portlet/ar/" + coreController.loginInfo.UserData.UserGameId.ToString());
         Debug.Log("wss://" + apiURL + "/liferaysocket/satisfactory-portlet/ar/" + coreController.loginInfo.UserData.UserGameId.ToString());
+        // websocket-sharp asks for SslProtocols.Default (TLS 1.0), which .NET here refuses; None
+        // lets the system choose (TLS 1.2/1.3).
+        ws.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.None;
         ws.OnOpen += OnOpenHandler;
         ws.OnMessage += OnMessageHandler;
         ws.OnClose += OnCloseHandler;
 
         // Returns at once. Sending waits on ws.IsAlive in senderCOR instead.
-        ws.ConnectAsync();
+        // (websocket-sharp's Async methods use delegate BeginInvoke, unsupported on .NET: tasks here.)
+        System.Threading.Tasks.Task.Run(() => ws.Connect());
         //initialize the webcam and show it on your phone, works with the render on top
 
         StartCoroutine(initAndWaitForWebCamTexture());
@@ -125,7 +129,8 @@ public class websocketStream : MonoBehaviour
     void OnOpenHandler(System.Object sender, EventArgs e)
     {
         Debug.Log("WebSocket connected!");
-        System.Threading.Thread.Sleep(3000);
+        // No wait here: a message that comes while this runs is handed on by BeginInvoke, which
+        // throws on .NET and leaves the socket deaf.
     }
     void OnMessageHandler(System.Object sender, MessageEventArgs e)
     {
@@ -335,7 +340,7 @@ public class websocketStream : MonoBehaviour
             // overwritten, and the wait below cannot miss it.
             UnityMainThreadDispatcher.Instance().Enqueue(() =>
             {
-                ws.SendAsync(pngBytes, OnSendImageComplete);
+                System.Threading.Tasks.Task.Run(() => { ws.Send(pngBytes); OnSendImageComplete(ws.ReadyState == WebSocketState.Open); });
                 Debug.Log("image sent");
             });
 
@@ -403,7 +408,7 @@ public class websocketStream : MonoBehaviour
 
     void OnApplicationQuit()
     {
-        ws.CloseAsync();
+        System.Threading.Tasks.Task.Run(() => ws.Close());
 
     }
 
@@ -417,7 +422,7 @@ public class websocketStream : MonoBehaviour
             webCam.Stop();
         }
 
-        ws.CloseAsync();
+        System.Threading.Tasks.Task.Run(() => ws.Close());
         Vuforia.VuforiaBehaviour.Instance.enabled = true;
     }
 

@@ -19,4 +19,30 @@ public class UIController : MonoBehaviour
         }
         fsDescription.SetActive(bShow);
     }
+
+    /// <summary>
+    /// The remote-assistance popups: the supervisor asks to stream the camera, or to talk.
+    /// </summary>
+    public GameObject remotePopUp;
+    public GameObject remoteCallPopUp;
+
+    public void ShowRemotePopUp()
+    {
+        remotePopUp.SetActive(true);
+    }
+
+    public void HideRemotePopUp()
+    {
+        remotePopUp.SetActive(false);
+    }
+
+    public void ShowRemoteCallPopUp()
+    {
+        remoteCallPopUp.SetActive(true);
+    }
+
+    public void HideRemoteCallPopUp()
+    {
+        remoteCallPopUp.SetActive(false);
+    }
 }

@@ -1,12 +1,14 @@
 // Stand-in for the Unity engine's rendering, media and asset types. Nothing is drawn or played:
 // cameras, renderers, colliders, materials, audio and animations only hold their values. Textures
-// keep their size and pixels; the web camera is a device stand-in giving frames of the size asked
-// for; an asset bundle is a zip file whose entries are its text assets.
+// keep their size and pixels (EncodeToJPG through BitMiracle.LibJpeg.NET); the web camera is a
+// device stand-in giving frames of the size asked for; an asset bundle is a zip file whose entries
+// are its text assets.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using BitMiracle.LibJpeg;
 
 namespace UnityEngine
 {
@@ -90,11 +92,30 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The JPEG encoder joins with the remote-assistance stream, its only user.
+        /// The pixels as a baseline JPEG (quality 1-100), top row first as in an image file;
+        /// the texture's rows run bottom to top.
         /// </summary>
         public byte[] EncodeToJPG(int quality)
         {
-            throw new NotSupportedException("JPEG encoding is not part of this stand-in yet");
+            SampleRow[] rows = new SampleRow[height];
+            for (int y = 0; y < height; y++)
+            {
+                byte[] row = new byte[width * 3];
+                for (int x = 0; x < width; x++)
+                {
+                    Color c = pixels[(height - 1 - y) * width + x];
+                    row[3 * x] = (byte)(Math.Clamp(c.r, 0f, 1f) * 255f + 0.5f);
+                    row[3 * x + 1] = (byte)(Math.Clamp(c.g, 0f, 1f) * 255f + 0.5f);
+                    row[3 * x + 2] = (byte)(Math.Clamp(c.b, 0f, 1f) * 255f + 0.5f);
+                }
+                rows[y] = new SampleRow(row, width, 8, 3);
+            }
+            using (JpegImage image = new JpegImage(rows, Colorspace.RGB))
+            using (MemoryStream jpeg = new MemoryStream())
+            {
+                image.WriteJpeg(jpeg, new CompressionParameters { Quality = quality });
+                return jpeg.ToArray();
+            }
         }
 
         /// <summary>
