@@ -69,11 +69,16 @@ public class RemoteAssistanceManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Tells the supervisor over the remote-assistance socket that the operator stopped the stream.
+    /// Tells the supervisor over the remote-assistance socket, while it is open, that the operator
+    /// stopped the stream.
     /// </summary>
     public void MethodSendStreamStoppedMobile()
     {
-        GetComponent<websocketStream>().ws.Send("{\"cmd\":\"streamStoppedMobile\"}");
+        WebSocketSharp.WebSocket ws = GetComponent<websocketStream>().ws;
+        if (ws.ReadyState == WebSocketSharp.WebSocketState.Open)
+        {
+            ws.Send("{\"cmd\":\"streamStoppedMobile\"}");
+        }
     }
 
     private IEnumerator Download(string url, string name, string what, Action<string, byte[]> show)
