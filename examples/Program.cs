@@ -12,8 +12,9 @@ namespace Mirora.R3D.Examples
             switch (args.Length > 0 ? args[0] : "")
             {
                 case "trace": return Trace(args);
+                case "viewchannel": return ViewChannel(args);
                 default:
-                    Console.Error.WriteLine("usage: examples <trace> ...");
+                    Console.Error.WriteLine("usage: examples <trace|viewchannel> ...");
                     return 2;
             }
         }

@@ -323,6 +323,7 @@ namespace Mirora.R3D.ViewChannel
         /// </summary>
         private void DispatcherProc()
         {
+            ManualResetEvent endEvent = _dispatcherEndEvent;
             try
             {
                 bool isExitEvent = false;
@@ -349,8 +350,8 @@ namespace Mirora.R3D.ViewChannel
             }
             // This is reached after a stop, or after an exception swallowed above. An exception
             // from ConsumeInQueue, including one thrown by a MessageReceived handler, ends this
-            // thread. Dispose waits on this event.
-            _dispatcherEndEvent.Set();
+            // thread. Dispose waits on this event, held locally as Dispose clears the field.
+            endEvent.Set();
         }
 
         /// <summary>
@@ -358,6 +359,7 @@ namespace Mirora.R3D.ViewChannel
         /// </summary>
         private void SenderProc()
         {
+            ManualResetEvent endEvent = _senderEndEvent;
             try
             {
                 bool isExitEvent = false;
@@ -367,7 +369,8 @@ namespace Mirora.R3D.ViewChannel
                 {
                     switch (WaitHandle.WaitAny(waitingFor))
                     {
-                        case 0: // stopEvent: exit from the thread
+                        case 0: // stopEvent: send what is queued (the offline announcement), then exit
+                            ConsumeOutQueue();
                             isExitEvent = true;
                             break;
 
@@ -382,7 +385,7 @@ namespace Mirora.R3D.ViewChannel
             }
             // This is reached after a stop, or after an exception from ConsumeOutQueue, such as
             // one from Publish. Either way the sender loop is over. Dispose waits on this event.
-            _senderEndEvent.Set();
+            endEvent.Set();
         }
 
         /// <summary>
@@ -392,8 +395,10 @@ namespace Mirora.R3D.ViewChannel
         {
             // The loop drains the whole queue and checks for stop before each message, so shutdown
             // does not wait for the queue to empty. Messages left over stay queued. The
-            // new-message event is manual-reset, so it is reset after the drain, otherwise WaitAny
-            // would keep returning at once.
+            // new-message event is manual-reset, so it is reset before the drain, otherwise WaitAny
+            // would keep returning at once; a message queued during the drain sets it again.
+            // reset the event and lock
+            ResetEventSync(_newInMessageEvent, _lockNewInMessageEvent);
             while (_messageInQueue.Count() > 0)
             {
                 // shutdown requested
@@ -415,9 +420,6 @@ namespace Mirora.R3D.ViewChannel
                     DispatchMessage(args);
                 }
             }
-
-            // reset the event and lock
-            ResetEventSync(_newInMessageEvent, _lockNewInMessageEvent);
         }
 
         /// <summary>
@@ -425,14 +427,10 @@ namespace Mirora.R3D.ViewChannel
         /// </summary>
         private void ConsumeOutQueue()
         {
+            // reset the event and lock
+            ResetEventSync(_newOutMessageEvent, _lockNewOutMessageEvent);
             while (_messageOutQueue.Count() > 0)
             {
-                // shutdown requested
-                if (_stopEvent.WaitOne(0))
-                {
-                    break;
-                }
-
                 VCMessage message = null;
 
                 // Fetch a message
@@ -456,9 +454,6 @@ namespace Mirora.R3D.ViewChannel
                     _mqttClient.Publish(topic, message.ToString(), isRetained);
                 }
             }
-
-            // reset the event and lock
-            ResetEventSync(_newOutMessageEvent, _lockNewOutMessageEvent);
         }
 
         /// <summary>
@@ -540,8 +535,8 @@ namespace Mirora.R3D.ViewChannel
         protected virtual void DispatchMessage(VCReceivedMessageEventArgs e)
         {
             // Copying the delegate to a local stops a concurrent unsubscribe from nulling it
-            // between the test and the call.
-            EventHandler<VCReceivedMessageEventArgs> handler = MessageReceived;
+            // between the test and the call. Announcements go to their own event.
+            EventHandler<VCReceivedMessageEventArgs> handler = e.Message.ContentType == MessageContentTypes.ANNOUNCEMENT ? AnnouncementReceived : MessageReceived;
             if (handler != null)
                 handler(this, e);
         }
@@ -615,16 +610,12 @@ namespace Mirora.R3D.ViewChannel
                 try
                 {
                     // The stop event is manual-reset and stays set, so both threads see it, both
-                    // in WaitAny and in the check before each message.
+                    // in WaitAny and in the dispatcher's check before each message.
                     _stopEvent.Set();
 
-                    // This waits at most _waitThreadEndTimeoutMs for both end events. If either is
-                    // late, both threads are aborted.
-                    if (!WaitHandle.WaitAll(new WaitHandle[] { _dispatcherEndEvent, _senderEndEvent }, _waitThreadEndTimeoutMs))
-                    {
-                        _dispatcherThread.Abort();
-                        _senderThread.Abort();
-                    }
+                    // This waits at most _waitThreadEndTimeoutMs for both end events. A late thread
+                    // ends by itself at its next check of the stop event.
+                    WaitHandle.WaitAll(new WaitHandle[] { _dispatcherEndEvent, _senderEndEvent }, _waitThreadEndTimeoutMs);
 
                     // Unsubscribing to all reserved MQTT topic
                     if (!_mqttClient.Unsubscribe(_announcementTopic))

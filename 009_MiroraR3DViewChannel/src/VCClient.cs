@@ -86,23 +86,24 @@ namespace Mirora.R3D.ViewChannel
             //// Block Guard pattern
             if (!_isInitialized)
             {
-                // The order is: bus, then the handler, then the network, then the online
-                // announcement. _isInitialized becomes true only when all of them succeed. A step
-                // that fails returns at once and does not undo the earlier steps.
+                // The order is: the network, then the bus, then the handler, then the online
+                // announcement; the network listens first so it hears the retained announcement
+                // the bus gets on subscribing. _isInitialized becomes true only when all of them
+                // succeed. A step that fails returns at once and does not undo the earlier steps.
                 try
                 {
                     MethodResult res;
+
+                    _vcnetwork = new VCNetwork();
+                    // Network Bus read only...
+                    if (!(res = _vcnetwork.Initialize(parameters)).IsSuccess)
+                        return res;
 
                     // Lettura dei parametri
                     if (!(res = VCBus.Instance.Initialize(parameters)).IsSuccess)
                         return res;
                     // The handler is attached only after the bus has initialized successfully.
                     VCBus.Instance.MessageReceived += OnMessageReceived;
-
-                    _vcnetwork = new VCNetwork();
-                    // Network Bus read only...
-                    if (!(res = _vcnetwork.Initialize(parameters)).IsSuccess)
-                        return res;
 
                     if (!(res = _vcnetwork.AnnounceOnline()).IsSuccess)
                         return res;

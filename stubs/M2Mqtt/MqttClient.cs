@@ -109,7 +109,7 @@ namespace uPLibrary.Networking.M2Mqtt
                     .WithWillQualityOfServiceLevel((MqttQualityOfServiceLevel)willQosLevel)
                     .WithWillRetain(willRetain);
             }
-            Wait(_client.ConnectAsync(_options.Build(), CancellationToken.None));
+            Wait(() => _client.ConnectAsync(_options.Build(), CancellationToken.None));
             return 0;
         }
 
@@ -121,7 +121,7 @@ namespace uPLibrary.Networking.M2Mqtt
             var builder = new MqttClientFactory().CreateSubscribeOptionsBuilder();
             for (int i = 0; i < topics.Length; i++)
                 builder.WithTopicFilter(topics[i], (MqttQualityOfServiceLevel)qosLevels[i]);
-            return Wait(_client.SubscribeAsync(builder.Build(), CancellationToken.None)).PacketIdentifier;
+            return Wait(() => _client.SubscribeAsync(builder.Build(), CancellationToken.None)).PacketIdentifier;
         }
 
         public ushort Unsubscribe(string[] topics)
@@ -129,7 +129,7 @@ namespace uPLibrary.Networking.M2Mqtt
             var builder = new MqttClientFactory().CreateUnsubscribeOptionsBuilder();
             foreach (string topic in topics)
                 builder.WithTopicFilter(topic);
-            return Wait(_client.UnsubscribeAsync(builder.Build(), CancellationToken.None)).PacketIdentifier;
+            return Wait(() => _client.UnsubscribeAsync(builder.Build(), CancellationToken.None)).PacketIdentifier;
         }
 
         /// <summary>
@@ -137,13 +137,13 @@ namespace uPLibrary.Networking.M2Mqtt
         /// </summary>
         public ushort Publish(string topic, byte[] message, byte qosLevel, bool retain)
         {
-            var publishResult = Wait(_client.PublishBinaryAsync(topic, message, (MqttQualityOfServiceLevel)qosLevel, retain, CancellationToken.None));
+            var publishResult = Wait(() => _client.PublishBinaryAsync(topic, message, (MqttQualityOfServiceLevel)qosLevel, retain, CancellationToken.None));
             return publishResult.PacketIdentifier ?? 0;
         }
 
         public void Disconnect()
         {
-            Wait(_client.DisconnectAsync(new MqttClientDisconnectOptions(), CancellationToken.None));
+            Wait(() => _client.DisconnectAsync(new MqttClientDisconnectOptions(), CancellationToken.None));
         }
 
         private Task OnApplicationMessageReceived(MqttApplicationMessageReceivedEventArgs e)
@@ -154,14 +154,18 @@ namespace uPLibrary.Networking.M2Mqtt
             return Task.CompletedTask;
         }
 
-        private static void Wait(Task task)
+        /// <summary>
+        /// Runs the call on the thread pool and blocks until it ends, so no continuation waits for
+        /// the caller's synchronization context while the caller blocks.
+        /// </summary>
+        private static void Wait(Func<Task> call)
         {
-            task.GetAwaiter().GetResult();
+            Task.Run(call).GetAwaiter().GetResult();
         }
 
-        private static T Wait<T>(Task<T> task)
+        private static T Wait<T>(Func<Task<T>> call)
         {
-            return task.GetAwaiter().GetResult();
+            return Task.Run(call).GetAwaiter().GetResult();
         }
     }
 }
