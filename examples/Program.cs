@@ -15,8 +15,11 @@ namespace Mirora.R3D.Examples
                 case "procedure": return Procedure(args);
                 case "repository": return Repository(args);
                 case "gamification": return Gamification(args);
+                case "devices": return Devices(args);
+                case "gesture": return Gesture(args);
+                case "viewchannel": return ViewChannel(args);
                 default:
-                    Console.Error.WriteLine("usage: examples <trace|procedure|repository|gamification> ...");
+                    Console.Error.WriteLine("usage: examples <trace|procedure|repository|gamification|devices|gesture|viewchannel> ...");
                     return 2;
             }
         }
