@@ -17,8 +17,9 @@ namespace Mirora.R3D.Examples
                 case "gamification": return Gamification(args);
                 case "devices": return Devices(args);
                 case "gesture": return Gesture(args);
+                case "viewchannel": return ViewChannel(args);
                 default:
-                    Console.Error.WriteLine("usage: examples <trace|procedure|repository|gamification|devices|gesture> ...");
+                    Console.Error.WriteLine("usage: examples <trace|procedure|repository|gamification|devices|gesture|viewchannel> ...");
                     return 2;
             }
         }

@@ -43,7 +43,7 @@ public sealed class Host
         PlayerLoop.Reset();
         UnityEngine.Resources.folder = Path.Combine(baseDir, "Resources");
         configDir = Path.Combine(baseDir, "Config");
-        foreach (Assembly a in new[] { typeof(CoreController).Assembly, typeof(GameObject).Assembly, typeof(TrackableBehaviour).Assembly, typeof(UniWebView).Assembly })
+        foreach (Assembly a in new[] { typeof(CoreController).Assembly, typeof(GameObject).Assembly, typeof(TrackableBehaviour).Assembly, typeof(UniWebView).Assembly, typeof(UnityMainThreadDispatcher).Assembly })
         {
             foreach (Type t in a.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t)))
             {
@@ -509,6 +509,8 @@ public sealed class Host
     {
         switch (c)
         {
+            case RectTransform x when x.sizeDelta.x != 0 || x.sizeDelta.y != 0:
+                return " size=" + x.sizeDelta + " anchor=" + x.anchorMin;
             case Text x:
                 return " \"" + x.text + "\"";
             case Toggle x:
@@ -534,7 +536,7 @@ public sealed class Host
             case TrackableBehaviour x:
                 return " target=" + x.CurrentStatus;
             case VuforiaAbstractBehaviour x:
-                return " vuforia player=" + (x.UnityPlayer != null ? x.UnityPlayer.GetType().Name : "none");
+                return " vuforia=" + (x.enabled ? "on" : "off") + " player=" + (x.UnityPlayer != null ? x.UnityPlayer.GetType().Name : "none");
             case UniWebView x:
                 return " web=" + (x.Shown ? "shown " : "hidden ") + x.Url + " frame=" + x.Frame;
             default:

@@ -21,6 +21,32 @@ public class UIController : MonoBehaviour
     }
 
     /// <summary>
+    /// The remote-assistance popups: the supervisor asks to stream the camera, or to talk.
+    /// </summary>
+    public GameObject remotePopUp;
+    public GameObject remoteCallPopUp;
+
+    public void ShowRemotePopUp()
+    {
+        remotePopUp.SetActive(true);
+    }
+
+    public void HideRemotePopUp()
+    {
+        remotePopUp.SetActive(false);
+    }
+
+    public void ShowRemoteCallPopUp()
+    {
+        remoteCallPopUp.SetActive(true);
+    }
+
+    public void HideRemoteCallPopUp()
+    {
+        remoteCallPopUp.SetActive(false);
+    }
+
+    /// <summary>
     /// The canvas of the procedure catalogue (carousel and its popups), the canvas an open
     /// procedure is played on, and the canvas of each visualization mode, indexed by ModelMode.
     /// </summary>
