@@ -54,14 +54,22 @@ public sealed class Host
 
     /// <summary>
     /// Reads a scene or settings file: its objects first, then its values, so a value may name an
-    /// object made further down.
+    /// object made further down. A value naming a file that can't be read (a certificate not made
+    /// yet) is printed as an error and left unset.
     /// </summary>
     public void Read(string file)
     {
         string[] lines = File.ReadAllLines(file);
         foreach (string line in lines.Where(l => !l.Contains('=')).Concat(lines.Where(l => l.Contains('='))))
         {
-            Apply(line);
+            try
+            {
+                Apply(line);
+            }
+            catch (IOException e)
+            {
+                output.WriteLine("error: " + line.Trim() + ": " + e.Message);
+            }
         }
     }
 

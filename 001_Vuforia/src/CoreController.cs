@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Mirora.R3D.Common;
 using Mirora.R3D.Core.Repositories.FileSystem;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -231,6 +233,7 @@ public class CoreController : MonoBehaviour
         {
             AuditController.Instance().TraceInfo("Action", action.Info.Name);
         }
+        CheckPrecondition(action);
     }
 
     /// <summary>
@@ -244,6 +247,7 @@ public class CoreController : MonoBehaviour
         m_Procedure = null;
         m_Actions.Clear();
         m_ActionIndex = -1;
+        CheckPrecondition(null);
         GetComponent<UIController>().CloseProcedure();
         GetComponent<AssetBundleController>().Reset();
     }
@@ -256,6 +260,90 @@ public class CoreController : MonoBehaviour
     private void ProcedureText(string path, string text)
     {
         ProcedurePart(path).GetComponent<Text>().text = text;
+    }
+
+    /// <summary>
+    /// This tablet's id: the MQTT controllers take only the messages "tabletId_..." meant for it.
+    /// </summary>
+    public string tabletId;
+
+    /// <summary>
+    /// A command for the open procedure from the remote control (set by MQTTController2): a
+    /// UserNavigationActions name, carried out in the next frame.
+    /// </summary>
+    public string remoteCommand;
+    public bool remoteCommandFound;
+
+    /// <summary>
+    /// The MQTT controller that follows the device an action's precondition names.
+    /// </summary>
+    public MQTTController2 mqttController;
+
+    /// <summary>
+    /// The shown action's device precondition as MQTTController2 checks each device value: the
+    /// operator's code (0 "&gt;=", 1 "&lt;", 2 "==", -1 when there is none) and the value compared with.
+    /// </summary>
+    public int conditionOperator = -1;
+    public float currentConditionToCheck;
+    private static readonly string[] ConditionOperators = { ">=", "<", "==" };
+
+    void Update()
+    {
+        if (remoteCommandFound)
+        {
+            remoteCommandFound = false;
+            UserNavigationActions action;
+            if (Enum.TryParse(remoteCommand, out action))
+            {
+                Navigate(action);
+            }
+            else
+            {
+                R3DMsgHandler("CoreController remote command not known: " + remoteCommand);
+            }
+        }
+    }
+
+    /// <summary>
+    /// An action whose precondition (Common's Condition text, e.g. "D_pressure &gt;= M_2.5 W_True")
+    /// compares a device with a value shows the precondition canvas instead of the navigation
+    /// canvas and subscribes to the device, until MQTTController2 receives a value that meets it;
+    /// any other action shows the navigation canvas.
+    /// </summary>
+    private void CheckPrecondition(CoreAction action)
+    {
+        if (null == mqttController)
+        {
+            return;
+        }
+        string text = null == action ? null : action.Info.PreConditions;
+        Condition condition;
+        float value;
+        if (!string.IsNullOrEmpty(text) && Condition.TryParse(text, out condition) && condition.LeftOperand.Type == ValuesSourceType.DataProvider
+            && Array.IndexOf(ConditionOperators, condition.Operator.Symbol) >= 0 && condition.RightOperand.Type == ValuesSourceType.Manual
+            && float.TryParse(condition.RightOperand.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+        {
+            conditionOperator = Array.IndexOf(ConditionOperators, condition.Operator.Symbol);
+            currentConditionToCheck = value;
+            string device = condition.LeftOperand.ClearKey;
+            R3DMsgHandler("CoreController precondition " + text);
+            mqttController.SetConditionDescription(device + " " + condition.Operator.Symbol + " " + condition.RightOperand.Value);
+            mqttController.navigationCanvas.SetActive(false);
+            mqttController.preconditionCanvas.SetActive(true);
+            mqttController.SubToDeviceTopic(device);
+            return;
+        }
+        if (!string.IsNullOrEmpty(text))
+        {
+            R3DMsgHandler("CoreController precondition not checked: " + text);
+        }
+        conditionOperator = -1;
+        mqttController.deviceValueReceived = false;
+        if (mqttController.preconditionCanvas.activeSelf)
+        {
+            mqttController.preconditionCanvas.SetActive(false);
+            mqttController.navigationCanvas.SetActive(true);
+        }
     }
 
     public void StopAnimations()

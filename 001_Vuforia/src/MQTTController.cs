@@ -98,8 +98,7 @@ public class MQTTController : MonoBehaviour
         Debug.Log("about to connect on '" + brokerHostname + "'");
         message = "about to connect on '" + brokerHostname + "'";
 
-        var myCert = new X509Certificate();
-        myCert.Import(certificate.bytes);
+        var myCert = new X509Certificate(certificate.bytes);
         // Kept in a static field so the static validation callback can check chains against it.
         caCertificate = new X509Certificate2(myCert);
         Debug.Log("Using the certificate '" + myCert + "'");

@@ -106,9 +106,8 @@ public class MQTTController2 : MonoBehaviour
 
         Debug.Log("about to connect on '" + brokerHostname + "'");
         message = "about to connect on '" + brokerHostname + "'";
-        X509Certificate my_cert = new X509Certificate();
+        X509Certificate my_cert = new X509Certificate(certificate.bytes);
 
-        my_cert.Import(certificate.bytes);
         // This must be set before the client is created, because the static validation callback
         // reads it during the TLS handshake.
         trustedCaCertificate = new X509Certificate2(certificate.bytes);
@@ -309,7 +308,7 @@ public class MQTTController2 : MonoBehaviour
             // Operator codes come from CoreController: 0, 1 or 2. Because && binds tighter than
             // ||, each line is a separate clause. While the condition is unmet the flag stays set,
             // so every new value is checked again.
-            if (coreControllerScript.conditionOperator == 0 && deviceValue > coreControllerScript.currentConditionToCheck || //equal or greater than
+            if (coreControllerScript.conditionOperator == 0 && deviceValue >= coreControllerScript.currentConditionToCheck || //equal or greater than
                 coreControllerScript.conditionOperator == 1 && deviceValue < coreControllerScript.currentConditionToCheck ||  //smaller than
                 coreControllerScript.conditionOperator == 2 && deviceValue == +coreControllerScript.currentConditionToCheck) //equals to
             {

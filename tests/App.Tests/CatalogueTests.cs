@@ -20,6 +20,9 @@ public class CatalogueTests
     {
         AppRun app = new AppRun { Realtime = true };
         app.Settings.Add("zController CoreController.LoginInfo = {\"SessionType\": \"" + sessionType + "\", \"UserData\": {\"UserGameId\": \"" + user + "\"}}");
+        // Logged in already: the carousel instead of the badge login's start screen.
+        app.Settings.Add("!StartScreen");
+        app.Settings.Add("ChooseProcedureCanvas");
         return app;
     }
 
@@ -66,7 +69,7 @@ public class CatalogueTests
         {
             string output = app.Start("wait 2", "screen", "click " + First, "wait 2", "screen", "click ProcedureCanvas/Previous",
                 "click ProcedureCanvas/Next", "click ProcedureCanvas/Next", "screen", "click ProcedureCanvas/Next", "wait 0.5", "screen");
-            Assert.Equal("Pump check,Fan replacement,Fan inspection", Titles(output, 0));
+            Assert.Equal("Pump check,Fan replacement,Fan inspection,Pump restart", Titles(output, 0));
             Assert.Equal("image=64x48", AppRun.Shown(output, First + "/ThumbContainer/Thumb", 0));
             Assert.Equal("\"Close the inlet valve\"", AppRun.Shown(output, "ProcedureCanvas/Action", 1));
             Assert.Equal("\"1/3\"", AppRun.Shown(output, "ProcedureCanvas/Progress", 1));
@@ -74,7 +77,7 @@ public class CatalogueTests
             Assert.Equal("\"Check the seal ring for oil or water drops.\"", AppRun.Shown(output, "ProcedureCanvas/Description", 2));
             Assert.Equal("\"3/3\"", AppRun.Shown(output, "ProcedureCanvas/Progress", 2));
             Assert.Null(AppRun.Shown(output, "ProcedureCanvas"));
-            Assert.Equal("Pump check,Fan replacement,Fan inspection", Titles(output));
+            Assert.Equal("Pump check,Fan replacement,Fan inspection,Pump restart", Titles(output));
             DateTime downloaded = File.GetLastWriteTimeUtc(Path.Combine(app.Data, "MediaCache", "A_pump"));
 
             output = app.Start("call zController Settings.EnableSettings", "click SettingsCanvas/Background/ddDefault 2",
@@ -114,7 +117,7 @@ public class CatalogueTests
             Assert.Equal("Pump check", Titles(output, 0));
             Assert.Equal("(button) \"Offline\"", AppRun.Shown(output, "ChooseProcedureCanvas/NoInternetButton", 0));
             Assert.Equal("(button) \"Reconnect\"", AppRun.Shown(output, "ChooseProcedureCanvas/NoInternetPopup/Reconnect", 1));
-            Assert.Equal("Pump check,Fan replacement,Fan inspection", Titles(output));
+            Assert.Equal("Pump check,Fan replacement,Fan inspection,Pump restart", Titles(output));
             Assert.Null(AppRun.Shown(output, "ChooseProcedureCanvas/NoInternetPopup"));
             Assert.Null(AppRun.Shown(output, "ChooseProcedureCanvas/NoInternetButton"));
         }

@@ -209,9 +209,9 @@ public sealed class Supervisor : IDisposable
 }
 
 /// <summary>
-/// The host's scene in real time on its own thread, taking the test's actions as they come, with
-/// remote assistance started for user 7 on the supervisor (its URL from Config/APIConfig.txt or
-/// from the inspector).
+/// The host's scene in real time on its own thread, taking the test's actions as they come; the
+/// first constructor starts remote assistance for user 7 on the supervisor (its URL from
+/// Config/APIConfig.txt or from the inspector).
 /// </summary>
 public sealed class LiveApp : IDisposable
 {
@@ -221,27 +221,38 @@ public sealed class LiveApp : IDisposable
     private readonly TextWriter output;
     private readonly Thread thread;
 
-    public LiveApp(Supervisor supervisor, bool configFile)
+    public LiveApp(Supervisor supervisor, bool configFile) : this((host, data) =>
+    {
+        host.Apply("zController CoreController.LoginInfo = {\"UserData\": {\"UserGameId\": \"7\"}}");
+        if (configFile)
+        {
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(data, "Config")).FullName, "APIConfig.txt"), supervisor.ApiUrl + "\n");
+        }
+        else
+        {
+            host.Apply("zController CoreController.apiURL = " + supervisor.ApiUrl);
+        }
+    })
+    {
+        Do("call websocketStream GameObject.SetActive true");
+        Until(() => supervisor.Devices > 0);
+        Thread.Sleep(200);
+    }
+
+    /// <summary>
+    /// The scene with the host's scene and settings files and then the setup (given the host and
+    /// the data folder) applied.
+    /// </summary>
+    public LiveApp(Action<Host, string> setup)
     {
         output = TextWriter.Synchronized(text);
         Host host = new Host(output, AppContext.BaseDirectory, true);
         host.Read(Path.Combine(AppContext.BaseDirectory, "scene.txt"));
         host.Read(Path.Combine(AppContext.BaseDirectory, "settings.txt"));
         host.Apply("Application.persistentDataPath = " + Data);
-        host.Apply("zController CoreController.LoginInfo = {\"UserData\": {\"UserGameId\": \"7\"}}");
-        if (configFile)
-        {
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Data, "Config")).FullName, "APIConfig.txt"), supervisor.ApiUrl + "\n");
-        }
-        else
-        {
-            host.Apply("zController CoreController.apiURL = " + supervisor.ApiUrl);
-        }
+        setup(host, Data);
         thread = new Thread(() => host.Run(new Feed(lines)));
         thread.Start();
-        Do("call websocketStream GameObject.SetActive true");
-        Until(() => supervisor.Devices > 0);
-        Thread.Sleep(200);
     }
 
     public void Do(params string[] actions)
