@@ -10,8 +10,8 @@ using Xunit;
 /// <summary>
 /// The app over MQTT (its controllers on mosquitto's TLS port, the CA from $MQTT_CERTS as test.sh
 /// starts it): badge login, QR codes from the scanner, remote control, device preconditions (the
-/// LinkSmart stand-in's "pressure" resource, topic devices/pressure) and action publishing. The
-/// messages are published on the broker's plain port, as a device would.
+/// LinkSmart stand-in's "inlet-pressure" resource, topic devices/inlet-pressure) and action
+/// publishing. The messages are published on the broker's plain port, as a device would.
 /// </summary>
 public class MqttTests
 {
@@ -117,20 +117,20 @@ public class MqttTests
             app.Do("click " + Content + "#4");
             app.Screen(s => s.Contains("\"Open the inlet valve\""));
             app.Do("click ProcedureCanvas/Next");
-            string screen = app.Screen(s => s.Contains("\"Current Pressure:\""));
-            Assert.Equal("\"Checking Condition: pressure >= 2.5\"", LiveApp.Line(screen, "PreconditionCanvas/Condition"));
+            string screen = app.Screen(s => s.Contains("\"Current Inlet pressure:\""));
+            Assert.Equal("\"Checking Condition: inlet-pressure >= 2.5\"", LiveApp.Line(screen, "PreconditionCanvas/Condition"));
             Assert.Null(LiveApp.Line(screen, "ProcedureCanvas"));
 
-            Publish("devices/pressure", "1.8");
+            Publish("devices/inlet-pressure", "1.8");
             screen = app.Screen(s => s.Contains("PreconditionCanvas/Value \"1.8\""));
             Assert.Null(LiveApp.Line(screen, "ProcedureCanvas"));
-            Publish("devices/pressure", "2.5");
+            Publish("devices/inlet-pressure", "2.5");
             screen = app.Screen(s => s.Contains("ProcedureCanvas/Action"));
             Assert.Equal("\"Start the pump\"", LiveApp.Line(screen, "ProcedureCanvas/Action"));
             Assert.Null(LiveApp.Line(screen, "PreconditionCanvas"));
 
             app.Do("click ProcedureCanvas/Previous", "click ProcedureCanvas/Next");
-            app.Screen(s => s.Contains("\"Current Pressure:\""));
+            app.Screen(s => s.Contains("\"Current Inlet pressure:\""));
             Publish("mirora/remotecontrol", "TAB01_Abort");
             screen = app.Screen(s => s.Contains("ChooseProcedureCanvas"));
             Assert.Null(LiveApp.Line(screen, "PreconditionCanvas"));
