@@ -7,6 +7,7 @@ pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
 python3 stubs/cidem/server.py >/dev/null 2>&1 & pids+=($!)
 python3 stubs/gamification/server.py >/dev/null 2>&1 & pids+=($!)
+python3 stubs/content/server.py >/dev/null 2>&1 & pids+=($!)
 # MQTT broker (plain 1883, TLS 8883); the tests read its CA from $MQTT_CERTS/ca.crt.
 export MQTT_CERTS="${MQTT_CERTS:-/tmp/mirora-mqtt}"
 stubs/mqtt/start.sh "$MQTT_CERTS" > /dev/null 2>&1 & pids+=($!)
