@@ -43,7 +43,7 @@ public sealed class Host
         PlayerLoop.Reset();
         UnityEngine.Resources.folder = Path.Combine(baseDir, "Resources");
         configDir = Path.Combine(baseDir, "Config");
-        foreach (Assembly a in new[] { typeof(CoreController).Assembly, typeof(GameObject).Assembly, typeof(TrackableBehaviour).Assembly, typeof(UniWebView).Assembly })
+        foreach (Assembly a in new[] { typeof(CoreController).Assembly, typeof(GameObject).Assembly, typeof(TrackableBehaviour).Assembly, typeof(UniWebView).Assembly, typeof(UnityMainThreadDispatcher).Assembly })
         {
             foreach (Type t in a.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t)))
             {
@@ -280,7 +280,8 @@ public sealed class Host
 
     /// <summary>
     /// Starts the scene (Awake, OnEnable, the first frame), then takes one line a frame from
-    /// input until "quit" or its end; "wait" lets frames run without taking lines.
+    /// input until "quit" or its end, then OnApplicationQuit; "wait" lets frames run without taking
+    /// lines.
     /// </summary>
     public void Run(TextReader input)
     {
@@ -314,6 +315,7 @@ public sealed class Host
             }
             Frame();
         }
+        PlayerLoop.Quit();
     }
 
     private void Frame()
@@ -525,6 +527,8 @@ public sealed class Host
                 return " renderer=" + (x.enabled ? "on" : "off") + (x.material != null ? " material=" + x.material.name + (x.material.mainTexture != null ? " texture=" + Texture(x.material.mainTexture) : string.Empty) : string.Empty);
             case Collider x:
                 return " collider=" + (x.enabled ? "on" : "off");
+            case AudioSource x:
+                return " audio=" + (x.clip != null ? x.clip.name : "none");
             case WireframeBehaviour x:
                 return " wireframe=" + (x.enabled ? "on" : "off");
             case Camera x:

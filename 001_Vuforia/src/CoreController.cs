@@ -65,6 +65,28 @@ public class CoreController : MonoBehaviour
         {
             ApplySavedPlacement(mode);
         }
+        // The audit (the trace manager, through AuditController) and the view channel, configured
+        // by Config/ViewChannel.xml in persistentDataPath, start with the app.
+        AuditController.Instance();
+        string vcConfigPath = Path.Combine(Application.persistentDataPath, "Config", "ViewChannel.xml");
+        if (File.Exists(vcConfigPath))
+        {
+            VCController.Instance().Initialize(File.ReadAllText(vcConfigPath));
+        }
+        else
+        {
+            R3DMsgHandler("CoreController no view channel configuration " + vcConfigPath);
+        }
+    }
+
+    /// <summary>
+    /// The view channel closes with the app, and the audit is written to Audit.xml in
+    /// persistentDataPath.
+    /// </summary>
+    void OnApplicationQuit()
+    {
+        VCController.Instance().Dispose();
+        Mirora.R3D.TraceManagement.TraceManager.Instance.MainAudit.Flush(Application.persistentDataPath);
     }
 
     private static string PlacementsPath()

@@ -81,10 +81,10 @@ public class VCController : MonoBehaviour
     void _vcClient_MessageReceived(object sender, VCReceivedMessageEventArgs e)
     {
         Debug.Log("new message");
-        _newMessage = e.Message;    //new thread; MUST BE MANAGED
+        IMessage message = e.Message;    //new thread; MUST BE MANAGED
         // Unity objects and coroutines may only be touched on the main thread, so the actual
-        // handling is queued there.
-        UnityMainThreadDispatcher.Instance().Enqueue(() => HandleNewMessage());
+        // handling is queued there, each message with its own.
+        UnityMainThreadDispatcher.Instance().Enqueue(() => { _newMessage = message; HandleNewMessage(); });
     }
 
     // download completed asinc event handler    
@@ -214,9 +214,9 @@ public class VCController : MonoBehaviour
     /// </summary>
     private FileType? ParseContentType(MessageContentTypes type) => type switch
     {
-        MessageContentTypes.Image => FileType.IMAGE,
-        MessageContentTypes.Audio => FileType.AUDIO,
-        MessageContentTypes.Video => FileType.VIDEO,
+        MessageContentTypes.IMAGE => FileType.IMAGE,
+        MessageContentTypes.AUDIO => FileType.AUDIO,
+        MessageContentTypes.VIDEO => FileType.VIDEO,
         _ => null,
     };   
 
@@ -227,14 +227,14 @@ public class VCController : MonoBehaviour
         {
             // Critical messages both light the error lamp and open the message window immediately;
             // other severities only light the lamp.
-            case MessageSeverities.Critical:
+            case MessageSeverities.CRITICAL:
                 _notificationButton.NewErrorMessage();
                 ShowCriticalMessage();
                 break;
-            case MessageSeverities.Info:
+            case MessageSeverities.INFORMATION:
                 _notificationButton.NewInfoMessage();
                 break;
-            case MessageSeverities.Warning:
+            case MessageSeverities.WARNING:
                 _notificationButton.NewWarningMessage();
                 break;
             default:
@@ -262,8 +262,11 @@ public class VCController : MonoBehaviour
     private IEnumerator WaitForMediaDownload(IContact sender)
     {
         VCMessageExt newMsg = null;
+        IMessage message = _newMessage;
 
         yield return null;    
+        // Messages handled meanwhile have set _newMessage; this coroutine goes on with its own.
+        _newMessage = message;
 
         if ((int)_newMessage.ContentType > 1)
             CoreController.R3DMsgHandler("VCController Before WaitOne");
@@ -292,7 +295,7 @@ public class VCController : MonoBehaviour
             // path.
             string oldContent = _newMessage.Content;
             
-            _newMessage.ContentType = MessageContentTypes.Text;
+            _newMessage.ContentType = MessageContentTypes.TEXT;
             _newMessage.Content = "Error downloading media content: " + oldContent;
             newMsg = new VCMessageExt((VCMessage)_newMessage, (++_messageCnt).ToString(), sender.Name, sender.Description);
         }
@@ -415,11 +418,11 @@ public class VCController : MonoBehaviour
     // show a internal message
     public void ShowInternalNotification(string message, MessageSeverities severity)
     {
-        // No sender is set, so the contact lookup falls through to the client and, on failure, an
-        // UNKNOW contact.
+        // The sender is the system contact, so the message is shown under it.
         _newMessage = new VCMessage();
+        _newMessage.Sender = _internalContact.Address;
         _newMessage.Severity = severity;
-        _newMessage.ContentType = MessageContentTypes.Text;
+        _newMessage.ContentType = MessageContentTypes.TEXT;
         _newMessage.Content = message;
 
         HandleNewMessage();
@@ -430,7 +433,7 @@ public class VCController : MonoBehaviour
     {
         _newMessage = new VCMessage();
         _newMessage.Severity = severity;
-        _newMessage.ContentType = MessageContentTypes.Text;
+        _newMessage.ContentType = MessageContentTypes.TEXT;
         _newMessage.Content = message;
         // This sender matches the gamification contact address, so the message is shown under that
         // contact instead of a client lookup.

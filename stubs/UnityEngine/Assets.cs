@@ -47,6 +47,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
+        public AudioClip clip { get; set; }
     }
 
     public class AudioListener : Behaviour

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's objects: Object, GameObject, Component, Behaviour,
 // MonoBehaviour and the Transform tree. Message methods (Awake, OnEnable, Start, Update,
-// OnDisable, OnDestroy) are not declared here: PlayerLoop finds a script's own by reflection.
+// OnDisable, OnDestroy, OnApplicationQuit) are not declared here: PlayerLoop finds a script's
+// own by reflection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -238,9 +239,12 @@ namespace UnityEngine
             return gameObject.GetComponent<T>();
         }
 
+        /// <summary>
+        /// The object itself is searched whether active or not, its children only when active.
+        /// </summary>
         public T GetComponentInChildren<T>()
         {
-            T[] found = GetComponentsInChildren<T>(false);
+            T[] found = gameObject.GetComponents<T>().Length > 0 ? gameObject.GetComponents<T>() : GetComponentsInChildren<T>(false);
             return found.Length > 0 ? found[0] : default(T);
         }
 

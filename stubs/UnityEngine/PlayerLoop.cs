@@ -88,6 +88,17 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// The application quits: OnApplicationQuit runs on every script of an active object.
+        /// </summary>
+        public static void Quit()
+        {
+            foreach (MonoBehaviour b in Components(false).OfType<MonoBehaviour>().Where(b => b.awoken).ToArray())
+            {
+                Send(b, "OnApplicationQuit");
+            }
+        }
+
+        /// <summary>
         /// Every component of the scene, depth first, only those of active objects unless asked.
         /// </summary>
         public static IEnumerable<Component> Components(bool includeInactive)
