@@ -511,6 +511,8 @@ public sealed class Host
     {
         switch (c)
         {
+            case RectTransform x when x.sizeDelta.x != 0 || x.sizeDelta.y != 0:
+                return " size=" + x.sizeDelta + " anchor=" + x.anchorMin;
             case Text x:
                 return " \"" + x.text + "\"";
             case Toggle x:
@@ -538,7 +540,7 @@ public sealed class Host
             case TrackableBehaviour x:
                 return " target=" + x.CurrentStatus;
             case VuforiaAbstractBehaviour x:
-                return " vuforia player=" + (x.UnityPlayer != null ? x.UnityPlayer.GetType().Name : "none");
+                return " vuforia=" + (x.enabled ? "on" : "off") + " player=" + (x.UnityPlayer != null ? x.UnityPlayer.GetType().Name : "none");
             case UniWebView x:
                 return " web=" + (x.Shown ? "shown " : "hidden ") + x.Url + " frame=" + x.Frame;
             default:
