@@ -13,4 +13,6 @@ export MQTT_CERTS="${MQTT_CERTS:-/tmp/mirora-mqtt}"
 stubs/mqtt/start.sh "$MQTT_CERTS" > /dev/null 2>&1 & pids+=($!)
 for i in $(seq 50); do (: > /dev/tcp/127.0.0.1/8883) 2>/dev/null && break; sleep 0.2; done
 /usr/bin/python3 stubs/linksmart/linksmart.py stubs/linksmart/catalogue.json >/dev/null 2>&1 & pids+=($!)
+# FTP media server (Debian's python3-pyftpdlib), anonymous and read-only on stubs/ftp/media.
+/usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -d stubs/ftp/media >/dev/null 2>&1 & pids+=($!)
 dotnet test MiroraR3D.sln

@@ -65,17 +65,48 @@ namespace Mirora.R3D.Examples
                 else if (line.StartsWith("@") && line.Contains(' '))
                 {
                     string to = line.Substring(1, line.IndexOf(' ') - 1), text = line.Substring(to.Length + 2);
+                    MessageSeverities severity;
+                    MessageContentTypes type;
+                    text = Kind(text, out severity, out type);
                     Check(client.GetContactByAddress(to, out contact).IsSuccess
-                        ? client.SendMessage(new List<IContact> { contact }, MessageSeverities.INFORMATION, MessageContentTypes.TEXT, text)
-                        : client.SendMessage(new List<string> { to }, MessageSeverities.INFORMATION, MessageContentTypes.TEXT, text));
+                        ? client.SendMessage(new List<IContact> { contact }, severity, type, text)
+                        : client.SendMessage(new List<string> { to }, severity, type, text));
                 }
                 else if (line.Length > 0)
-                    Check(client.Broadcast(MessageSeverities.INFORMATION, MessageContentTypes.TEXT, line));
+                {
+                    MessageSeverities severity;
+                    MessageContentTypes type;
+                    string text = Kind(line, out severity, out type);
+                    Check(client.Broadcast(severity, type, text));
+                }
             }
             watch.Dispose();
             MethodResult result = client.Dispose();
             Console.WriteLine("left: {0} {1}", result.ReturnCode, result.ReturnMessage);
             return result.IsSuccess ? 0 : 1;
+        }
+
+        /// <summary>
+        /// A message's text after its leading severity and content-type words (009's names, e.g.
+        /// "CRITICAL", "IMAGE"); INFORMATION and TEXT when there are none.
+        /// </summary>
+        private static string Kind(string text, out MessageSeverities severity, out MessageContentTypes type)
+        {
+            severity = MessageSeverities.INFORMATION;
+            type = MessageContentTypes.TEXT;
+            while (true)
+            {
+                string[] words = text.Split(new[] { ' ' }, 2);
+                if (words.Length < 2 || words[0] == "ANNOUNCEMENT")
+                    return text;
+                if (Enum.GetNames(typeof(MessageSeverities)).Contains(words[0]))
+                    severity = Enum.Parse<MessageSeverities>(words[0]);
+                else if (Enum.GetNames(typeof(MessageContentTypes)).Contains(words[0]))
+                    type = Enum.Parse<MessageContentTypes>(words[0]);
+                else
+                    return text;
+                text = words[1];
+            }
         }
     }
 }

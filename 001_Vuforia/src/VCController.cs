@@ -41,7 +41,7 @@ public class VCController : MonoBehaviour
 
     // media download utility for rich media messages
     private MediaDownloader _downloader;
-    private AutoResetEvent _downloadComplete;
+    private Semaphore _downloadComplete;
     private DownloadEventArgs _lastDownload; 
 
     // singleton class
@@ -73,7 +73,7 @@ public class VCController : MonoBehaviour
         _messageCnt = -1;
 
         _downloader = MediaDownloader.Instance();
-        _downloadComplete = new AutoResetEvent(false);
+        _downloadComplete = new Semaphore(0, int.MaxValue);
         _downloader.DownloadComplete += _downloader_DownloadComplete;
     }
 
@@ -91,7 +91,7 @@ public class VCController : MonoBehaviour
     private void _downloader_DownloadComplete(object sender, DownloadEventArgs e)
     {
         _lastDownload = e;
-        _downloadComplete.Set();
+        _downloadComplete.Release();
         Debug.Log(DateTime.Now.ToString("HH:mm:ss.fff") + " - _downloader_DownloadComplete MUTEX_SET");
     }
 
@@ -263,10 +263,13 @@ public class VCController : MonoBehaviour
     {
         VCMessageExt newMsg = null;
         IMessage message = _newMessage;
+        DownloadEventArgs download = _lastDownload;
 
         yield return null;    
-        // Messages handled meanwhile have set _newMessage; this coroutine goes on with its own.
+        // Messages handled meanwhile have set _newMessage and _lastDownload (each download signals
+        // once); this coroutine goes on with its own.
         _newMessage = message;
+        _lastDownload = download;
 
         if ((int)_newMessage.ContentType > 1)
             CoreController.R3DMsgHandler("VCController Before WaitOne");
