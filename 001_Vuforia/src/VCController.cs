@@ -81,7 +81,7 @@ public class VCController : MonoBehaviour
     void _vcClient_MessageReceived(object sender, VCReceivedMessageEventArgs e)
     {
         Debug.Log("new message");
-        IMessage message = e.Message;    //new thread; MUST BE MANAGED
+        IMessage message = e.Message;    // raised on the bus thread
         // Unity objects and coroutines may only be touched on the main thread, so the actual
         // handling is queued there, each message with its own.
         UnityMainThreadDispatcher.Instance().Enqueue(() => { _newMessage = message; HandleNewMessage(); });
