@@ -115,6 +115,7 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone { get { return operation != null && operation.isDone; } }
+        internal bool finished { get { return operation != null && operation.Finished; } }
 
         public float downloadProgress
         {
@@ -232,8 +233,12 @@ namespace UnityEngine
             request.SendWebRequest();
         }
 
-        public override bool keepWaiting { get { return !isDone; } }
-        public bool isDone { get { return request.isDone; } }
+        /// <summary>
+        /// A coroutine yielding on it goes on the frame after the request ends; isDone, polled in
+        /// a loop on the main thread, sees the end at once, as the engine's request runs apart.
+        /// </summary>
+        public override bool keepWaiting { get { return !request.isDone; } }
+        public bool isDone { get { return request.finished; } }
         public float progress { get { return request.downloadProgress; } }
         public string error { get { return request.error; } }
         public byte[] bytes { get { return request.downloadHandler.data; } }

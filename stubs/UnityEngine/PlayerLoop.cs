@@ -503,6 +503,11 @@ namespace UnityEngine
             }
             internal set { finished = value; }
         }
+
+        /// <summary>
+        /// The work has finished, whether or not a frame has passed since.
+        /// </summary>
+        internal bool Finished { get { return finished; } }
         public virtual float progress { get { return isDone ? 1f : 0f; } }
     }
 }

@@ -48,7 +48,9 @@ public class ViewChannelTests
                     peer.Publish(root + "/msg", wire(tablet, severity, type, content));
         });
         app.Realtime = true;
-        string output = app.Start(actions);
+        Task<string> run = Task.Run(() => app.Start(actions));
+        Assert.True(run.Wait(TimeSpan.FromSeconds(60)), "the app hangs");
+        string output = run.Result;
         send.Wait();
         peer.Publish(root + "/ann", string.Empty, true);
         peer.Disconnect();
