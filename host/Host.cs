@@ -288,7 +288,8 @@ public sealed class Host
 
     /// <summary>
     /// Starts the scene (Awake, OnEnable, the first frame), then takes one line a frame from
-    /// input until "quit" or its end; "wait" lets frames run without taking lines.
+    /// input until "quit" or its end, then OnApplicationQuit; "wait" lets frames run without taking
+    /// lines.
     /// </summary>
     public void Run(TextReader input)
     {
@@ -322,6 +323,7 @@ public sealed class Host
             }
             Frame();
         }
+        PlayerLoop.Quit();
     }
 
     private void Frame()
@@ -535,6 +537,8 @@ public sealed class Host
                 return " renderer=" + (x.enabled ? "on" : "off") + (x.material != null ? " material=" + x.material.name + (x.material.mainTexture != null ? " texture=" + Texture(x.material.mainTexture) : string.Empty) : string.Empty);
             case Collider x:
                 return " collider=" + (x.enabled ? "on" : "off");
+            case AudioSource x:
+                return " audio=" + (x.clip != null ? x.clip.name : "none");
             case WireframeBehaviour x:
                 return " wireframe=" + (x.enabled ? "on" : "off");
             case Camera x:

@@ -41,7 +41,7 @@ public class VCController : MonoBehaviour
 
     // media download utility for rich media messages
     private MediaDownloader _downloader;
-    private AutoResetEvent _downloadComplete;
+    private Semaphore _downloadComplete;
     private DownloadEventArgs _lastDownload; 
 
     // singleton class
@@ -73,7 +73,7 @@ public class VCController : MonoBehaviour
         _messageCnt = -1;
 
         _downloader = MediaDownloader.Instance();
-        _downloadComplete = new AutoResetEvent(false);
+        _downloadComplete = new Semaphore(0, int.MaxValue);
         _downloader.DownloadComplete += _downloader_DownloadComplete;
     }
 
@@ -81,17 +81,17 @@ public class VCController : MonoBehaviour
     void _vcClient_MessageReceived(object sender, VCReceivedMessageEventArgs e)
     {
         Debug.Log("new message");
-        _newMessage = e.Message;    //new thread; MUST BE MANAGED
+        IMessage message = e.Message;    // raised on the bus thread
         // Unity objects and coroutines may only be touched on the main thread, so the actual
-        // handling is queued there.
-        UnityMainThreadDispatcher.Instance().Enqueue(() => HandleNewMessage());
+        // handling is queued there, each message with its own.
+        UnityMainThreadDispatcher.Instance().Enqueue(() => { _newMessage = message; HandleNewMessage(); });
     }
 
     // download completed asinc event handler    
     private void _downloader_DownloadComplete(object sender, DownloadEventArgs e)
     {
         _lastDownload = e;
-        _downloadComplete.Set();
+        _downloadComplete.Release();
         Debug.Log(DateTime.Now.ToString("HH:mm:ss.fff") + " - _downloader_DownloadComplete MUTEX_SET");
     }
 
@@ -214,9 +214,9 @@ public class VCController : MonoBehaviour
     /// </summary>
     private FileType? ParseContentType(MessageContentTypes type) => type switch
     {
-        MessageContentTypes.Image => FileType.IMAGE,
-        MessageContentTypes.Audio => FileType.AUDIO,
-        MessageContentTypes.Video => FileType.VIDEO,
+        MessageContentTypes.IMAGE => FileType.IMAGE,
+        MessageContentTypes.AUDIO => FileType.AUDIO,
+        MessageContentTypes.VIDEO => FileType.VIDEO,
         _ => null,
     };   
 
@@ -227,14 +227,14 @@ public class VCController : MonoBehaviour
         {
             // Critical messages both light the error lamp and open the message window immediately;
             // other severities only light the lamp.
-            case MessageSeverities.Critical:
+            case MessageSeverities.CRITICAL:
                 _notificationButton.NewErrorMessage();
                 ShowCriticalMessage();
                 break;
-            case MessageSeverities.Info:
+            case MessageSeverities.INFORMATION:
                 _notificationButton.NewInfoMessage();
                 break;
-            case MessageSeverities.Warning:
+            case MessageSeverities.WARNING:
                 _notificationButton.NewWarningMessage();
                 break;
             default:
@@ -262,8 +262,14 @@ public class VCController : MonoBehaviour
     private IEnumerator WaitForMediaDownload(IContact sender)
     {
         VCMessageExt newMsg = null;
+        IMessage message = _newMessage;
+        DownloadEventArgs download = _lastDownload;
 
         yield return null;    
+        // Messages handled meanwhile have set _newMessage and _lastDownload (each download signals
+        // once); this coroutine goes on with its own.
+        _newMessage = message;
+        _lastDownload = download;
 
         if ((int)_newMessage.ContentType > 1)
             CoreController.R3DMsgHandler("VCController Before WaitOne");
@@ -292,7 +298,7 @@ public class VCController : MonoBehaviour
             // path.
             string oldContent = _newMessage.Content;
             
-            _newMessage.ContentType = MessageContentTypes.Text;
+            _newMessage.ContentType = MessageContentTypes.TEXT;
             _newMessage.Content = "Error downloading media content: " + oldContent;
             newMsg = new VCMessageExt((VCMessage)_newMessage, (++_messageCnt).ToString(), sender.Name, sender.Description);
         }
@@ -415,11 +421,11 @@ public class VCController : MonoBehaviour
     // show a internal message
     public void ShowInternalNotification(string message, MessageSeverities severity)
     {
-        // No sender is set, so the contact lookup falls through to the client and, on failure, an
-        // UNKNOW contact.
+        // The sender is the system contact, so the message is shown under it.
         _newMessage = new VCMessage();
+        _newMessage.Sender = _internalContact.Address;
         _newMessage.Severity = severity;
-        _newMessage.ContentType = MessageContentTypes.Text;
+        _newMessage.ContentType = MessageContentTypes.TEXT;
         _newMessage.Content = message;
 
         HandleNewMessage();
@@ -430,7 +436,7 @@ public class VCController : MonoBehaviour
     {
         _newMessage = new VCMessage();
         _newMessage.Severity = severity;
-        _newMessage.ContentType = MessageContentTypes.Text;
+        _newMessage.ContentType = MessageContentTypes.TEXT;
         _newMessage.Content = message;
         // This sender matches the gamification contact address, so the message is shown under that
         // contact instead of a client lookup.

@@ -49,6 +49,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
+        public AudioClip clip { get; set; }
     }
 
     public class AudioListener : Behaviour
