@@ -587,7 +587,7 @@ namespace Mirora.R3D.LinkSmartDevices
         }
 
         /// <summary>
-        /// Runs once. A second call returns INITILIZED_ALREADY and keeps the existing state. Any
+        /// Runs once. A second call returns PLUGIN_ALREADY_INITIALIZED and keeps the existing state. Any
         /// exception, including one from reading the settings file, is returned as code 666 with
         /// the full exception text.
         /// </summary>
@@ -787,7 +787,7 @@ namespace Mirora.R3D.LinkSmartDevices
                     {
                         // The provider is stored before subscribing. If the subscription fails or
                         // the resource is missing, it stays registered with IsInitialized false,
-                        // and a second Add returns ALREADY_REGISTERED.
+                        // and a second Add returns DATA_PROVIDER_ALREADY_PRESENT.
                         DataProvider myNewProvider = null;
 
                         if ((myNewProvider = XmlSerializer<DataProvider>.Deserialize(xml)) != null)
@@ -844,7 +844,7 @@ namespace Mirora.R3D.LinkSmartDevices
                     if (thisProvider != null)
                     {
                         // The provider is dropped before unsubscribing, so it is gone even when
-                        // the unsubscribe fails and FAIL_UNSUBSCRIBE_RESOURCE is returned.
+                        // the unsubscribe fails and UNSUSCRIBE_FAILED is returned.
                         _dataProviders.Remove(providerId);
                         // A provider that never subscribed has nothing to tear down, so removal
                         // succeeds at once.
@@ -980,8 +980,8 @@ namespace Mirora.R3D.LinkSmartDevices
                     }
                     else
                     {
-                        // A catalogue miss here returns NULL_OR_EMPTY_ARGUMENT, not
-                        // UNEXISTENT_RESOURCE.
+                        // A catalogue miss here returns INVALID_PARAMETER, not
+                        // INVALID_DEVICE_PROTOCOLS.
                         result = new MethodResult((int)ErrorCode.INVALID_PARAMETER, ErrorCode.INVALID_PARAMETER.ToDescriptionString());
                     }
 

@@ -200,7 +200,7 @@ namespace Mirora.R3D.ViewChannel
         private MethodResult SetSettings(IDictionary<string, string> parameters)
         {
             // Every setting is required. The first one that is missing or unparsable returns
-            // SYSTEM_MISSING_PARAMETER_EXCEPTION. Settings read before it stay assigned, and
+            // INVALID_PARAMETER. Settings read before it stay assigned, and
             // settings after it keep their old values.
             string s; // New Option
             // C'è l'indirizzo del broker?
@@ -259,7 +259,7 @@ namespace Mirora.R3D.ViewChannel
         /// <returns></returns>
         private MethodResult ConnectToMqtt()
         {
-            // A second call while connected returns MQTT_CONNECTION_ALREADY_OPENED_EXCEPTION and
+            // A second call while connected returns CLIENT_ALREADY_CONNECTED and
             // creates no new client.
             if (!_isConnected)
             {
@@ -670,7 +670,7 @@ namespace Mirora.R3D.ViewChannel
                 try
                 {
                     // The sender is always overwritten with this node's address. An IMessage that
-                    // is not a VCMessage fails the cast and is returned as UNMANAGED_EXCEPTION.
+                    // is not a VCMessage fails the cast and is returned as EXCEPTION.
                     message.Sender = _myAddress;
                     EnqueueMessageToSend((VCMessage)message);
 
@@ -692,7 +692,7 @@ namespace Mirora.R3D.ViewChannel
                 try
                 {
                     // The cast accepts only a List<string>. Any other IList implementation throws
-                    // InvalidCastException, which is returned as UNMANAGED_EXCEPTION.
+                    // InvalidCastException, which is returned as EXCEPTION.
                     return Send(new VCMessage(_myAddress, (List<string>)receiversAddresses, severity, type, content));
                 }
                 catch (Exception e)

@@ -167,7 +167,7 @@ namespace Mirora.R3D.ViewChannel
         /// <returns></returns>
         public MethodResult SendMessage(IMessage message)
         {
-            // Every public method returns VIEWCHANNEL_BUS_NOT_INITIALIZED_EXCEPTION before
+            // Every public method returns PLUGIN_UNINITIALIZED before
             // Initialize has succeeded or after Dispose has succeeded.
             if (_isInitialized)
             {
