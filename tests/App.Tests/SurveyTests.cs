@@ -26,11 +26,12 @@ public class SurveyTests
     }
 
     /// <summary>
-    /// The entries of the last Survey event of the audit written at quit.
+    /// The entries of the last Survey event of the audit written at quit (inside a session that
+    /// an earlier test of this process left open, too).
     /// </summary>
     private static string[] LastSurvey(AppRun app)
     {
-        XElement survey = XDocument.Load(Path.Combine(app.Data, "Audit.xml")).Root.Elements("Survey").Last();
+        XElement survey = XDocument.Load(Path.Combine(app.Data, "Audit.xml")).Root.Descendants("Survey").Last();
         return survey.Elements().Select(e => e.Name + "=" + e.Value).ToArray();
     }
 
