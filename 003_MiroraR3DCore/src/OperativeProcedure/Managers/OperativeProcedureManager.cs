@@ -97,7 +97,7 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
                     this.RepositoryManager.Initialize();
                 }
 
-                this.Status = ManagerState.Ok;
+                this.Status = ManagerState.NotInitialized;
             }
             catch (Exception)
             {
