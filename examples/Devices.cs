@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Mirora.R3D.Common;
 using Mirora.R3D.Common.Devices;
 using Mirora.R3D.LinkSmartDevices;
-using Mirora.R3D.TraceManagement;
 
 namespace Mirora.R3D.Examples
 {
@@ -25,7 +23,7 @@ namespace Mirora.R3D.Examples
             }
 
             string key = args[2];
-            Check(TraceManager.Instance.Initialize(new Dictionary<string, string> { { "mainAuditName", "Audit" }, { "mainErrorName", "Errors" } }));
+            StartTracing();
             var manager = new DeviceManager();
             Check(manager.Initialize(File.ReadAllText(args[1])));
             Print("add", manager.AddDataProvider(key, File.ReadAllText(args[3])));

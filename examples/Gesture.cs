@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Mirora.R3D.Core.Plugin;
 using Mirora.R3D.GestureRecognitionPlugin;
-using Mirora.R3D.TraceManagement;
 
 namespace Mirora.R3D.Examples
 {
@@ -22,7 +21,7 @@ namespace Mirora.R3D.Examples
                 return 2;
             }
 
-            Check(TraceManager.Instance.Initialize(new Dictionary<string, string> { { "mainAuditName", "Audit" }, { "mainErrorName", "Errors" } }));
+            StartTracing();
             PluginLoader.Initialize("IDevices", File.ReadAllText(args[1]));
             Check(PluginLoader.MiddlewareIntegration.AddDataProvider(args[2], File.ReadAllText(args[3])));
 

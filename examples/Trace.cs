@@ -19,8 +19,8 @@ namespace Mirora.R3D.Examples
                 return 2;
             }
 
+            StartTracing();
             var manager = TraceManager.Instance;
-            Check(manager.Initialize(new Dictionary<string, string> { { "mainAuditName", "Audit" }, { "mainErrorName", "Errors" } }));
             string eventId;
             Check(manager.MainAudit.StartEvent(args[2], true, out eventId));
             for (int i = 3; i < args.Length; i++)
@@ -36,6 +36,15 @@ namespace Mirora.R3D.Examples
             Check(manager.MainAudit.GetAuditXml(out xml));
             Console.WriteLine(xml);
             return manager.Dispose().IsSuccess ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Starts the trace manager (main audit "Audit", main log "Errors"), which the libraries
+        /// audit through.
+        /// </summary>
+        private static void StartTracing()
+        {
+            Check(TraceManager.Instance.Initialize(new Dictionary<string, string> { { "mainAuditName", "Audit" }, { "mainErrorName", "Errors" } }));
         }
 
         /// <summary>

@@ -339,13 +339,13 @@ public class CoreController : MonoBehaviour
             return;
         }
         string text = null == action ? null : action.Info.PreConditions;
-        Condition condition;
-        float value;
-        if (!string.IsNullOrEmpty(text) && Condition.TryParse(text, out condition) && condition.LeftOperand.Type == ValuesSourceType.DataProvider
-            && Array.IndexOf(ConditionOperators, condition.Operator.Symbol) >= 0 && condition.RightOperand.Type == ValuesSourceType.Manual
+        Condition condition = null;
+        float value = 0;
+        int op = !string.IsNullOrEmpty(text) && Condition.TryParse(text, out condition) ? Array.IndexOf(ConditionOperators, condition.Operator.Symbol) : -1;
+        if (op >= 0 && condition.LeftOperand.Type == ValuesSourceType.DataProvider && condition.RightOperand.Type == ValuesSourceType.Manual
             && float.TryParse(condition.RightOperand.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
         {
-            conditionOperator = Array.IndexOf(ConditionOperators, condition.Operator.Symbol);
+            conditionOperator = op;
             currentConditionToCheck = value;
             string device = condition.LeftOperand.ClearKey;
             R3DMsgHandler("CoreController precondition " + text);

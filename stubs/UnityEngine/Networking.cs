@@ -245,15 +245,7 @@ namespace UnityEngine
         public string text { get { return request.downloadHandler.text; } }
         public AssetBundle assetBundle { get { return DownloadHandlerAssetBundle.GetContent(request); } }
 
-        public Texture2D texture
-        {
-            get
-            {
-                Texture2D texture = new Texture2D(2, 2);
-                texture.LoadImage(bytes);
-                return texture;
-            }
-        }
+        public Texture2D texture { get { return DownloadHandlerTexture.GetContent(request); } }
 
         public void LoadImageIntoTexture(Texture2D texture)
         {
