@@ -128,8 +128,8 @@ public sealed class Host
     }
 
     /// <summary>
-    /// Puts the app's configuration files (the host's Config folder) into the data folder's
-    /// Config, as installing the app would; files already there are kept.
+    /// Puts the app's configuration files (001's and 007's, in the Config folder beside the host)
+    /// into the data folder's Config, as installing the app would; files already there are kept.
     /// </summary>
     private void InstallConfig(string dataPath)
     {

@@ -37,25 +37,9 @@ public class CoreController : MonoBehaviour
     }
 
     /// <summary>
-    /// The supervisor's server (https): the inspector's value, or the first line of
-    /// Config/APIConfig.txt in persistentDataPath when that file exists. Read in Awake, since
-    /// websocketStream takes its host when it starts.
+    /// The supervisor's server (https), the inspector's value.
     /// </summary>
     public string apiURL;
-
-    void Awake()
-    {
-        string configFilePath = Application.persistentDataPath + "/Config/APIConfig.txt";
-        if (File.Exists(configFilePath))
-        {
-            string[] lines = File.ReadAllLines(configFilePath);
-            if (lines.Length > 0)
-            {
-                apiURL = lines[0];
-                Debug.Log("Set API URL: " + apiURL);
-            }
-        }
-    }
 
     /// <summary>
     /// Placements by "mode/model name", as the last move or the saved file left them.

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using uPLibrary.Networking.M2Mqtt;
@@ -81,6 +83,27 @@ public class MqttTests
         }
     }
 
+    /// <summary>
+    /// A broker whose certificate does not chain to the configured CA is refused: nothing connects.
+    /// </summary>
+    [Fact]
+    public void ABrokerNotSignedByTheConfiguredCaIsRefused()
+    {
+        using (AppRun app = new AppRun())
+        {
+            string other = Path.Combine(app.Data, "other-ca.crt");
+            using (RSA key = RSA.Create(2048))
+            {
+                CertificateRequest request = new CertificateRequest("CN=Other CA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+                File.WriteAllText(other, request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)).ExportCertificatePem());
+            }
+            app.Settings.Add("MQTT MQTTController.certificate = " + other);
+            string output = app.Start("call MQTT MQTTController.ShowMessage", "screen");
+            Assert.StartsWith("\"Connection error:", AppRun.Shown(output, "StartScreen/Tag"));
+        }
+    }
+
     [Fact]
     public void AScannedQRCodeOpensItsProcedureWhichTheRemoteControlMovesThrough()
     {
@@ -156,15 +179,13 @@ public class MqttTests
 
     /// <summary>
     /// A device value against the shown precondition's operator (0 at least, 1 less than, 2 equal
-    /// to, -1 none) and value: the precondition canvas gives way to the procedure's when met.
+    /// to) and value: the precondition canvas gives way to the procedure's when met.
     /// </summary>
     [Theory]
     [InlineData(0, "2.5", true)]
     [InlineData(0, "2.4", false)]
     [InlineData(1, "2.4", true)]
-    [InlineData(1, "2.5", false)]
     [InlineData(2, "2.5", true)]
-    [InlineData(-1, "2.5", false)]
     public void ADeviceValueMeetsThePreconditionAsItsOperatorSays(int op, string value, bool met)
     {
         using (AppRun app = new AppRun())

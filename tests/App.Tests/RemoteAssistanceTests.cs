@@ -22,7 +22,7 @@ public class RemoteAssistanceTests
     public void AcceptedStreamSendsCameraJpegsShownAsThumbOrFullScreenUntilTheOperatorStopsIt()
     {
         using (Supervisor supervisor = new Supervisor())
-        using (LiveApp app = new LiveApp(supervisor, true))
+        using (LiveApp app = new LiveApp(supervisor))
         {
             supervisor.Send(Start);
             string screen = app.Screen(s => s.Contains("RemotePopUp/Text \"The supervisor asks to see your camera\""));
@@ -56,7 +56,7 @@ public class RemoteAssistanceTests
     public void SupervisorStopEndsTheStreamAndADeniedRequestSendsNoFrames()
     {
         using (Supervisor supervisor = new Supervisor())
-        using (LiveApp app = new LiveApp(supervisor, false))
+        using (LiveApp app = new LiveApp(supervisor))
         {
             supervisor.Send(Start);
             app.Screen(s => s.Contains("RemotePopUp"));
@@ -85,7 +85,7 @@ public class RemoteAssistanceTests
     public void TalkRequestShowsTheCallPopupExceptWhileACallIsAccepted()
     {
         using (Supervisor supervisor = new Supervisor())
-        using (LiveApp app = new LiveApp(supervisor, false))
+        using (LiveApp app = new LiveApp(supervisor))
         {
             supervisor.Send("{\"cmd\":\"talk\"}");
             Assert.Contains("RemoteCallPopUp/Text \"The supervisor asks to talk\"", app.Screen(s => s.Contains("RemoteCallPopUp")));
@@ -105,7 +105,7 @@ public class RemoteAssistanceTests
     public void SupervisorMessagesAppearInTheConsoleWithTheirMediaDownloadedIntoTheDataFolder()
     {
         using (Supervisor supervisor = new Supervisor())
-        using (LiveApp app = new LiveApp(supervisor, false))
+        using (LiveApp app = new LiveApp(supervisor))
         {
             string media = Directory.CreateDirectory(Path.Combine(app.Data, "media")).FullName;
             File.WriteAllBytes(Path.Combine(media, "photo.jpg"), new UnityEngine.Texture2D(8, 6).EncodeToJPG(50));
@@ -210,8 +210,8 @@ public sealed class Supervisor : IDisposable
 
 /// <summary>
 /// The host's scene in real time on its own thread, taking the test's actions as they come; the
-/// first constructor starts remote assistance for user 7 on the supervisor (its URL from
-/// Config/APIConfig.txt or from the inspector).
+/// first constructor starts remote assistance for user 7 on the supervisor (its URL set as the
+/// host's settings set it).
 /// </summary>
 public sealed class LiveApp : IDisposable
 {
@@ -221,17 +221,10 @@ public sealed class LiveApp : IDisposable
     private readonly TextWriter output;
     private readonly Thread thread;
 
-    public LiveApp(Supervisor supervisor, bool configFile) : this((host, data) =>
+    public LiveApp(Supervisor supervisor) : this((host, data) =>
     {
         host.Apply("zController CoreController.LoginInfo = {\"UserData\": {\"UserGameId\": \"7\"}}");
-        if (configFile)
-        {
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(data, "Config")).FullName, "APIConfig.txt"), supervisor.ApiUrl + "\n");
-        }
-        else
-        {
-            host.Apply("zController CoreController.apiURL = " + supervisor.ApiUrl);
-        }
+        host.Apply("zController CoreController.apiURL = " + supervisor.ApiUrl);
     })
     {
         Do("call websocketStream GameObject.SetActive true");

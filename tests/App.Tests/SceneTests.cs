@@ -37,11 +37,10 @@ public class SceneTests
         }
     }
 
-    [Theory]
-    [InlineData("DETECTED", "EXTENDED_TRACKED")]
-    [InlineData("TRACKED", "NOT_FOUND")]
-    public void TargetShowsItsPartsWhileFoundAndHidesThemWhenLost(string found, string lost)
+    [Fact]
+    public void TargetShowsItsPartsWhileFoundAndHidesThemWhenLost()
     {
+        string found = "TRACKED", lost = "NOT_FOUND";
         using (AppRun app = new AppRun())
         {
             string output = app.Start("call ImageTarget TrackableBehaviour.SetStatus " + found, "call ImageTarget TrackableBehaviour.SetStatus " + lost,

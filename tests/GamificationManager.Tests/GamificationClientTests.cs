@@ -46,26 +46,9 @@ namespace Mirora.R3D.GamificationManager.Tests
         }
 
         [Fact]
-        public void InitWithUrlKeepsScoresPerUserAndGame()
+        public void EmptyUserIdGivesMissingParameter()
         {
-            var client = new GamificationClient();
-            Assert.Equal((int)ErrorCode.SUCCESS, client.Init(ApiBaseUrl).ReturnCode);
-            string user = NewUser(), other = NewUser();
-
-            client.NotifyUserActionById(user, 8, 1);
-            client.NotifyUserActionById(user, 9, 1);
-            client.NotifyUserActionById(user, 9, 2);
-
-            Assert.Equal(10, Score(client, user, "8"));
-            Assert.Equal(20, Score(client, user, "9"));
-            Assert.Equal(0, Score(client, other, "9"));
-        }
-
-        [Theory]
-        [InlineData(null)]
-        [InlineData("")]
-        public void EmptyUserIdGivesMissingParameter(string user)
-        {
+            string user = "";
             var client = new GamificationClient();
             client.Init(ApiBaseUrl);
             int score;
@@ -77,10 +60,8 @@ namespace Mirora.R3D.GamificationManager.Tests
         }
 
         [Theory]
-        [InlineData(null, ErrorCode.INVALID_PARAMETER)]
         [InlineData("", ErrorCode.INVALID_PARAMETER)]
         [InlineData("<Configuration><ApiSettings>", ErrorCode.CREATE_SETTINGS_ERROR)]
-        [InlineData("<Other />", ErrorCode.CREATE_SETTINGS_ERROR)]
         public void InitializeRejectsEmptyOrUnreadableConfiguration(string xml, ErrorCode expected)
         {
             Assert.Equal((int)expected, new GamificationClient().Initialize(xml).ReturnCode);

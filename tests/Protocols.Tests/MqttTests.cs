@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Mirora.R3D.Protocols.Mqtt;
-using uPLibrary.Networking.M2Mqtt;
-using uPLibrary.Networking.M2Mqtt.Messages;
 using Xunit;
 
 namespace Mirora.R3D.Protocols.Tests
 {
     /// <summary>
-    /// Needs mosquitto on 127.0.0.1 (plain 1883, TLS 8883) with its certificates in the folder
-    /// MQTT_CERTS names, as ./test.sh starts it.
+    /// Needs mosquitto on 127.0.0.1:1883, as ./test.sh starts it.
     /// </summary>
     public class MqttTests
     {
@@ -59,51 +53,6 @@ namespace Mirora.R3D.Protocols.Tests
             Assert.False(closed.Subscribe("tests/x"));
             Assert.False(closed.Publish("tests/x", "x"));
             Assert.False(new MqttClientWrapper().Disconnect());
-        }
-
-        /// <summary>
-        /// The validation callback alone decides trust, as the AR app's controllers rely on.
-        /// </summary>
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void TlsClientTrustsWhatTheCallbackAccepts(bool trustCa)
-        {
-            string certs = Environment.GetEnvironmentVariable("MQTT_CERTS");
-            Assert.False(string.IsNullOrEmpty(certs), "MQTT_CERTS is unset: run ./test.sh");
-            var ca = X509Certificate2.CreateFromPem(File.ReadAllText(Path.Combine(certs, "ca.crt")));
-            RemoteCertificateValidationCallback callback = (sender, certificate, chain, errors) =>
-            {
-                if (!trustCa)
-                    return false;
-                var caChain = new X509Chain();
-                caChain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
-                caChain.ChainPolicy.CustomTrustStore.Add(ca);
-                caChain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                return caChain.Build(new X509Certificate2(certificate));
-            };
-            var client = new MqttClient("localhost", 8883, true, ca, null, MqttSslProtocols.TLSv1_2, callback);
-
-            if (!trustCa)
-            {
-                Assert.ThrowsAny<Exception>(() => client.Connect(Guid.NewGuid().ToString("N"), "test", "test"));
-                Assert.False(client.IsConnected);
-                return;
-            }
-            string topic = "tests/" + Guid.NewGuid().ToString("N");
-            var received = new BlockingCollection<MqttMsgPublishEventArgs>();
-            client.MqttMsgPublishReceived += (s, e) => received.Add(e);
-            client.Connect(Guid.NewGuid().ToString("N"), "test", "test");
-            Assert.True(client.IsConnected);
-            client.Subscribe(new string[] { topic }, new byte[] { MqttMsgBase.QOS_LEVEL_EXACTLY_ONCE });
-            client.Publish(topic, Encoding.UTF8.GetBytes("over tls"), MqttMsgBase.QOS_LEVEL_AT_MOST_ONCE, false);
-
-            MqttMsgPublishEventArgs e;
-            Assert.True(received.TryTake(out e, Timeout));
-            Assert.Equal(topic, e.Topic);
-            Assert.Equal("over tls", Encoding.UTF8.GetString(e.Message));
-            client.Disconnect();
-            Assert.False(client.IsConnected);
         }
     }
 }

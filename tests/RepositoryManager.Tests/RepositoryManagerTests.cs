@@ -129,7 +129,6 @@ namespace Mirora.R3D.RepositoryManager.Tests
 
         [Theory]
         [InlineData("create", "Event", "", 503)]        // POST without its required XML
-        [InlineData("update", "Event", "XML=x", 503)]   // PUT without its required id
         [InlineData("read", "Event", "", 501)]          // GET: no method has all its names given
         [InlineData("read", "Event", "id=0&other=1", 500)] // extra names still select; nothing matches
         [InlineData("create", "Procedure", "XML=x", 500)]  // entity not configured

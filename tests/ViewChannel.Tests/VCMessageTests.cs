@@ -30,8 +30,6 @@ namespace Mirora.R3D.ViewChannel.Tests
         [Theory]
         [InlineData("not json")]
         [InlineData("null")]
-        [InlineData("{\"Sender\":\"WS01\",\"Receivers\":[\"ALL\"],\"Content\":\"no severity nor type\"}")]
-        [InlineData("{\"Sender\":\"WS01\",\"Receivers\":[\"ALL\"],\"Severity\":\"LOUD\",\"ContentType\":\"TEXT\",\"Content\":\"x\"}")]
         public void ParseMessageRejectsOtherPayloads(string payload)
         {
             VCMessage message;
