@@ -242,7 +242,7 @@ public class AssetBundleController : MonoBehaviour {
 
 		} else {
 			//OFFLINE: CACHED
-			_proceduresList = _localProceduresList;
+			_proceduresList = new List<Procedure> (_localProceduresList);
 		}
 		Debug.Log (Enumerable.Count (_proceduresList));
 		foreach (Procedure proc in _proceduresList) {
@@ -400,7 +400,7 @@ public class AssetBundleController : MonoBehaviour {
 
 	} else {
 			//OFFLINE: CACHED
-			_proceduresList = _localProceduresList;
+			_proceduresList = new List<Procedure> (_localProceduresList);
 	}
 		Debug.Log (Enumerable.Count (_proceduresList));
 		foreach (Procedure proc in _proceduresList) {

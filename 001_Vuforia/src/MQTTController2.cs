@@ -304,7 +304,7 @@ public class MQTTController2 : MonoBehaviour
     {
         if (deviceValueReceived)
         {
-            deviceValueText.text = message;
+            deviceValueText.text = deviceValue.ToString();
             // Operator codes come from CoreController: 0, 1 or 2. Because && binds tighter than
             // ||, each line is a separate clause. While the condition is unmet the flag stays set,
             // so every new value is checked again.

@@ -105,6 +105,22 @@ public class MeshAligner : MonoBehaviour
         }
         // The int comes straight from a UI event and is cast without a range check.
         m_ModelMode = (ModelMode)iMode;
+        TakeModelValues();
+    }
+
+    /// <summary>
+    /// Steps start from where the selected mode's model stands, and the readouts show it.
+    /// </summary>
+    private void TakeModelValues()
+    {
+        GameObject model = null == coreScript ? null : coreScript.GetCurrentModel(m_ModelMode);
+        if (null != model)
+        {
+            m_Position = model.transform.localPosition;
+            m_Rotation = model.transform.localEulerAngles;
+            m_Scale = model.transform.localScale;
+        }
+        UpdateCoords();
     }
 
     public void SelectAxis(int iAxis)
@@ -249,5 +265,9 @@ public class MeshAligner : MonoBehaviour
         // panel's new visibility.
         uiScript.SetFSDescription(m_MeshAlignerPanel.activeSelf);
         m_MeshAlignerPanel.SetActive(!m_MeshAlignerPanel.activeSelf);
+        if (m_MeshAlignerPanel.activeSelf)
+        {
+            TakeModelValues();
+        }
     }
 }

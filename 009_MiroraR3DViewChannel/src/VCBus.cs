@@ -464,8 +464,10 @@ namespace Mirora.R3D.ViewChannel
         void Mqtt_MessagePublished(object sender, MessageReceivedEventArgs e)
         {
             VCMessage message = null;
-            // Messages that fail ParseMessage are dropped without any signal to the caller.
-            if (VCMessage.ParseMessage(e.Message, out message).IsSuccess)
+            // Messages that fail ParseMessage, or whose receivers hold neither this address nor
+            // "ALL", are dropped without any signal to the caller.
+            if (VCMessage.ParseMessage(e.Message, out message).IsSuccess && message.Receivers != null
+                && (message.Receivers.Contains("ALL") || message.Receivers.Contains(_myAddress)))
             {
                 EnqueueMessageSync(message, _messageInQueue, _lockInQueue);
                 SetEventSync(_newInMessageEvent, _lockNewInMessageEvent);

@@ -83,7 +83,8 @@ namespace Mirora.R3D.ViewChannel
                 if (e.Message != null && !String.IsNullOrEmpty(e.Message.Content))
                 {
                     String[] parameters = e.Message.Content.Split(';');
-                    if (parameters.Length == 4)
+                    // A dropped station's last will (VCBus) is the short form "OFFLINE;address".
+                    if (parameters.Length == 4 || parameters.Length == 2 && parameters[0] == "OFFLINE")
                     {
                         // Any state other than ONLINE or OFFLINE is ignored.
                         switch (parameters[0])
@@ -103,7 +104,7 @@ namespace Mirora.R3D.ViewChannel
                                 lock (_lockDictionary)
                                 {
                                     // Removing an unknown address is a no-op.
-                                    _contactList.Remove(parameters[3]);
+                                    _contactList.Remove(parameters[parameters.Length - 1]);
                                 }
                                 break;
                         }

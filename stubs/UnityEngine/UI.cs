@@ -96,7 +96,8 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// Turning a toggle on turns off the others of its group; every change calls the listeners.
+    /// Turning a toggle on turns off the active others of its group (a disabled toggle is out of
+    /// its group); every change calls the listeners.
     /// </summary>
     public class Toggle : MonoBehaviour
     {
@@ -121,7 +122,7 @@ namespace UnityEngine.UI
                 m_IsOn = value;
                 if (value && group != null)
                 {
-                    foreach (Toggle other in PlayerLoop.Components(true).OfType<Toggle>())
+                    foreach (Toggle other in PlayerLoop.Components(false).OfType<Toggle>())
                     {
                         if (other != this && other.group == group)
                         {

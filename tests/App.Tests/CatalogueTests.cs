@@ -113,8 +113,10 @@ public class CatalogueTests
             app.Start("wait 2", "click " + First, "wait 2");
             Stopped(app);
             string output = app.Start("wait 2", "screen", "click ChooseProcedureCanvas/NoInternetButton", "screen",
+                "click ChooseProcedureCanvas/NoInternetPopup/Reconnect", "wait 2", "screen", "click ChooseProcedureCanvas/NoInternetButton",
                 "call zController AssetBundleController.serverURL http://127.0.0.1:8081/", "click ChooseProcedureCanvas/NoInternetPopup/Reconnect", "wait 2", "screen");
             Assert.Equal("Pump check", Titles(output, 0));
+            Assert.Equal("Pump check", Titles(output, 2));
             Assert.Equal("(button) \"Offline\"", AppRun.Shown(output, "ChooseProcedureCanvas/NoInternetButton", 0));
             Assert.Equal("(button) \"Reconnect\"", AppRun.Shown(output, "ChooseProcedureCanvas/NoInternetPopup/Reconnect", 1));
             Assert.Equal("Pump check,Fan replacement,Fan inspection,Pump restart", Titles(output));

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 public class ModelTests
@@ -25,8 +26,12 @@ public class ModelTests
             Assert.NotNull(AppRun.Shown(output, "FullscreenCanvas/Description"));
             Assert.Contains("\"AR_IT/Engine\"", File.ReadAllText(Path.Combine(app.Data, "ModelPlacements.json")));
 
-            output = app.Start("screen");
-            Assert.StartsWith("pos=(0, 0, 1) rot=(0, 0, 270) scale=(0.5, 0.5, 0.5)", AppRun.Shown(output, "ImageTarget/Engine"));
+            output = app.Start("screen", "call zController MeshAligner.ToggleInfoPanel", "call zController MeshAligner.SelectModelMode 2",
+                "call zController MeshAligner.SelectTM 1", "call zController MeshAligner.SelectAxis 0", "call zController MeshAligner.Move 1", "screen");
+            Assert.StartsWith("pos=(0, 0, 1) rot=(0, 0, 270) scale=(0.5, 0.5, 0.5)", AppRun.Shown(output, "ImageTarget/Engine", 0));
+            Assert.Equal(new[] { 0.05f, 0f, 1f, 0f, 0f, 270f, 0.5f, 0.5f, 0.5f }, AppRun.Vector(AppRun.Shown(output, "ImageTarget/Engine"), "pos")
+                .Concat(AppRun.Vector(AppRun.Shown(output, "ImageTarget/Engine"), "rot")).Concat(AppRun.Vector(AppRun.Shown(output, "ImageTarget/Engine"), "scale")));
+            Assert.Equal("\"270\"", AppRun.Shown(output, Coords + "RZ"));
         }
     }
 

@@ -147,6 +147,8 @@ public class MqttTests
             Publish("devices/inlet-pressure", "1.8");
             screen = app.Screen(s => s.Contains("PreconditionCanvas/Value \"1.8\""));
             Assert.Null(LiveApp.Line(screen, "ProcedureCanvas"));
+            Publish("mirora/remotecontrol", "OTHER_Next");
+            Assert.Equal("\"1.8\"", LiveApp.Line(app.Screen(s => true), "PreconditionCanvas/Value"));
             Publish("devices/inlet-pressure", "2.5");
             screen = app.Screen(s => s.Contains("ProcedureCanvas/Action"));
             Assert.Equal("\"Start the pump\"", LiveApp.Line(screen, "ProcedureCanvas/Action"));

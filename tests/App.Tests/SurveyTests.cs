@@ -43,7 +43,7 @@ public class SurveyTests
         {
             string output = app.Start(init, "call SurveyCanvas SurveyWindow.Show", "screen", A + "#2\"", A + "\"",
                 "click " + P + "NextButton", A + "#3\"", A + "#5\"", "click " + P + "NextButton", A + "#7\"", "screen",
-                "click " + P + "PreviousButton", "click " + P + "PreviousButton", "screen", "click " + P + "NextButton",
+                "click " + P + "PreviousButton", "click " + P + "PreviousButton", "screen", A + "#2\"", "click " + P + "NextButton",
                 "click " + P + "NextButton", "click " + P + "SaveButton", "screen");
             Assert.Equal("\"Pump check\"", AppRun.Shown(output, P + "SurveyTitle", 0));
             Assert.Equal("\"Which tool?\"", AppRun.Shown(output, P + "QuestionText", 0));
@@ -54,13 +54,14 @@ public class SurveyTests
             Assert.NotNull(AppRun.Shown(output, P + "SaveButton", 1));
             Assert.Null(AppRun.Shown(output, P + "NextButton", 1));
             Assert.Null(AppRun.Shown(output, P + "Answers/AnswerToggle(Clone)#7", 2));
+            Assert.Equal("[x] \"Wrench\"", AppRun.Shown(output, P + "Answers/AnswerToggle(Clone)", 2));
             Assert.Null(AppRun.Shown(output, "SurveyCanvas/Panel", 3));
             string[] entries = LastSurvey(app);
             Assert.StartsWith("start=", entries[0]);
             Assert.StartsWith("stop=", entries[10]);
             Assert.Equal(new[]
             {
-                "question=Which tool?", "answer=Wrench", "correctAnswer=Wrench",
+                "question=Which tool?", "answer=Hammer", "correctAnswer=Wrench",
                 "question=Which parts?", "answer=Seals;Paint", "correctAnswer=Seals;Fan",
                 "question=Engine stopped?", "answer=No", "correctAnswer=Yes",
             }, entries.Skip(1).Take(9));

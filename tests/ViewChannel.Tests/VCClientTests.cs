@@ -81,6 +81,7 @@ namespace Mirora.R3D.ViewChannel.Tests
                 Assert.Equal("Tester", WaitForContact(me, true).Name);
                 Assert.Equal("ONLINE;Tester;a station;" + me, Next(bus, root + "/ann", me).Content);
 
+                Assert.True(peer.Publish(root + "/msg", Wire("P1", "P9", MessageSeverities.WARNING, MessageContentTypes.TEXT, "not mine")));
                 Assert.True(peer.Publish(root + "/msg", Wire("P1", me, MessageSeverities.WARNING, MessageContentTypes.TEXT, "hi me")));
                 IMessage got;
                 Assert.True(received.TryTake(out got, Timeout));
@@ -94,7 +95,8 @@ namespace Mirora.R3D.ViewChannel.Tests
                 Assert.True(client.Broadcast(MessageSeverities.INFORMATION, MessageContentTypes.TEXT, "all").IsSuccess);
                 Assert.Equal("ALL", Next(bus, root + "/msg", me).Receivers[0]);
 
-                Assert.True(peer.Publish(root + "/ann", Wire("P1", "ALL", MessageSeverities.ANNOUNCEMENT, MessageContentTypes.ANNOUNCEMENT, "OFFLINE;Peer;a peer;P1")));
+                // The peer drops off: the broker publishes its last will, as VCBus words it.
+                Assert.True(peer.Publish(root + "/ann", Wire("P1", "ALL", MessageSeverities.ANNOUNCEMENT, MessageContentTypes.ANNOUNCEMENT, "OFFLINE;P1")));
                 WaitForContact("P1", false);
             }
             finally
