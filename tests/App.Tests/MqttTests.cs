@@ -117,13 +117,13 @@ public class MqttTests
 
             string remote = "mirora/remotecontrol";
             Publish(remote, "TAB01_Next", "OTHER_Next", "TAB01_Jump");
-            Assert.Equal("\"Switch off the pump\"", LiveApp.Line(app.Screen(s => true), "ProcedureCanvas/Action"));
+            Assert.Equal("\"Switch off the pump\"", LiveApp.Line(app.Screen(s => s.Contains("\"Switch off the pump\"")), "ProcedureCanvas/Action"));
             Publish(remote, "TAB01_Pause", "TAB01_Next");
-            screen = app.Screen(s => true);
+            screen = app.Screen(s => s.Contains("ProcedureCanvas/Paused"));
             Assert.Equal("\"Paused\"", LiveApp.Line(screen, "ProcedureCanvas/Paused"));
             Assert.Equal("\"2/3\"", LiveApp.Line(screen, "ProcedureCanvas/Progress"));
             Publish(remote, "TAB01_Resume", "TAB01_Previous");
-            screen = app.Screen(s => true);
+            screen = app.Screen(s => s.Contains("ProcedureCanvas/Progress \"1/3\""));
             Assert.Null(LiveApp.Line(screen, "ProcedureCanvas/Paused"));
             Assert.Equal("\"1/3\"", LiveApp.Line(screen, "ProcedureCanvas/Progress"));
             Publish(remote, "TAB01_Abort");
