@@ -34,7 +34,7 @@ public class AssetBundleController : MonoBehaviour {
 	private Transform barFill;
 	private Text barText;
 
-	private bool _isDownload;
+	private int _isDownload;
 	private bool _local;
 	public bool ActiveBundleDownload = true;
 	public List<procedureQRInfo> localProcedureNames;
@@ -114,7 +114,7 @@ public class AssetBundleController : MonoBehaviour {
 	}
 
 	private IEnumerator DownloadJson(string fileName, string prefsKey) {
-		_isDownload = true;
+		_isDownload++;
 		_local = false;
 		R3DMsgHandler (DateTime.Now + ": Downloading " + fileName);
 		Debug.Log ("Downloading Json: " + fileName);
@@ -144,12 +144,12 @@ public class AssetBundleController : MonoBehaviour {
 			if (!PreviewLabs.PlayerPrefs.HasKey (prefsKey)) {
 				Debug.Log ("No internet and no cache!");
 				noInternetPopup.SetActive (true);
-				_isDownload = false;
+				_isDownload--;
 				yield break;
 			}
 			_local = true;
 			noInternetButton.SetActive (true);
-			_isDownload = false;
+			_isDownload--;
 		} else {
 			noInternetButton.SetActive (false);
 			Debug.Log ("JSON Download");
@@ -157,7 +157,7 @@ public class AssetBundleController : MonoBehaviour {
 			Debug.Log (www.downloadHandler.text);
 			PreviewLabs.PlayerPrefs.SetString (prefsKey, www.downloadHandler.text);
 			PreviewLabs.PlayerPrefs.Flush ();
-			_isDownload = false;
+			_isDownload--;
 		}
 	}
 
@@ -168,7 +168,7 @@ public class AssetBundleController : MonoBehaviour {
 	public IEnumerator PopulateProceduresCarouselBySerial(bool waitDownload, string qRserialNumber) {
 		R3DMsgHandler (DateTime.Now + ": Populating Carousel");
 		if (waitDownload) {
-			while (_isDownload) {
+			while (_isDownload > 0) {
 				yield return new WaitForSeconds (0.1f);
 			}
 		}
@@ -180,6 +180,7 @@ public class AssetBundleController : MonoBehaviour {
 			_localProceduresList.Clear ();
 		else
 			_localProceduresList = new List<Procedure> ();
+		localProcedureNames.Clear ();
 
 		if (PreviewLabs.PlayerPrefs.HasKey ("localProcedures")) {
 			SimpleJSON.JSONNode local_procedures = SimpleJSON.JSON.Parse (PreviewLabs.PlayerPrefs.GetString ("localProcedures"));
@@ -198,6 +199,7 @@ public class AssetBundleController : MonoBehaviour {
 				curProc.thumb = thumbName;
 				curProc.targetPlatform = targetPlatform;
 				curProc.serial = serial;
+				curProc.telraVelEnabled = Convert.ToBoolean ((string)local_procedures ["procedures"] [i] ["telraVelEnabled"]);
 
 				_localProceduresList.Add (curProc);
 
@@ -214,6 +216,7 @@ public class AssetBundleController : MonoBehaviour {
 			_proceduresList = new List<Procedure> ();
 		if (_local == false) {
 			_proceduresList.Clear ();
+			remoteProcedureNames.Clear ();
 			//ONLINE: DOWNLOADED
 			SimpleJSON.JSONNode procedures = SimpleJSON.JSON.Parse (PreviewLabs.PlayerPrefs.GetString ("procedures"));
 			for (int i = 0; i < procedures ["procedures"].Count; i++) {
@@ -326,7 +329,7 @@ public class AssetBundleController : MonoBehaviour {
 	private IEnumerator PopulateProceduresCarousel(bool waitDownload) {
 		R3DMsgHandler (DateTime.Now + ": Populating Carousel");
 		if (waitDownload) {
-			while (_isDownload) {
+			while (_isDownload > 0) {
 				yield return new WaitForSeconds (0.1f);
 			}
 		}
@@ -337,6 +340,7 @@ public class AssetBundleController : MonoBehaviour {
 			_localProceduresList.Clear ();
 		else
 			_localProceduresList = new List<Procedure> ();
+		localProcedureNames.Clear ();
 
 		if (PreviewLabs.PlayerPrefs.HasKey ("localProcedures")) {
 			SimpleJSON.JSONNode local_procedures = SimpleJSON.JSON.Parse (PreviewLabs.PlayerPrefs.GetString ("localProcedures"));
@@ -355,6 +359,7 @@ public class AssetBundleController : MonoBehaviour {
 				curProc.thumb = thumbName;
 				curProc.targetPlatform = targetPlatform;
 				curProc.serial = serial;
+				curProc.telraVelEnabled = Convert.ToBoolean ((string)local_procedures ["procedures"] [i] ["telraVelEnabled"]);
 
 				_localProceduresList.Add (curProc);
 
@@ -482,7 +487,7 @@ public class AssetBundleController : MonoBehaviour {
 		
 		R3DMsgHandler (DateTime.Now + ": Populating Carousel");		
 		if (waitDownload) {
-			while (_isDownload) {
+			while (_isDownload > 0) {
 				yield return new WaitForSeconds (0.1f);
 			}
 		}
@@ -539,6 +544,7 @@ public class AssetBundleController : MonoBehaviour {
 			_localProceduresList.Clear ();
 		else
 			_localProceduresList = new List<Procedure> ();
+		localProcedureNames.Clear ();
 
 		if (PreviewLabs.PlayerPrefs.HasKey ("localProcedures")) {
 			SimpleJSON.JSONNode local_procedures = SimpleJSON.JSON.Parse (PreviewLabs.PlayerPrefs.GetString ("localProcedures"));
@@ -557,6 +563,7 @@ public class AssetBundleController : MonoBehaviour {
 				curProc.thumb = thumbName;
 				curProc.targetPlatform = targetPlatform;
 				curProc.serial = serial;
+				curProc.telraVelEnabled = Convert.ToBoolean ((string)local_procedures ["procedures"] [i] ["telraVelEnabled"]);
 
 				_localProceduresList.Add (curProc);
 
@@ -642,7 +649,7 @@ public class AssetBundleController : MonoBehaviour {
 				Debug.Log ("remote is null");
 			}
 
-			if (proc != null) {
+			if (proc != null || localProc != null) {
 				if (File.Exists (localName) && localProc != null && version <= int.Parse (localProc.version)) {
 					#region Asset Local Load
 
@@ -801,14 +808,14 @@ public class AssetBundleController : MonoBehaviour {
 				if (_localProceduresList != null)
 					localProc =  _localProceduresList.Find (e => e.assetName == prefix + curAssetName);
 				if (proc != null) {
-					if (procIndex >= 0 && procIndex < _proceduresList.Count) {
+					if (procIndex >= 0 && procIndex < _sessionsList [sessionIndex].ProcedureIds.Count) {
 						_curProcIndex = procIndex;
 						Debug.Log ("remote:" + proc.assetName);
 						StartCoroutine (DownloadAndCache (proc.assetName, int.Parse (proc.version), proc.name));
 					}
 				} else {
 					if (localProc != null) {
-						if (procIndex >= 0 && procIndex < _localProceduresList.Count) {
+						if (procIndex >= 0 && procIndex < _sessionsList [sessionIndex].ProcedureIds.Count) {
 							Debug.Log ("local:" + localProc.name);
 							_curProcIndex = procIndex;
 							StartCoroutine (DownloadAndCache (localProc.assetName, int.Parse (localProc.version), localProc.name));

@@ -192,11 +192,13 @@ public class MQTTController2 : MonoBehaviour
         }
 
         // Device values arrive as a bare number, for example "21.5". If parsing fails, deviceValue
-        // becomes 0, but the value is still flagged as received.
+        // becomes 0, but the value is still flagged as received. Both are set on the main thread,
+        // where Update reads them.
         if (e.Topic == DeviceResourceTopic)
         {
-            float.TryParse(msg, out deviceValue);
-            deviceValueReceived = true;
+            float value;
+            float.TryParse(msg, out value);
+            UnityMainThreadDispatcher.Instance().Enqueue(() => { deviceValue = value; deviceValueReceived = true; });
 
         }
 
@@ -235,7 +237,7 @@ public class MQTTController2 : MonoBehaviour
         WWWForm form = new WWWForm();
 
         Debug.Log(devicesConnectorAddress + "/resources/" + resourceName);
-        UnityWebRequest www = UnityWebRequest.Get(devicesConnectorAddress + "/resources/" + resourceName);
+        using UnityWebRequest www = UnityWebRequest.Get(devicesConnectorAddress + "/resources/" + resourceName);
         www.certificateHandler = new myCertificateHandler();
         yield return www.SendWebRequest();
 
@@ -256,10 +258,15 @@ public class MQTTController2 : MonoBehaviour
                     Debug.Log(DeviceResourceTopic);
                     Debug.Log("connecting to " + brokerHostname + ":" + brokerPort);
 
-                    Connect();
+                    // The connected client of Start takes the device topic too; a new one replaces it
+                    // only when it is not connected.
+                    if (client == null || !client.IsConnected)
+                    {
+                        Connect();
 
-                    //start listening for messages
-                    client.MqttMsgPublishReceived += client_MqttMsgPublishReceived;
+                        //start listening for messages
+                        client.MqttMsgPublishReceived += client_MqttMsgPublishReceived;
+                    }
 
                     byte[] qosLevels = new byte[] { MqttMsgBase.QOS_LEVEL_EXACTLY_ONCE };
 

@@ -30,6 +30,10 @@ public class MediaDownloader : MonoBehaviour
     /// </summary>
     public event EventHandler<DownloadEventArgs> DownloadComplete;
 
+    // The transfers run one after another on a worker thread, so a request for a file that an
+    // earlier one is fetching finds it there (null) instead of fetching it again.
+    private System.Threading.Tasks.Task<bool?> _transfers = System.Threading.Tasks.Task.FromResult<bool?>(true);
+
     /// <summary>
     /// Download del file "identificato come Media" tramite protocollo FTP.
     /// (Sincrono con memoization del media)
@@ -39,10 +43,13 @@ public class MediaDownloader : MonoBehaviour
     /// <returns></returns>
     private IEnumerator Download(string remoteFilePath, FileType type)
     {
+        string localFilepath = null;
+        // The FTP transfer runs on a worker thread, so the frames go on while it lasts.
+        System.Threading.Tasks.Task<bool?> transfer = null;
         try
         {
             string MediaCacheFolder = Application.persistentDataPath + "/MediaCache";
-            string localFilepath = MediaCacheFolder + @"/" + Path.GetFileName(remoteFilePath);
+            localFilepath = MediaCacheFolder + @"/" + Path.GetFileName(remoteFilePath);
 
             //controllo se esiste cartella destinazione altrimenti la creo
             if (!Directory.Exists(MediaCacheFolder))
@@ -55,43 +62,50 @@ public class MediaDownloader : MonoBehaviour
             // local file, and an existing file is reported as ready without fetching again.
             if (!File.Exists(localFilepath))
             {
-                if (FtpClient.Download(remoteFilePath, localFilepath, "anonymous", "ftp@mediahost.example"))
-                {
-                    CoreController.R3DMsgHandler("MediaDownloader DownloadFile OK!");
-                    if (DownloadComplete != null)
-                    {
-                        // The sender is always null, so listeners cannot tell which
-                        // MediaDownloader raised the event.
-                        DownloadComplete(null, new DownloadEventArgs(localFilepath, type));
-                    }
-                }
-                else
-                {
-                    CoreController.R3DMsgHandler("MediaDownloader DownloadFile FtpClient Error");
-                    if (DownloadComplete != null)
-                    {
-                        // Failure is signalled with null event args, so listeners must check the
-                        // args for null before reading them.
-                        DownloadComplete(null, null);
-                    }
-                }
+                transfer = _transfers = _transfers.ContinueWith(t => File.Exists(localFilepath) ? (bool?)null : FtpClient.Download(remoteFilePath, localFilepath, "anonymous", "ftp@mediahost.example"));
             }
             else
             {
                 if (DownloadComplete != null)
                 {
-                    DownloadComplete(null, new DownloadEventArgs(localFilepath, type));
+                    DownloadComplete(null, new DownloadEventArgs(localFilepath, type, remoteFilePath));
                 }
             }
         }
         catch (Exception ex)
         {
-            // An exception raises no DownloadComplete event, so listeners hear nothing for this
-            // request.
+            // An exception is reported as a failed download, so listeners are not left waiting.
             CoreController.R3DMsgHandler("MediaDownloader DownloadFile Exception: " + ex.ToString());
+            if (DownloadComplete != null)
+            {
+                DownloadComplete(null, new DownloadEventArgs(null, type, remoteFilePath));
+            }
         }
-        // All the work above runs in the coroutine's first step; this yield only ends it.
-        yield return null;
+        while (transfer != null && !transfer.IsCompleted)
+        {
+            yield return null;
+        }
+        if (transfer != null && transfer.Result != false)
+        {
+            if (transfer.Result == true)
+                CoreController.R3DMsgHandler("MediaDownloader DownloadFile OK!");
+            if (DownloadComplete != null)
+            {
+                // The sender is always null, so listeners cannot tell which
+                // MediaDownloader raised the event.
+                DownloadComplete(null, new DownloadEventArgs(localFilepath, type, remoteFilePath));
+            }
+        }
+        else if (transfer != null)
+        {
+            CoreController.R3DMsgHandler("MediaDownloader DownloadFile FtpClient Error");
+            if (DownloadComplete != null)
+            {
+                // Failure is signalled with no media path, so listeners must check it before
+                // reading the file.
+                DownloadComplete(null, new DownloadEventArgs(null, type, remoteFilePath));
+            }
+        }
     }
 
     private Texture2D LoadImage(byte[] imageRaw)
@@ -125,19 +139,14 @@ public class MediaDownloader : MonoBehaviour
     /// <returns></returns>
     public Texture2D LoadImageFromFile(string localFilePath)
     {
-        WWW image = new WWW("file://" + localFilePath);
-        // This blocks the calling thread until the read finishes, checking every 100 ms.
-        while (!image.isDone)
+        // The file is read and decoded at once, with no request to wait for.
+        try
         {
-            System.Threading.Thread.Sleep(100);
+            return LoadImage(File.ReadAllBytes(localFilePath));
         }
-        if (string.IsNullOrEmpty(image.error))
+        catch (Exception ex)
         {
-            return image.texture;
-        }
-        else
-        {
-            CoreController.R3DMsgHandler("MediaDownloader LoadImageFromFile WWW Error:" + image.error);
+            CoreController.R3DMsgHandler("MediaDownloader LoadImageFromFile Error:" + ex.Message);
             return null;
         }
     }
@@ -183,9 +192,15 @@ public class DownloadEventArgs : EventArgs
 
     }
 
-    public DownloadEventArgs(string filePath, FileType mediaType)
+    /// <summary>
+    /// The remote path the download was asked for.
+    /// </summary>
+    public string RemotePath { get; }
+
+    public DownloadEventArgs(string filePath, FileType mediaType, string remotePath)
     {
         _path = filePath;
         _type = mediaType;
+        RemotePath = remotePath;
     }
 }

@@ -76,9 +76,10 @@ public class MeshAligner : MonoBehaviour
         m_SY = m_MeshAlignerPanel.transform.Find("Coords/SY").GetComponent<Text>();
         m_SZ = m_MeshAlignerPanel.transform.Find("Coords/SZ").GetComponent<Text>();
         m_DeltaValue = m_MeshAlignerPanel.transform.Find("InputField/DeltaValue").GetComponent<Text>();
-        // Seeds the step size that Move parses; with 0.05 each press shifts position by 0.05,
-        // rotation by 0.05 degrees or scale by 0.05 on all three axes.
-        m_DeltaValue.text = "0.05";
+        // Seeds the step size that Move parses, in the device's number format as the readouts; with
+        // 0.05 each press shifts position by 0.05, rotation by 0.05 degrees or scale by 0.05 on all
+        // three axes.
+        m_DeltaValue.text = 0.05f.ToString();
     }
 
     public void ResetSelect()

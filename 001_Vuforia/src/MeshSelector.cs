@@ -139,15 +139,15 @@ public class MeshSelector : MonoBehaviour
         }
 
         // Only 1 steps forward; every other value steps back. Adding Length before the modulo
-        // keeps the index non-negative, so with 4 meshes going back from 0 gives 3, and from -1
-        // forward gives 0.
+        // keeps the index non-negative, so with 4 meshes going back from 0 or from -1 gives 3, and
+        // from -1 forward gives 0.
         if (iRelSel == 1)
         {
             models_selected = (models_selected + 1) % models_selectableMeshes.Length;
         }
         else
         {
-            models_selected = (models_selected - 1 + models_selectableMeshes.Length) % models_selectableMeshes.Length; ;
+            models_selected = ((models_selected < 0 ? 0 : models_selected) - 1 + models_selectableMeshes.Length) % models_selectableMeshes.Length; ;
         }
 
         GameObject selected = models_selectableMeshes[models_selected];
@@ -187,8 +187,9 @@ public class MeshSelector : MonoBehaviour
         infoPanel.SetActive(false);
         SetInfoPanel(string.Empty);
 
-        // Shows all parts again after a single-part view; this expects LoadSelectableMeshes to
-        // have filled the array.
+        // Shows all parts again after a single-part view, when LoadSelectableMeshes has filled the
+        // array.
+        if (models_selectableMeshes != null)
         foreach (var mesh in models_selectableMeshes)
         {
             mesh.SetActive(true);

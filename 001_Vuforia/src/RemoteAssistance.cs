@@ -279,12 +279,12 @@ public class websocketStream : MonoBehaviour
         myImage.texture = webCam;
         //start playing
         webCam.Play();
-        //instantiate a new texture2d
-        currentTexture = new Texture2D(webCam.width, webCam.height);
 
         //wait until you have valid dimensions // cycles and frames based
         while (webCam.width < 100)
             yield return null;
+        //instantiate a new texture2d
+        currentTexture = new Texture2D(webCam.width, webCam.height);
 
         //start the coroutine
         StartCoroutine(senderCOR());

@@ -222,6 +222,7 @@ public class SurveyWindow : MonoBehaviour
 
     private void Cancel()
     {
+        TracerStop();
         DestroyAnswerObjects();
     }
 

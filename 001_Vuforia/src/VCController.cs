@@ -41,8 +41,8 @@ public class VCController : MonoBehaviour
 
     // media download utility for rich media messages
     private MediaDownloader _downloader;
-    private Semaphore _downloadComplete;
-    private DownloadEventArgs _lastDownload; 
+    // finished downloads, each until the message that asked for it takes it
+    private List<DownloadEventArgs> _downloads;
 
     // singleton class
     private static VCController _instance;
@@ -73,7 +73,7 @@ public class VCController : MonoBehaviour
         _messageCnt = -1;
 
         _downloader = MediaDownloader.Instance();
-        _downloadComplete = new Semaphore(0, int.MaxValue);
+        _downloads = new List<DownloadEventArgs>();
         _downloader.DownloadComplete += _downloader_DownloadComplete;
     }
 
@@ -90,8 +90,7 @@ public class VCController : MonoBehaviour
     // download completed asinc event handler    
     private void _downloader_DownloadComplete(object sender, DownloadEventArgs e)
     {
-        _lastDownload = e;
-        _downloadComplete.Release();
+        _downloads.Add(e);
         Debug.Log(DateTime.Now.ToString("HH:mm:ss.fff") + " - _downloader_DownloadComplete MUTEX_SET");
     }
 
@@ -187,9 +186,6 @@ public class VCController : MonoBehaviour
 
             CoreController.R3DMsgHandler("VCController-HandleNewMessage StartCoroutine(WaitForMediaDownload)");
 
-            // This blocks the main thread for half a second before the wait coroutine starts.
-            Thread.Sleep(500);//for graphics to "catch" up...
-
             Debug.Log(DateTime.Now.ToString("HH:mm:ss.fff") + " - HandleNewMessage StartCoroutine");
             // The message is built only after the download signal arrives, so the list, button and
             // lamp are updated from the coroutine rather than here.
@@ -256,38 +252,40 @@ public class VCController : MonoBehaviour
     }
 
     /// <summary>
-    /// Builds and publishes a media message once its download finishes, or a text error message
-    /// after a 60 second timeout.
+    /// Builds and publishes a media message once its own download finishes, or a text error
+    /// message after a 60 second timeout; the frames go on meanwhile.
     /// </summary>
     private IEnumerator WaitForMediaDownload(IContact sender)
     {
         VCMessageExt newMsg = null;
         IMessage message = _newMessage;
-        DownloadEventArgs download = _lastDownload;
+        DownloadEventArgs download = null;
+        float timeout = Time.time + 60f;
 
-        yield return null;    
-        // Messages handled meanwhile have set _newMessage and _lastDownload (each download signals
-        // once); this coroutine goes on with its own.
+        yield return new WaitForSeconds(0.5f);//for graphics to "catch" up...
+        // Messages handled meanwhile have set _newMessage; this coroutine goes on with its own.
         _newMessage = message;
-        _lastDownload = download;
 
         if ((int)_newMessage.ContentType > 1)
             CoreController.R3DMsgHandler("VCController Before WaitOne");
 
         //TIMEOUT IS MANDATORY!!
-        if (_downloadComplete.WaitOne(60000))
+        while ((download = _downloads.Find(d => d.RemotePath == message.Content)) == null && Time.time < timeout)
+            yield return null;
+        _newMessage = message;
+        if (download != null)
         {
+            _downloads.Remove(download);
             if ((int)_newMessage.ContentType > 1)
                 CoreController.R3DMsgHandler("VCController WaitForMediaDownload WAIT TRUE");
 
-            // A completed signal with no download data produces no message, but the counter is not
-            // advanced either.
-            if (_lastDownload != null)
+            // A failed download produces no message, but the counter is not advanced either.
+            if (download.MediaPath != null)
             {
-                newMsg = new VCMessageExt((VCMessage)_newMessage, (++_messageCnt).ToString(), sender.Name, sender.Description, _lastDownload.MediaPath);
+                newMsg = new VCMessageExt((VCMessage)_newMessage, (++_messageCnt).ToString(), sender.Name, sender.Description, download.MediaPath);
             } 
             else
-                CoreController.R3DMsgHandler("VCController WaitForMediaDownload _lastDownload IS NULL");
+                CoreController.R3DMsgHandler("VCController WaitForMediaDownload download failed");
         }
         else
         {

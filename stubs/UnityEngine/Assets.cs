@@ -84,6 +84,10 @@ namespace UnityEngine
 
         public void SetPixels(Color[] colors)
         {
+            if (colors.Length != width * height)
+            {
+                throw new ArgumentException("SetPixels: " + colors.Length + " colors for a " + width + "x" + height + " texture");
+            }
             pixels = (Color[])colors.Clone();
         }
 
@@ -208,11 +212,18 @@ namespace UnityEngine
 
         public bool isPlaying { get; private set; }
 
+        private float playedAt = float.MaxValue;
+
+        /// <summary>
+        /// The placeholder size until a frame after Play, as a camera's first frame arrives.
+        /// </summary>
+        public override int width { get { return Time.time > playedAt ? requestedWidth : base.width; } }
+        public override int height { get { return Time.time > playedAt ? requestedHeight : base.height; } }
+
         public void Play()
         {
             isPlaying = true;
-            width = requestedWidth;
-            height = requestedHeight;
+            playedAt = Math.Min(playedAt, Time.time);
         }
 
         public void Pause()

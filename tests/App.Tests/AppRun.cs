@@ -25,10 +25,16 @@ public sealed class AppRun : IDisposable
     /// </summary>
     public bool Realtime;
 
+    /// <summary>
+    /// The device's number format.
+    /// </summary>
+    public CultureInfo Culture = CultureInfo.InvariantCulture;
+
     public string Start(params string[] actions)
     {
         StringWriter output = new StringWriter();
         Host host = new Host(output, AppContext.BaseDirectory, Realtime);
+        CultureInfo.CurrentCulture = Culture;
         host.Read(Path.Combine(AppContext.BaseDirectory, "scene.txt"));
         host.Read(Path.Combine(AppContext.BaseDirectory, "settings.txt"));
         host.Apply("Application.persistentDataPath = " + Data);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
@@ -122,6 +123,34 @@ public class CatalogueTests
             Assert.Equal("Pump check,Fan replacement,Fan inspection,Pump restart", Titles(output));
             Assert.Null(AppRun.Shown(output, "ChooseProcedureCanvas/NoInternetPopup"));
             Assert.Null(AppRun.Shown(output, "ChooseProcedureCanvas/NoInternetButton"));
+        }
+    }
+
+    [Fact]
+    public void WithTheServerStoppedATelepresenceUserSeesTheCachedProceduresOpenToTelepresence()
+    {
+        using (AppRun app = App("Production", "operator"))
+        {
+            app.Settings[0] = app.Settings[0].Replace("{", "{\"IsTelravelSupport\": true, ");
+            app.Start("wait 2", "click " + First, "wait 2");
+            Stopped(app);
+            Assert.Equal("Pump check", Titles(app.Start("wait 2", "screen")));
+        }
+    }
+
+    [Fact]
+    public void WithTheServerStoppedASessionPlaysAProcedureThatOnlyTheCacheHolds()
+    {
+        using (AppRun app = App("Training", "trainee-" + Guid.NewGuid().ToString("N")))
+        {
+            app.Start("wait 2", "click " + First, "wait 2");
+            string prefs = Path.Combine(app.Data, "PlayerPrefs.json");
+            JObject values = JObject.Parse(File.ReadAllText(prefs));
+            values["procedures"] = "{\"procedures\": [{\"name\": \"Fan replacement\", \"assetName\": \"A_fan\", \"version\": 1}]}";
+            File.WriteAllText(prefs, values.ToString());
+            Stopped(app);
+            string output = app.Start("wait 2", "click " + First, "wait 2", "screen");
+            Assert.Equal("\"Pump check\"", AppRun.Shown(output, "ProcedureCanvas/Title"));
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -51,22 +52,33 @@ public class ModelTests
     }
 
     [Fact]
+    public void TheSeededStepMovesTheModelByItsValueWhereCommaIsTheDecimalSeparator()
+    {
+        using (AppRun app = new AppRun { Culture = new CultureInfo("it-IT") })
+        {
+            string output = app.Start("call zController MeshAligner.SelectModelMode 2", "call zController MeshAligner.SelectTM 1",
+                "call zController MeshAligner.SelectAxis 0", "call zController MeshAligner.Move 1", "screen");
+            Assert.Equal(0.05f, AppRun.Vector(AppRun.Shown(output, "ImageTarget/Engine"), "pos")[0]);
+        }
+    }
+
+    [Fact]
     public void ExplorerWalksThePartsHighlightingOneWithItsNameAndImageAndResetShowsAll()
     {
         using (AppRun app = new AppRun())
         {
             string output = app.Start("call FullscreenCanvas/MeshSelectorUI GameObject.SetActive true",
                 "call zController MeshSelector.LoadSelectableMeshes ImageTarget/Engine", "call zController MeshSelector.SelectDown", "screen",
-                "call zController MeshSelector.SelectDown", "call zController MeshSelector.SelectDown", "screen",
+                "call zController MeshSelector.SelectDown", "screen",
                 "call zController MeshSelector.ResetSelect", "screen");
-            Assert.Equal("\"Pump\"", AppRun.Shown(output, Panel + "SelectedText", 0));
-            Assert.Equal("image=Pump", AppRun.Shown(output, Panel + "SelectedImage", 0));
-            Assert.Contains("material=SelMat", AppRun.Shown(output, "ImageTarget/Engine/Pump", 0));
+            Assert.Equal("\"Fan\"", AppRun.Shown(output, Panel + "SelectedText", 0));
+            Assert.Equal("image=DefInfoImage", AppRun.Shown(output, Panel + "SelectedImage", 0));
+            Assert.Contains("material=SelMat", AppRun.Shown(output, "ImageTarget/Engine/Fan", 0));
             Assert.Null(AppRun.Shown(output, "ImageTarget/Engine/Block", 0));
-            Assert.Equal("\"Fan\"", AppRun.Shown(output, Panel + "SelectedText", 1));
-            Assert.Equal("image=DefInfoImage", AppRun.Shown(output, Panel + "SelectedImage", 1));
-            Assert.Contains("material=SelMat", AppRun.Shown(output, "ImageTarget/Engine/Fan", 1));
-            Assert.Null(AppRun.Shown(output, "ImageTarget/Engine/Pump", 1));
+            Assert.Equal("\"Pump\"", AppRun.Shown(output, Panel + "SelectedText", 1));
+            Assert.Equal("image=Pump", AppRun.Shown(output, Panel + "SelectedImage", 1));
+            Assert.Contains("material=SelMat", AppRun.Shown(output, "ImageTarget/Engine/Pump", 1));
+            Assert.Null(AppRun.Shown(output, "ImageTarget/Engine/Fan", 1));
             Assert.Null(AppRun.Shown(output, Panel + "SelectedText"));
             foreach (string part in new[] { "Block", "Pump", "Fan" })
             {

@@ -59,7 +59,7 @@ public class SceneTests
         {
             app.Settings.Add("Screen.orientation = " + orientation);
             app.Settings.Add("WebCamTexture.devices = [{\"name\": \"Cam\", \"isFrontFacing\": " + front + "}]");
-            string output = app.Start("screen", "call LiveCamera/Feed CameraLive.PlayResumeVideo", "screen", "call LiveCamera/Feed CameraLive.PlayResumeVideo", "screen");
+            string output = app.Start("wait 0.1", "screen", "call LiveCamera/Feed CameraLive.PlayResumeVideo", "screen", "call LiveCamera/Feed CameraLive.PlayResumeVideo", "screen");
             Assert.Equal(plane + " renderer=on material=Video texture=Cam 640x360 playing", AppRun.Shown(output, "LiveCamera/Feed", 0));
             Assert.EndsWith("640x360 paused", AppRun.Shown(output, "LiveCamera/Feed", 1));
             Assert.EndsWith("640x360 playing", AppRun.Shown(output, "LiveCamera/Feed"));

@@ -69,7 +69,7 @@ public class SurveyTests
     }
 
     [Fact]
-    public void ShownFirstThenCancelledTheSurveyClosesWithOnlyItsStart()
+    public void ShownFirstThenCancelledTheSurveyClosesWithItsStartAndStop()
     {
         string init;
         using (AppRun app = Survey(out init))
@@ -77,7 +77,7 @@ public class SurveyTests
             string output = app.Start("call SurveyCanvas SurveyWindow.Show", init, "screen", "click " + P + "CancelButton", "screen");
             Assert.Equal("[ ] \"Wrench\"", AppRun.Shown(output, P + "Answers/AnswerToggle(Clone)", 0));
             Assert.Null(AppRun.Shown(output, "SurveyCanvas/Panel", 1));
-            Assert.Single(LastSurvey(app), e => e.StartsWith("start="));
+            Assert.Equal(new[] { "start", "stop" }, LastSurvey(app).Select(e => e.Split('=')[0]));
         }
     }
 }
