@@ -141,9 +141,18 @@ public class CatalogueTests
     [Fact]
     public void WithTheServerStoppedASessionPlaysAProcedureThatOnlyTheCacheHolds()
     {
-        using (AppRun app = App("Training", "trainee-" + Guid.NewGuid().ToString("N")))
+        string user = "trainee-" + Guid.NewGuid().ToString("N");
+        using (AppRun cached = App("Training", user))
+        using (AppRun app = App("Training", user))
         {
-            app.Start("wait 2", "click " + First, "wait 2");
+            cached.Start("wait 2", "click " + First, "wait 2");
+            foreach (string file in Directory.GetFiles(cached.Data, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(app.Data, Path.GetRelativePath(cached.Data, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy, true);
+            }
+            // The server's catalogue no longer lists the session's first procedure.
             string prefs = Path.Combine(app.Data, "PlayerPrefs.json");
             JObject values = JObject.Parse(File.ReadAllText(prefs));
             values["procedures"] = "{\"procedures\": [{\"name\": \"Fan replacement\", \"assetName\": \"A_fan\", \"version\": 1}]}";

@@ -28,6 +28,7 @@ public class RemoteAssistanceTests
             string screen = app.Screen(s => s.Contains("RemotePopUp/Text \"The supervisor asks to see your camera\""));
             app.Do(Call + "AcceptStream");
             LiveApp.Until(() => supervisor.Frames.Count >= 3);
+            Assert.True(supervisor.Frames.Count >= 3, "no frames sent");
             screen = app.Screen(s => s.Contains("vuforia=off"));
             Assert.Equal("scale=(1.5, 1.5, 0) raw=Back camera 640x480 playing", LiveApp.Line(screen, "websocketStream/Canvas/Thumb"));
             Assert.DoesNotContain("RemotePopUp", screen);
