@@ -86,13 +86,12 @@ namespace Mirora.R3D.Common
                 // dictionary while enumerating its live keys throws on this framework.
                 foreach (string key in PropertyKeys.ToList())
                 {
-                    // A null value makes GetType throw. The exception is swallowed and ends the
-                    // loop, so keys after it keep their values.
-                    var valueType = properties[key].GetType();
+                    // A null value has no type and stays null.
+                    var valueType = properties[key]?.GetType();
 
                     // Value types reset to their default, e.g. 0 or false, so typed reads keep
                     // working. Everything else becomes null.
-                    if (IsValueType(valueType))
+                    if (valueType != null && IsValueType(valueType))
                     {
                         properties[key] = Activator.CreateInstance(valueType);
                     }

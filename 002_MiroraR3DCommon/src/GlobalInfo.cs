@@ -86,7 +86,7 @@ namespace Mirora.R3D.Common
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("Name: " + Name + "\r\n"
+            sb.Append("Name: " + Name + "\r\n"
 
                 + "Code: " + Code + "\r\n"
                 + "Short Description: " + ShortDescription + "\r\n"

@@ -230,24 +230,22 @@ namespace Mirora.R3D.Common
             if (stringToEvaluate.StartsWith("M_"))
             {
                 operand.Type = ValuesSourceType.Manual;
-                // Replace strips every occurrence of the prefix, not only the first, so "M_AM_B"
-                // yields "AB".
-                operand.Value = stringToEvaluate.Replace("M_", "");
+                operand.Value = stringToEvaluate.Substring(2);
             }
             else if (stringToEvaluate.StartsWith("S_"))
             {
                 operand.Type = ValuesSourceType.Setting;
-                operand.Key = stringToEvaluate.Replace("S_", "");
+                operand.Key = stringToEvaluate.Substring(2);
             }
             else if (stringToEvaluate.StartsWith("D_"))
             {
                 operand.Type = ValuesSourceType.DataProvider;
-                operand.Key = stringToEvaluate.Replace("D_", "");
+                operand.Key = stringToEvaluate.Substring(2);
             }
             else if (stringToEvaluate.StartsWith("U_"))
             {
                 operand.Type = ValuesSourceType.Unknown;
-                operand.Description = stringToEvaluate.Replace("U_", "").Replace("_", " ");
+                operand.Description = stringToEvaluate.Substring(2).Replace("_", " ");
             }
 
             return toReturn;

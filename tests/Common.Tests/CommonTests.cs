@@ -1,5 +1,8 @@
+using System.Globalization;
+using System.Linq;
 using System.Xml.Linq;
 using Mirora.R3D.Common;
+using Mirora.R3D.Common.Graph;
 using Mirora.R3D.Common.Serialization;
 using Xunit;
 
@@ -58,6 +61,22 @@ namespace Mirora.R3D.Common.Tests
         }
 
         [Fact]
+        public void GlobalInfoTextKeepsBraces()
+        {
+            Assert.StartsWith("Name: Valve {A}\r\n", new GlobalInfo { Name = "Valve {A}" }.ToString());
+        }
+
+        class Bag : DynamicObject { }
+
+        [Fact]
+        public void ClearAllPropertiesGoesPastANullValue()
+        {
+            var bag = new Bag { ["a"] = 1, ["b"] = null, ["c"] = 5 };
+            bag.ClearAllProperties();
+            Assert.Equal(0, bag["c"]);
+        }
+
+        [Fact]
         public void ErrorCodeDescriptionComesFromTheTable()
         {
             Assert.Equal("Session is closed", ErrorCode.SESSION_CLOSED.ToDescriptionString());
@@ -76,6 +95,43 @@ namespace Mirora.R3D.Common.Tests
             var settings = XmlSerializer<Settings>.Deserialize("<Settings><Name>rc</Name><Period>20</Period></Settings>");
             Assert.Equal("rc", settings.Name);
             Assert.Equal(20, settings.Period);
+        }
+    }
+
+    public class GraphTests
+    {
+        class Vertex : GraphVertex { public override void Initialize() { } }
+        class Edge : GraphEdge { public override void Initialize() { } }
+        class TestGraph : Graph.Graph { protected override GraphEdge GetAvailableEdge(params object[] features) => new Edge(); }
+
+        [Fact]
+        public void RemovedVertexOrGroupLeavesNoMembership()
+        {
+            var graph = new TestGraph();
+            Vertex v1 = new Vertex(), v2 = new Vertex();
+            GraphGroup g1 = new GraphGroup(), g2 = new GraphGroup();
+            graph.AddVertex(v1); graph.AddVertex(v2); graph.AddGroup(g1); graph.AddGroup(g2);
+            graph.AddToGroup(v1, g1);
+            graph.AddToGroup(v2, g2);
+            graph.RemoveVertex(v1);
+            graph.AddToGroup(v2, g1);
+            graph.RemoveGroup(g2);
+            Assert.Same(g1, v2.ParentGroups.Single());
+            Assert.Same(v2, g1.ChildNodes.Single());
+        }
+
+        [Fact]
+        public void EdgeWeightLoadsUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var edge = new Edge();
+                edge.Deserialize(new XElement(GraphEdge.GRAPH_EDGE_XML_ELEMENT_NAME, new XAttribute("order", -1), new XAttribute(GraphEdge.GRAPH_EDGE_WEIGHT, 2.5)));
+                Assert.Equal(2.5, edge.Weight);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
     }
 }

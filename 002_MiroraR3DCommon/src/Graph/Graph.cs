@@ -51,6 +51,8 @@ namespace Mirora.R3D.Common.Graph
             this.edges = new Dictionary<Handle, GraphEdge>();
             this.groups = new Dictionary<Handle, GraphGroup>();
             this.groupNodes = new List<GroupVertexElement>();
+            this.groupToNodes = null;
+            this.nodeToGroups = null;
         }
 
         #region Edges
@@ -154,6 +156,8 @@ namespace Mirora.R3D.Common.Graph
 
             // Eliminar por ultimo el vertice
             this.nodes.Remove(vertex.ID);
+            if (this.groupNodes.RemoveAll(e => e.VertexHandle == vertex.ID) > 0)
+                UpdateGroupsStructures();
             return removedEdges;
         }
         #endregion
@@ -273,7 +277,12 @@ namespace Mirora.R3D.Common.Graph
             this.groups.Add(group.ID, group);
         }
 
-        public void RemoveGroup(GraphGroup group) => this.groups.Remove(group.ID);
+        public void RemoveGroup(GraphGroup group)
+        {
+            this.groups.Remove(group.ID);
+            if (this.groupNodes.RemoveAll(e => e.GroupHandle == group.ID) > 0)
+                UpdateGroupsStructures();
+        }
 
         private void UpdateGroupsStructures()
         {

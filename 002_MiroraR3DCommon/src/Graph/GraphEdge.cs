@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
@@ -201,10 +202,8 @@ namespace Mirora.R3D.Common.Graph
             attr = element.Attribute(XName.Get(GRAPH_EDGE_WEIGHT));
             if (attr != null)
             {
-                // Parses with the current culture, while the weight was written in invariant XML
-                // form, so decimal weights may fail to parse under cultures that use a comma for
-                // the decimal point.
-                if (double.TryParse(attr.Value, out double num))
+                // Parses in the invariant form the weight was written in, whatever the current culture.
+                if (double.TryParse(attr.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double num))
                 {
                     Weight = num;
                 }
