@@ -5,7 +5,7 @@ namespace Mirora.R3D.TraceManagement
 
     /// <summary>
     /// Dictionary whose Sync methods share one lock; the inherited members take no lock, so shared
-    /// access should go through SyncAdd, SyncGet and SyncDelete only.
+    /// access should go through the Sync methods only.
     /// </summary>
     public class CustomTracersDictionary : Dictionary<string, ITracerHandler>
     {
@@ -39,6 +39,25 @@ namespace Mirora.R3D.TraceManagement
             lock (_lockObj)
             {
                 return this.Remove(key);
+            }
+        }
+
+        /// <summary>
+        /// A copy of the values, so it can be walked while other threads add or delete.
+        /// </summary>
+        public List<ITracerHandler> SyncValues()
+        {
+            lock (_lockObj)
+            {
+                return new List<ITracerHandler>(this.Values);
+            }
+        }
+
+        public void SyncClear()
+        {
+            lock (_lockObj)
+            {
+                this.Clear();
             }
         }
     }

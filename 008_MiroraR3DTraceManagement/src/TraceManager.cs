@@ -79,7 +79,8 @@ namespace Mirora.R3D.TraceManagement
                     if (!settings.TryGetValue("mainErrorName", out mErrName))
                         return new MethodResult(100, "mainErrorName parameter not found");
 
-                    // Instanciato il log di errore
+                    // Instanciato il log di errore; one left by an earlier attempt is closed first.
+                    _mainLog?.Dispose();
                     _mainLog = new Logger();
                     // 701 means the error log failed and 702 the audit; on 702 the log already
                     // exists but _isInitialized stays false, so a retry builds both again.
@@ -135,12 +136,13 @@ namespace Mirora.R3D.TraceManagement
 
                     // Entries are cast to TracerHandler; an ITracerHandler of any other type
                     // throws InvalidCastException, which the catch turns into EXCEPTION.
-                    foreach (TracerHandler item in _customTracers.Values)
+                    foreach (TracerHandler item in _customTracers.SyncValues())
                     {
                         if (!(tlResult = item.Dispose()).IsSuccess)
                             return new MethodResult(705, tlResult.ReturnMessage);
                     }
 
+                    _customTracers.SyncClear();
                     _isInitialized = false;
 
                     return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());

@@ -128,8 +128,7 @@ namespace Mirora.R3D.TraceManagement
                 try
                 {
                     // The session name becomes the root element name; an invalid XML name makes
-                    // CreateElement throw, and _xmlDoc is already set, so the session counts as
-                    // open.
+                    // CreateElement throw, and the session is left closed.
                     _xmlDoc = new XmlDocument();
 
                     _sessionName = sessionName;
@@ -145,6 +144,7 @@ namespace Mirora.R3D.TraceManagement
                 }
                 catch (Exception ex)
                 {
+                    _xmlDoc = null;
                     return new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                 }
 

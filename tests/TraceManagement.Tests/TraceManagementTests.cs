@@ -96,6 +96,23 @@ namespace Mirora.R3D.TraceManagement.Tests
         }
 
         [Fact]
+        public void CustomTracerNameIsFreeAgainAfterARestart()
+        {
+            var manager = TraceManager.Instance;
+            string name = "custom" + Guid.NewGuid().ToString("N");
+            var tracerSettings = new Dictionary<string, string> { { "name", "Custom" } };
+            Assert.True(manager.Initialize(Settings).IsSuccess);
+            Assert.True(manager.CreatTracer(name, out Logger first).IsSuccess);
+            Assert.True(first.Initialize(tracerSettings).IsSuccess);
+            Assert.True(manager.Dispose().IsSuccess);
+
+            Assert.True(manager.Initialize(Settings).IsSuccess);
+            Assert.True(manager.CreatTracer(name, out Logger second).IsSuccess);
+            Assert.True(second.Initialize(tracerSettings).IsSuccess);
+            Assert.True(manager.Dispose().IsSuccess);
+        }
+
+        [Fact]
         public void NothingIsTracedOutsideAStartedManager()
         {
             var manager = TraceManager.Instance;
