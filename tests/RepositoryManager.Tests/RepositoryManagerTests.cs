@@ -139,7 +139,7 @@ namespace Mirora.R3D.RepositoryManager.Tests
 
         [Theory]
         [InlineData("read", "id=1", 502)]   // a failed read reports the server's answer
-        [InlineData("delete", "", 0)]       // a failed write is not reported
+        [InlineData("delete", "", 502)]     // so does a failed write
         [InlineData("update", "", 501)]     // no method configured for the action
         public void Requests_ThatFailOrHaveNoMethod_GiveTheirCodes(string action, string parameters, int code)
         {

@@ -258,15 +258,11 @@ namespace Mirora.R3D.RepositoryManager.Cidem
                         break;
                 }
 
-                // Failures are raised and audited only for reads; create, update and delete
-                // failures return the response without an error.
-                if (operation == Actions.Read || operation == Actions.ReadList)
+                // A failed request, read or write, is audited and raised.
+                if (requestFailed)
                 {
-                    if (requestFailed)
-                    {
-                        LogDataRequest(entityName, request, "error", startTime, DateTime.Now);
-                        throw new InvalidRequestException(response, entityName, operation);
-                    }
+                    LogDataRequest(entityName, request, "error", startTime, DateTime.Now);
+                    throw new InvalidRequestException(response, entityName, operation);
                 }
             }
             else
