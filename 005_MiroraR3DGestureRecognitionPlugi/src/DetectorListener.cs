@@ -57,9 +57,11 @@ namespace Mirora.R3D.GestureRecognitionPlugin
         {
             if (_isInitialized)
             {
-                // The StopDetect result is ignored, so Dispose reports OK and clears the flag even
-                // when unsubscribing fails or detection was never started.
-                StopDetect();
+                // A failed unsubscribe of a running detection is returned and keeps the plug-in
+                // initialized, so Dispose can be retried; detection never started is no failure.
+                MethodResult stopResult = StopDetect();
+                if (_isStarted)
+                    return stopResult;
                 _isInitialized = false;
 
                 return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
