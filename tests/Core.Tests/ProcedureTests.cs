@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -198,6 +199,76 @@ namespace Mirora.R3D.Core.Tests
             var id = BuildPumpService("pumps/service");
             Assert.Equal(ReturnCode.INVALID_FILE_PATH, manager.Save(id).ReturnCode);
             Assert.Empty(manager.GetSavedProcedures());
+        }
+
+        [Fact]
+        public void ManagerIsReadyAndSavesOnlyTheProcedureItsHandleNames()
+        {
+            Assert.Equal(ManagerState.Ok, manager.Status);
+            var first = BuildPumpService("First");
+            var second = manager.NewProcedure("maintenance");
+            Procedures.Get<OperativeProcedureInfo>(second, "Info").Name = "Second";
+
+            manager.SaveAll();
+            Assert.Equal(-1, manager.Save(first).ReturnCode);
+            Assert.Empty(manager.GetSavedProcedures());
+            Assert.True(manager.Save(second).IsSuccess);
+            Assert.Equal(second.ID, Saved("Second").ID);
+        }
+
+        [Fact]
+        public void FileWithoutTheIdSeparatorIsLeftOutOfTheListing()
+        {
+            manager.Save(BuildPumpService("Pump service"));
+            File.WriteAllText(Path.Combine(FileSystemRepositoryInfo.ProceduresPath, "notes.d3r"), "");
+            Assert.Equal("Pump service", manager.GetSavedProcedures().Single().Name);
+        }
+
+        [Fact]
+        public void DestroyedNodeLeavesTheProcedureAndTheHandleTable()
+        {
+            var operation = Node(manager.NewProcedure("maintenance"), GraphElementSpecification.NodeOperation, "Op");
+            Assert.True(Procedures.Destroy(operation));
+            Assert.Null(Procedures.GetObjectByHandle(operation));
+            Assert.DoesNotContain(Procedures.CurrentProcedure.Nodes, n => n.ID == operation);
+            Assert.False(Procedures.Destroy(operation));
+        }
+
+        [Fact]
+        public void ElementWithAnUnreadableIdGetsANewIdAndKeepsItsResources()
+        {
+            var element = new Element("not-an-id");
+            Assert.True(element.AddAttachedReource(new Resource.ResourceReference { ID = "img-1" }));
+            var copy = new Element("no-id-either");
+            copy.Deserialize(element.Serialize());
+            Assert.Equal(element.Id, copy.Id);
+            Assert.Equal("img-1", copy.InterestedArea.Single().Resource);
+        }
+
+        [Fact]
+        public void ExpectedTimeReadsBackUnderACommaDecimalCulture()
+        {
+            var xml = new ActionInfo { ExpectedExecutionTime = 1.5 }.Serialize();
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NumberDecimalSeparator = ",";
+            culture.NumberFormat.NumberGroupSeparator = ".";
+            var saved = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture;
+            try
+            {
+                var info = new ActionInfo();
+                info.Deserialize(xml);
+                Assert.Equal(1.5, info.ExpectedExecutionTime);
+            }
+            finally { CultureInfo.CurrentCulture = saved; }
+        }
+
+        [Theory]
+        [InlineData("valve.bmp")]
+        [InlineData("valve.JPG")]
+        public void InferenceWithoutAKnownExtensionKeepsTheGivenTargetType(string value)
+        {
+            Assert.Equal(ARTargetTypes.ObjectTarget, ARTarget.Create(ItemReferenceType.Path, value, ARTargetTypes.ObjectTarget, true).Type);
         }
 
         [Fact]

@@ -87,10 +87,11 @@ namespace Mirora.R3D.Core.Inventory
         }
 
         /// <summary>
-        /// When givenId is not a valid Guid, Id and the resource list stay null. Serialize and
-        /// AddAttachedReource then throw NullReferenceException.
+        /// When givenId is not a valid Guid, the element keeps the new Id the parameterless
+        /// constructor gives it.
         /// </summary>
         public Element(string givenId)
+            : this()
         {
             ElementId id;
             if (ElementId.TryParse(givenId, out id))

@@ -37,8 +37,7 @@ namespace Mirora.R3D.Core.OperativeProcedure
             target.ReferenceType = referenceType;
             target.Value = value;
             // Inference applies only to path references. The extension match is case-sensitive, so
-            // ".PNG" or any unknown extension leaves Type at its default and the passed
-            // arArTargetType is ignored.
+            // ".PNG" or any unknown extension keeps the passed arTargetType.
             if (inferTargetType && referenceType == ItemReferenceType.Path)
             {
                 // Path.GetExtension throws on invalid path characters and returns null for a null
@@ -64,6 +63,7 @@ namespace Mirora.R3D.Core.OperativeProcedure
                         }
                         break;
                     default:
+                        target.Type = arTargetType;
                         break;
                 }
             }

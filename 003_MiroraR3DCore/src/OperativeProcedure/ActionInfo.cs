@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 using Mirora.R3D.Common;
 using Mirora.R3D.Core.PluginUtils;
@@ -41,9 +42,8 @@ namespace Mirora.R3D.Core.OperativeProcedure
             enumElement = element.Attribute(XName.Get(ACTION_INFO_EXPECTED_EXECUTION_TIME));
 
             double expectedExecutionValue;
-            // double.TryParse uses the current culture, so a file written with another decimal
-            // separator may keep the default time.
-            if (enumElement != null && double.TryParse(enumElement.Value, out expectedExecutionValue))
+            // Serialize writes the time in the invariant culture, so it is read back in it too.
+            if (enumElement != null && double.TryParse(enumElement.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out expectedExecutionValue))
                 ExpectedExecutionTime = expectedExecutionValue;
 
             enumElement = element.Attribute(XName.Get(ACTION_INFO_SELECTEDGAMEACTION_ID));

@@ -26,7 +26,7 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
 
         #region Properties
 
-        public IEnumerable<Handle> UnsavedProcedures { get; }
+        public IEnumerable<Handle> UnsavedProcedures { get; } = new List<Handle>();
 
         public ProcedureEditManager Editor
         {
@@ -97,7 +97,7 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
                     this.RepositoryManager.Initialize();
                 }
 
-                this.Status = ManagerState.NotInitialized;
+                this.Status = ManagerState.Ok;
             }
             catch (Exception)
             {
@@ -145,23 +145,27 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
         }
 
         /// <summary>
-        /// The handle is not used; the current procedure is always the one saved. A non-empty name
-        /// first refreshes the procedure ID so that it is stored as a new entry.
+        /// Saves the procedure the handle names; return code -1 means the handle did not resolve
+        /// to a Procedure. A non-empty name first refreshes the procedure ID so that it is stored
+        /// as a new entry.
         /// </summary>
         public MethodResult Save(Handle procedureHandle, String alternativaName = "")
         {
+            var procedure = this.Editor.ProcedureManager.GetObjectByHandle(procedureHandle) as Procedure;
+            if (procedure == null)
+                return new OperativeProcedureResult() { ReturnCode = -1 };
+
             //VERIFICO CHE CI SIA UN NOME PER LA PROCEDURA
             if(!string.IsNullOrEmpty(alternativaName))
             {
                 this.Editor.ProcedureManager.UpdateProcedureID();
             }
 
-            return this.RepositoryManager.Save(this.Editor.ProcedureManager.CurrentProcedure, alternativaName);
+            return this.RepositoryManager.Save(procedure, alternativaName);
         }
 
         public void SaveAll()
         {
-            // Each Save writes the current procedure, whatever the handle.
             foreach(Handle handle in UnsavedProcedures)
             {
                 this.Save(handle);

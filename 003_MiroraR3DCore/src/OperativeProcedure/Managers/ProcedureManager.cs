@@ -143,7 +143,10 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
         public Boolean Destroy(Handle handle)
         {
             GraphObject item;
-            return this.handles.TryGetValue(handle, out item);
+            if (!this.handles.TryGetValue(handle, out item))
+                return false;
+            this.Remove(handle);
+            return true;
         }
 
         /// <summary>

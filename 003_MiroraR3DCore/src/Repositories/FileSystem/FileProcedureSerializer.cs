@@ -455,9 +455,10 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                         foreach (var f in files)
                         {
                             // The name is expected in the form "<ID>_$_<name>" as written by Save.
-                            // A file without the separator has only one part, so parts[1] throws
-                            // and stops the whole listing.
+                            // A file without the separator is not a saved procedure and is skipped.
                             var parts = Path.GetFileNameWithoutExtension(f).Split(new string[] { "_$_" }, StringSplitOptions.None);
+                            if (parts.Length < 2)
+                                continue;
                             var fileName = Path.GetFileNameWithoutExtension(f);
 
                             // FileName keeps the whole stem so the file can be found again; Name
