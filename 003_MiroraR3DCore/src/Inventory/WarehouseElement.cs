@@ -30,7 +30,7 @@ namespace Mirora.R3D.Core.Inventory
 
         /// <summary>
         /// Only Component, Equipment and Tool produce an instance; Unknown or any other value
-        /// leaves it null, so setting Amount below throws a NullReferenceException.
+        /// gives null.
         /// </summary>
         public static WarehouseElement Create(ElementType elementType, int amount = 1)
         {
@@ -53,7 +53,8 @@ namespace Mirora.R3D.Core.Inventory
                     break;
             }
 
-            warehouseElement.Amount = amount;
+            if (warehouseElement != null)
+                warehouseElement.Amount = amount;
             return warehouseElement;
         }
 

@@ -56,8 +56,7 @@ namespace Mirora.R3D.Core.Inventory.Managers
         }
 
         /// <summary>
-        /// Returns true whenever the warehouse exists, even if the element id is unknown and
-        /// nothing was changed.
+        /// Returns true only when the element is in the warehouse and its properties were set.
         /// </summary>
         public bool Update(Handle procedureHandle, ElementId elementId, IEnumerable<KeyValuePair<string,object>> propertiesToUpdate)
         {
@@ -74,8 +73,8 @@ namespace Mirora.R3D.Core.Inventory.Managers
                         // with the same name overwrites an earlier one.
                         element[item.Key] = item.Value;
                     }
+                    result = true;
                 }
-                result = true;
             }
             
             return result;
