@@ -18,9 +18,9 @@ namespace Mirora.R3D.GamificationManager
         private int postNotifyUserAction(string apiUrl, string userGameId, string gameTitle, string actionTitle)
         {
             // Placeholders are out of order on purpose: {2} is gameTitle and {3} is actionTitle,
-            // so the query lists actionTitle before gameTitle. Values are inserted unescaped, so a
-            // title with '&' or spaces changes the query.
-            string apiCompleteUrl = String.Format("{0}/jsonws/gamification-portlet.gamification/notify-user-action?userGameId={1}&actionTitle={3}&gameTitle={2}", apiUrl, userGameId, gameTitle, actionTitle);
+            // so the query lists actionTitle before gameTitle. The titles are escaped, so a title
+            // with '&' or spaces stays one value.
+            string apiCompleteUrl = String.Format("{0}/jsonws/gamification-portlet.gamification/notify-user-action?userGameId={1}&actionTitle={3}&gameTitle={2}", apiUrl, userGameId, Uri.EscapeDataString(gameTitle), Uri.EscapeDataString(actionTitle));
             string apiResult = string.Empty;
             // The response body is ignored; only the transport result code reaches the caller.
             return _client.ExecutePostGamificationRequest(apiCompleteUrl, null, ref apiResult).ReturnCode;
@@ -75,14 +75,11 @@ namespace Mirora.R3D.GamificationManager
                         try
                         {
                             // Parse exceptions are swallowed here; a failed parse is reported only
-                            // through _settings staying null below.
+                            // through _settings being null below.
                             _settings = Configuration.Settings.ApiSettings.DeserializeSettings(xmlConfig);
                         }
-                        catch (Exception ex) { }
+                        catch (Exception ex) { _settings = null; }
 
-                        // _settings keeps any value from an earlier Initialize or Init, so after
-                        // one success a later bad XML still returns SUCCESS with the old
-                        // settings.
                         if (_settings == null)
                             return new MethodResult((int)ErrorCode.CREATE_SETTINGS_ERROR, ErrorCode.CREATE_SETTINGS_ERROR.ToDescriptionString());
                         else return new MethodResult((int) ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
