@@ -6,6 +6,7 @@ using System.Threading;
 using Mirora.R3D.Common;
 using Mirora.R3D.Common.Devices;
 using Mirora.R3D.LinkSmartDevices;
+using Mirora.R3D.LinkSmartDevices.Polling;
 using Mirora.R3D.Protocols.Mqtt;
 using Mirora.R3D.Protocols.Web.Rest;
 using Mirora.R3D.TraceManagement;
@@ -201,6 +202,37 @@ namespace Mirora.R3D.LinkSmartDevices.Tests
             string value;
             Assert.Equal((int)ErrorCode.DATA_PROVIDER_NOT_FOUND, _manager.GetData("key-temperature", out value).ReturnCode);
             Assert.Equal((int)ErrorCode.DATA_PROVIDER_NOT_FOUND, _manager.RemoveDataProvider("key-temperature").ReturnCode);
+        }
+
+        private class CountingPoller : IPoller
+        {
+            public int Count;
+
+            public int Interval { get { return 10; } }
+
+            public object GetResult()
+            {
+                return Interlocked.Increment(ref Count);
+            }
+        }
+
+        [Fact]
+        public void PollingResumesAfterARestartAndEndsAtDispose()
+        {
+            var poller = new CountingPoller();
+            var polling = (IPollingManager)Activator.CreateInstance(typeof(DeviceManager).Assembly.GetType("Mirora.R3D.LinkSmartDevices.Polling.PollingManager"), poller);
+            polling.Start();
+            WaitFor(() => poller.Count > 0);
+            polling.Stop();
+            polling.Start();
+            int restarted = poller.Count;
+            WaitFor(() => poller.Count > restarted + 2);
+            Assert.True(poller.Count > restarted + 2);
+
+            ((IDisposable)polling).Dispose();
+            int disposed = poller.Count;
+            Thread.Sleep(100);
+            Assert.Equal(disposed, poller.Count);
         }
 
         [Fact]

@@ -10,6 +10,7 @@ namespace Mirora.R3D.LinkSmartDevices.Polling
         private readonly object _syncObj = new object();
 
         private bool _isPollingActivated;
+        private Thread _pollingThread;
 
         public PollingManager(IPoller poller)
         {
@@ -22,7 +23,10 @@ namespace Mirora.R3D.LinkSmartDevices.Polling
             {
                 if (!_isPollingActivated)
                 {
+                    // A Stop before this Start left the event set.
+                    _shutdownEvent.Reset();
                     var t = new Thread(InternalPolling);
+                    _pollingThread = t;
                     t.Start();
                     // Setting the flag under the lock means concurrent Start calls create only one
                     // polling thread.
@@ -48,8 +52,9 @@ namespace Mirora.R3D.LinkSmartDevices.Polling
         {
             // WaitOne returns true once Stop sets the event, which ends the loop; otherwise it
             // times out after Interval and a reading is taken, so the first reading comes one
-            // interval after Start.
-            while (!_shutdownEvent.WaitOne(_poller.Interval, true))
+            // interval after Start. A thread a Stop left mid-reading ends once a later Start has
+            // replaced it.
+            while (!_shutdownEvent.WaitOne(_poller.Interval, true) && _pollingThread == Thread.CurrentThread)
             {
                 var data = _poller.GetResult();
                 // Observers run on the polling thread.
@@ -61,9 +66,10 @@ namespace Mirora.R3D.LinkSmartDevices.Polling
 
         private void NotifyObservers(object data)
         {
-            if (PollingObservers != null)
+            Action<object> observers = PollingObservers;
+            if (observers != null)
             {
-                PollingObservers(data);
+                observers(data);
             }
         }
 
@@ -87,6 +93,14 @@ namespace Mirora.R3D.LinkSmartDevices.Polling
         {
             if (disposing)
             {
+                Stop();
+                // The wait handle is released once the polling thread has ended, unless an
+                // observer disposes the manager from that thread.
+                if (_pollingThread != Thread.CurrentThread)
+                {
+                    _pollingThread?.Join();
+                    _shutdownEvent.Dispose();
+                }
                 PollingObservers = null;
             }
         }
