@@ -102,8 +102,7 @@ namespace Mirora.R3D.LinkSmartDevices
                 // With three parts the first one is the scheme, so the host sits at index 1.
                 // Slashes are stripped to drop the "//" that follows the scheme.
                 hostname = splittedUrl[splittedUrl.Count() == 3 ? 1 : 0].Replace("/", "");
-                port = Convert.ToInt32(splittedUrl[splittedUrl.Count() == 3 ? 2 : 1]);
-                return true;
+                return int.TryParse(splittedUrl[splittedUrl.Count() == 3 ? 2 : 1], out port);
             }
             return false;
         }
@@ -289,8 +288,15 @@ namespace Mirora.R3D.LinkSmartDevices
                             {
                                 EasyLog.Log("SubscribeToMqttTopic: OK Subscribe");
                                 sub = new MqttSubscription(id, throwEvent, topic, client, true, lsType);
-                                _mqttSubscriptions.Add(sub);
+                                lock (_syncReceivedMessageEvent)
+                                {
+                                    _mqttSubscriptions.Add(sub);
+                                }
                                 result = true;
+                            }
+                            else
+                            {
+                                client.Disconnect();
                             }
                         }
                         else
@@ -324,7 +330,10 @@ namespace Mirora.R3D.LinkSmartDevices
                 // REST subscriptions are always created with ThrowEvent true. Polling exists only
                 // to raise change events, since REST reads in GetData go straight to the endpoint.
                 RestSubscription restSub = new RestSubscription(id, true, manager, lsType);
-                _restSubscriptions.Add(restSub);
+                lock (_syncPollingAction)
+                {
+                    _restSubscriptions.Add(restSub);
+                }
                 // The callback is attached before Start so the first poll result is delivered.
                 manager.SubscribeForPollingUpdates(new Action<object>(RestPollingAction));
                 manager.Start();
@@ -464,7 +473,10 @@ namespace Mirora.R3D.LinkSmartDevices
                         }
                         if (sub.Client.Disconnect())
                         {
-                            _mqttSubscriptions.Remove(sub);
+                            lock (_syncReceivedMessageEvent)
+                            {
+                                _mqttSubscriptions.Remove(sub);
+                            }
                             return true;
                         }
                         else
@@ -501,7 +513,10 @@ namespace Mirora.R3D.LinkSmartDevices
                     // The handler is detached after Stop so that no poll completing in between is
                     // lost to a half-removed subscription.
                     sub.Manager.UnsubscribeFromPollingUpdates(new Action<object>(RestPollingAction));
-                    _restSubscriptions.Remove(sub);
+                    lock (_syncPollingAction)
+                    {
+                        _restSubscriptions.Remove(sub);
+                    }
                 }
                 return true;
             }
@@ -529,9 +544,9 @@ namespace Mirora.R3D.LinkSmartDevices
         }
 
         /// <summary>
-        /// Matches the subscription on topic only. When several ids share a topic, the first one in
-        /// the list receives the message. The cache is refreshed even while events are off, which
-        /// keeps GetData values current.
+        /// Matches the subscription on its own client and topic, so ids sharing a topic each receive
+        /// the message. The cache is refreshed even while events are off, which keeps GetData
+        /// values current.
         /// </summary>
         private void Client_MessagePublished(object sender, MessageReceivedEventArgs e)
         {
@@ -540,15 +555,16 @@ namespace Mirora.R3D.LinkSmartDevices
                 lock (_syncReceivedMessageEvent)
                 {
                     MqttSubscription subscription = null;
-                    if ((subscription = _mqttSubscriptions.Find(i => i.Topic == e.Topic)) != null)
+                    if ((subscription = _mqttSubscriptions.Find(i => i.Topic == e.Topic && i.Client == sender)) != null)
                     {
                         _mqttCache.Add(subscription.Id + subscription.Topic, e.Message);
 
                         if (subscription.ThrowEvent && MessagePublishedReceived != null) {
 
-                            // The event carries the provider key registered for this LinkSmart id.
-                            // If no provider maps to it, the LinkSmart id is used instead.
-                            MessagePublishedReceived(this, new ReceivedMessageEventArgs(_dataProviders.SingleOrDefault(p => p.Value.LinkSmart.Id == subscription.Id).Key ?? subscription.Id, e.Message));
+                            // The event carries the provider key registered for this LinkSmart id, the
+                            // first one found when several share it. If no provider maps to it, the
+                            // LinkSmart id is used instead.
+                            MessagePublishedReceived(this, new ReceivedMessageEventArgs(_dataProviders.FirstOrDefault(p => p.Value.LinkSmart.Id == subscription.Id).Key ?? subscription.Id, e.Message));
                         }
                     }
                 }
@@ -744,6 +760,10 @@ namespace Mirora.R3D.LinkSmartDevices
                     {
                         UnsuscribeByProtocols(_mqttSubscriptions[i].Id, protocols, true);
                     }
+                    else
+                    {
+                        UnsuscribeFromMqttTopic(_mqttSubscriptions[i].Id, _mqttSubscriptions[i].Topic, true);
+                    }
                 }
 
                 _mqttSubscriptions = null;
@@ -754,6 +774,10 @@ namespace Mirora.R3D.LinkSmartDevices
                     if ((protocols = GetProtocols(_restSubscriptions[i].Id, _restSubscriptions[i].LinksmartType)) != null)
                     {
                         UnsuscribeByProtocols(_restSubscriptions[i].Id, protocols, true);
+                    }
+                    else
+                    {
+                        UnsuscribeFromRest(_restSubscriptions[i].Id);
                     }
                 }
 
