@@ -349,7 +349,7 @@ namespace Mirora.R3D.ViewChannel
             {
             }
             // This is reached after a stop, or after an exception swallowed above. An exception
-            // from ConsumeInQueue, including one thrown by a MessageReceived handler, ends this
+            // from ConsumeInQueue, other than one thrown by a MessageReceived handler, ends this
             // thread. Dispose waits on this event, held locally as Dispose clears the field.
             endEvent.Set();
         }
@@ -416,8 +416,14 @@ namespace Mirora.R3D.ViewChannel
                     VCReceivedMessageEventArgs args = new VCReceivedMessageEventArgs();
                     args.Message = message;
                     // Handlers run on the dispatcher thread, one message at a time, lowest-sorting
-                    // message first.
-                    DispatchMessage(args);
+                    // message first. A handler's exception ends neither this drain nor the thread.
+                    try
+                    {
+                        DispatchMessage(args);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
         }
@@ -582,11 +588,18 @@ namespace Mirora.R3D.ViewChannel
                     if (!(res = ConnectToMqtt()).IsSuccess)
                         return res;
 
-                    // Subscribing to all reserved MQTT topic
+                    // Subscribing to all reserved MQTT topic; a failure closes the connection again,
+                    // so a later Initialize can connect
                     if (!_mqttClient.Subscribe(_announcementTopic))
+                    {
+                        DisconnectFromMqtt();
                         return new MethodResult((Int32)ErrorCode.CANT_SUBSCRIBE_ANNOUNCEMENT, ErrorCode.CANT_SUBSCRIBE_ANNOUNCEMENT.ToDescriptionString());
+                    }
                     if (!_mqttClient.Subscribe(_messageTopic))
+                    {
+                        DisconnectFromMqtt();
                         return new MethodResult((Int32)ErrorCode.CANT_SUBSCRIBE_MESSAGE, ErrorCode.CANT_SUBSCRIBE_MESSAGE.ToDescriptionString());
+                    }
 
                     // The threads start only after both subscriptions succeed.
                     _dispatcherThread.Start();

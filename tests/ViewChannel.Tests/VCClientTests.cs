@@ -112,6 +112,59 @@ namespace Mirora.R3D.ViewChannel.Tests
         }
 
         [Fact]
+        public void AFailedJoinCanBeRetried()
+        {
+            string root = "tests/vc/" + Guid.NewGuid().ToString("N");
+            string me = "T" + root.Substring(root.Length - 8);
+            Dictionary<string, string> settings = Settings(me, root, "200");
+            settings["MessageTopic"] = "";
+            VCClient client = VCClient.Instance;
+            Assert.Equal((int)ErrorCode.CANT_SUBSCRIBE_MESSAGE, client.Initialize(settings).ReturnCode);
+
+            MethodResult joined = client.Initialize(Settings(me, root, "200"));
+            Assert.True(joined.IsSuccess, joined.ReturnMessage);
+            Assert.True(client.Dispose().IsSuccess);
+            var peer = new MqttClientWrapper();
+            Assert.True(peer.Connect("127.0.0.1", 1883));
+            peer.Publish(root + "/ann", "", true);
+            peer.Disconnect();
+        }
+
+        [Fact]
+        public void AThrowingHandlerMissesNoLaterMessage()
+        {
+            string root = "tests/vc/" + Guid.NewGuid().ToString("N");
+            string me = "T" + root.Substring(root.Length - 8);
+            var received = new BlockingCollection<string>();
+            EventHandler<VCReceivedMessageEventArgs> onMessage = (s, e) =>
+            {
+                received.Add(e.Message.Content);
+                throw new InvalidOperationException(e.Message.Content);
+            };
+            VCClient client = VCClient.Instance;
+            client.MessageReceived += onMessage;
+            Assert.True(client.Initialize(Settings(me, root, "200")).IsSuccess);
+            var peer = new MqttClientWrapper();
+            Assert.True(peer.Connect("127.0.0.1", 1883));
+            string got1, got2 = null;
+            try
+            {
+                Assert.True(peer.Publish(root + "/msg", Wire("P3", me, MessageSeverities.INFORMATION, MessageContentTypes.TEXT, "one")));
+                Assert.True(received.TryTake(out got1, Timeout));
+                Assert.True(peer.Publish(root + "/msg", Wire("P3", me, MessageSeverities.INFORMATION, MessageContentTypes.TEXT, "two")));
+                received.TryTake(out got2, Timeout);
+            }
+            finally
+            {
+                client.MessageReceived -= onMessage;
+                client.Dispose();
+            }
+            Assert.Equal("two", got2);
+            peer.Publish(root + "/ann", "", true);
+            peer.Disconnect();
+        }
+
+        [Fact]
         public void DisposeSucceedsWhileAHandlerStillRuns()
         {
             string root = "tests/vc/" + Guid.NewGuid().ToString("N");
