@@ -706,9 +706,8 @@ namespace Mirora.R3D.ViewChannel
             {
                 try
                 {
-                    // The cast accepts only a List<string>. Any other IList implementation throws
-                    // InvalidCastException, which is returned as EXCEPTION.
-                    return Send(new VCMessage(_myAddress, (List<string>)receiversAddresses, severity, type, content));
+                    // Any IList of addresses is copied into the List<string> the message holds.
+                    return Send(new VCMessage(_myAddress, receiversAddresses?.ToList(), severity, type, content));
                 }
                 catch (Exception e)
                 {

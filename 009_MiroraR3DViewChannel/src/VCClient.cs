@@ -89,7 +89,7 @@ namespace Mirora.R3D.ViewChannel
                 // The order is: the network, then the bus, then the handler, then the online
                 // announcement; the network listens first so it hears the retained announcement
                 // the bus gets on subscribing. _isInitialized becomes true only when all of them
-                // succeed. A step that fails returns at once and does not undo the earlier steps.
+                // succeed. A step that fails undoes the earlier steps, so Initialize can be retried.
                 try
                 {
                     MethodResult res;
@@ -101,12 +101,20 @@ namespace Mirora.R3D.ViewChannel
 
                     // Lettura dei parametri
                     if (!(res = VCBus.Instance.Initialize(parameters)).IsSuccess)
+                    {
+                        _vcnetwork.Dispose();
                         return res;
+                    }
                     // The handler is attached only after the bus has initialized successfully.
                     VCBus.Instance.MessageReceived += OnMessageReceived;
 
                     if (!(res = _vcnetwork.AnnounceOnline()).IsSuccess)
+                    {
+                        VCBus.Instance.MessageReceived -= OnMessageReceived;
+                        VCBus.Instance.Dispose();
+                        _vcnetwork.Dispose();
                         return res;
+                    }
 
                     _isInitialized = true;
                     return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
@@ -135,12 +143,13 @@ namespace Mirora.R3D.ViewChannel
                 {
                     // Announcing offline suo proprio canale
                     MethodResult res;
-                    if (!(res = _vcnetwork.AnnounceOffline()).IsSuccess)
+                    // A retry after the bus failed to dispose finds the network already gone.
+                    if (_vcnetwork != null && !(res = _vcnetwork.AnnounceOffline()).IsSuccess)
                         return res;
 
                     // Chiudo il canale di comunica
                     VCBus.Instance.MessageReceived -= OnMessageReceived;
-                    if (!(res = _vcnetwork.Dispose()).IsSuccess)
+                    if (_vcnetwork != null && !(res = _vcnetwork.Dispose()).IsSuccess)
                         return res;
                     // _vcnetwork is cleared only after its Dispose succeeds.
                     _vcnetwork = null;
@@ -216,8 +225,7 @@ namespace Mirora.R3D.ViewChannel
             {
                 try
                 {
-                    // Only each contact's Address is sent. ToList gives a List<string>, which is
-                    // the type the cast in VCBus.Send requires.
+                    // Only each contact's Address is sent.
                     return VCBus.Instance.Send(receiversContacts.Select(i => i.Address).ToList(), severity, type, content);
                 }
                 catch (Exception e)
