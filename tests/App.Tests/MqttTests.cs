@@ -115,16 +115,22 @@ public class MqttTests
             string screen = app.Screen(s => s.Contains("ProcedureCanvas/Title"));
             Assert.Equal("\"Pump check\"", LiveApp.Line(screen, "ProcedureCanvas/Title"));
 
+            // The app keeps one remote command a frame, so each command here waits for the last one's effect.
             string remote = "mirora/remotecontrol";
-            Publish(remote, "TAB01_Next", "OTHER_Next", "TAB01_Jump");
+            string log = Path.Combine(app.Data, "VT_Log.txt");
+            Publish(remote, "OTHER_Next", "TAB01_Jump");
+            LiveApp.Until(() => File.Exists(log) && File.ReadAllText(log).Contains("remote command not known: Jump"));
+            Assert.Equal("\"1/3\"", LiveApp.Line(app.Screen(s => true), "ProcedureCanvas/Progress"));
+            Publish(remote, "TAB01_Next");
             Assert.Equal("\"Switch off the pump\"", LiveApp.Line(app.Screen(s => s.Contains("\"Switch off the pump\"")), "ProcedureCanvas/Action"));
-            Publish(remote, "TAB01_Pause", "TAB01_Next");
+            Publish(remote, "TAB01_Pause");
             screen = app.Screen(s => s.Contains("ProcedureCanvas/Paused"));
             Assert.Equal("\"Paused\"", LiveApp.Line(screen, "ProcedureCanvas/Paused"));
+            Publish(remote, "TAB01_Next", "TAB01_Resume");
+            screen = app.Screen(s => !s.Contains("ProcedureCanvas/Paused"));
             Assert.Equal("\"2/3\"", LiveApp.Line(screen, "ProcedureCanvas/Progress"));
-            Publish(remote, "TAB01_Resume", "TAB01_Previous");
+            Publish(remote, "TAB01_Previous");
             screen = app.Screen(s => s.Contains("ProcedureCanvas/Progress \"1/3\""));
-            Assert.Null(LiveApp.Line(screen, "ProcedureCanvas/Paused"));
             Assert.Equal("\"1/3\"", LiveApp.Line(screen, "ProcedureCanvas/Progress"));
             Publish(remote, "TAB01_Abort");
             screen = app.Screen(s => !s.Contains("ProcedureCanvas/"));
