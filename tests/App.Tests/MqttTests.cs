@@ -128,6 +128,7 @@ public class MqttTests
             Assert.Equal("\"Paused\"", LiveApp.Line(screen, "ProcedureCanvas/Paused"));
             Publish(remote, "TAB01_Next", "TAB01_Resume");
             screen = app.Screen(s => !s.Contains("ProcedureCanvas/Paused"));
+            Assert.Null(LiveApp.Line(screen, "ProcedureCanvas/Paused"));
             Assert.Equal("\"2/3\"", LiveApp.Line(screen, "ProcedureCanvas/Progress"));
             Publish(remote, "TAB01_Previous");
             screen = app.Screen(s => s.Contains("ProcedureCanvas/Progress \"1/3\""));
