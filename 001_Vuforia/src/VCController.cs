@@ -263,15 +263,14 @@ public class VCController : MonoBehaviour
         float timeout = Time.time + 60f;
 
         yield return new WaitForSeconds(0.5f);//for graphics to "catch" up...
-        // Messages handled meanwhile have set _newMessage; this coroutine goes on with its own.
-        _newMessage = message;
 
-        if ((int)_newMessage.ContentType > 1)
+        if ((int)message.ContentType > 1)
             CoreController.R3DMsgHandler("VCController Before WaitOne");
 
         //TIMEOUT IS MANDATORY!!
         while ((download = _downloads.Find(d => d.RemotePath == message.Content)) == null && Time.time < timeout)
             yield return null;
+        // Messages handled meanwhile have set _newMessage; this coroutine goes on with its own.
         _newMessage = message;
         if (download != null)
         {
