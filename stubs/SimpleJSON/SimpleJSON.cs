@@ -1,5 +1,5 @@
 // Replacement for the SimpleJSON members the scripts call (JSON.Parse, JSONNode indexers, Count,
-// AsInt, conversion to string), handed on to Newtonsoft.Json. JSONBinaryTag stays in 001_Vuforia.
+// AsInt, conversion to string), handed on to Newtonsoft.Json. JSONBinaryTag stays in MiroraR3DVuforia.
 using Newtonsoft.Json.Linq;
 
 namespace SimpleJSON

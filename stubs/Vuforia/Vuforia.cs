@@ -1,5 +1,5 @@
 // Stand-in for the Vuforia AR tracking SDK: the base classes and members the wrapper scripts in
-// 001_Vuforia/src/Vuforia use. No camera image is tracked: a target's status is what the host
+// MiroraR3DVuforia/src/Vuforia use. No camera image is tracked: a target's status is what the host
 // reports through TrackableBehaviour.SetStatus, and the registered handlers are told of each change.
 using System.Collections.Generic;
 using UnityEngine;
