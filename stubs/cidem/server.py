@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the Cidem repository REST server: stores entities by name and fields on
 127.0.0.1 for the URL shapes and verbs a repository configuration names
-(007_MiroraR3DRepositoryManager/config/Repositories.xml).
+(MiroraR3DRepositoryManager/config/Repositories.xml).
 
   POST   /<Entity>          form body: stores a new entity with these fields and a new id
   PUT    /<Entity>          form body with id: sets the given fields of entity id
