@@ -661,7 +661,7 @@ namespace Mirora.R3D.LinkSmartDevices
                 }
                 catch (Exception e)
                 {
-                    result = new MethodResult(666, e.ToString());
+                    result = new MethodResult((int)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
@@ -733,7 +733,7 @@ namespace Mirora.R3D.LinkSmartDevices
                 }
                 catch (Exception e)
                 {
-                    result = new MethodResult(666, e.ToString());
+                    result = new MethodResult((int)ErrorCode.EXCEPTION, e.ToString());
                 }
             }
             else
@@ -788,7 +788,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             catch (Exception ex)
             {
-                return new MethodResult(666, ex.Message);
+                return new MethodResult((int)ErrorCode.EXCEPTION, ex.Message);
             }
 
         }
@@ -848,7 +848,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             catch (Exception e)
             {
-                return new MethodResult(666, e.Message);
+                return new MethodResult((int)ErrorCode.EXCEPTION, e.Message);
             }
         }
 
@@ -903,7 +903,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             catch (Exception e)
             {
-                return new MethodResult(666, e.Message);
+                return new MethodResult((int)ErrorCode.EXCEPTION, e.Message);
             }
         }
 
@@ -950,7 +950,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             catch (Exception e)
             {
-                result = new MethodResult(666, e.Message);
+                result = new MethodResult((int)ErrorCode.EXCEPTION, e.Message);
             }
 
             return result;
@@ -1017,7 +1017,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             catch (Exception e)
             {
-                result = new MethodResult(666, e.Message);
+                result = new MethodResult((int)ErrorCode.EXCEPTION, e.Message);
             }
 
             return result;
@@ -1063,7 +1063,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             catch (Exception e)
             {
-                result = new MethodResult(666, e.Message);
+                result = new MethodResult((int)ErrorCode.EXCEPTION, e.Message);
             }
 
             return result;
@@ -1106,7 +1106,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             catch (Exception e)
             {
-                result = new MethodResult(666, e.Message);
+                result = new MethodResult((int)ErrorCode.EXCEPTION, e.Message);
             }
 
             return result;
@@ -1147,7 +1147,7 @@ namespace Mirora.R3D.LinkSmartDevices
             }
             catch (Exception e)
             {
-                result = new MethodResult(666, e.Message);
+                result = new MethodResult((int)ErrorCode.EXCEPTION, e.Message);
             }
 
             return result;
