@@ -25,9 +25,8 @@ namespace Mirora.R3D.LinkSmartDevices.Polling
                 {
                     // A Stop before this Start left the event set.
                     _shutdownEvent.Reset();
-                    var t = new Thread(InternalPolling);
-                    _pollingThread = t;
-                    t.Start();
+                    _pollingThread = new Thread(InternalPolling);
+                    _pollingThread.Start();
                     // Setting the flag under the lock means concurrent Start calls create only one
                     // polling thread.
                     _isPollingActivated = true;
