@@ -527,16 +527,16 @@ namespace Mirora.R3D.LinkSmartDevices
         /// Records one audit event per data request. If the audit event cannot be started, nothing
         /// is traced and the request itself is unaffected.
         /// </summary>
-        private void LogDataRequest(string providerId, string returnedValue, DateTime start, DateTime stop)
+        private void LogDataRequest(string linkSmartId, string returnedValue, DateTime start, DateTime stop)
         {
             string traceKey = string.Empty;
             // LOG Start
             if (TraceManager.Instance.MainAudit.StartEvent("externalData", false, out traceKey).IsSuccess)
             {
                 TraceManager.Instance.MainAudit.TraceEventInfo(traceKey, "start", start.ToString());
-                TraceManager.Instance.MainAudit.TraceEventInfo(traceKey, "request", providerId);
+                TraceManager.Instance.MainAudit.TraceEventInfo(traceKey, "request", linkSmartId);
                 TraceManager.Instance.MainAudit.TraceEventInfo(traceKey, "response", returnedValue);
-                TraceManager.Instance.MainAudit.TraceEventInfo(traceKey, "dataProvider", $"middleware;{providerId}");
+                TraceManager.Instance.MainAudit.TraceEventInfo(traceKey, "dataProvider", $"middleware;{linkSmartId}");
                 TraceManager.Instance.MainAudit.TraceEventInfo(traceKey, "stop", stop.ToString());
                 TraceManager.Instance.MainAudit.StopEvent(traceKey);
             }
