@@ -46,7 +46,7 @@ namespace Mirora.R3D.RepositoryManager
 
             if (string.IsNullOrEmpty(entityName))
             {
-                return new MethodResult(100, "entityName cannot be null or empty.");
+                return new MethodResult((int)ErrorCode.INVALID_PARAMETER, "entityName cannot be null or empty.");
             }
 
             MethodResult resultToReturn = null;
@@ -58,34 +58,34 @@ namespace Mirora.R3D.RepositoryManager
                 {
                     response = _client.ExecuteRequest(entityName, operation, parameters);
 
-                    resultToReturn = new MethodResult(0, "Request executed");
+                    resultToReturn = new MethodResult((int)ErrorCode.SUCCESS, "Request executed");
                 }
                 else
                 {
-                    resultToReturn = new MethodResult(102, "Plugin isn't initialized");
+                    resultToReturn = new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, "Plugin isn't initialized");
                 }
             }
             catch (EntityNotFoundException ex)
             {
-                resultToReturn = new MethodResult(500, ex.Message);
+                resultToReturn = new MethodResult((int)ErrorCode.ENTITY_NOT_FOUND, ex.Message);
             }
             catch (MethodNotFoundException ex)
             {
-                resultToReturn = new MethodResult(501, ex.Message);
+                resultToReturn = new MethodResult((int)ErrorCode.METHOD_NOT_FOUND, ex.Message);
             }
             catch (InvalidRequestException ex)
             {
-                resultToReturn = new MethodResult(502, ex.Message);
+                resultToReturn = new MethodResult((int)ErrorCode.CIDEM_REQUEST_FAILED, ex.Message);
             }
             catch (ParameterNotProvidedException ex)
             {
-                resultToReturn = new MethodResult(503, ex.Message);
+                resultToReturn = new MethodResult((int)ErrorCode.MISSING_PARAMETER, ex.Message);
             }
             catch (Exception ex)
             {
                 // Unknown failures keep the full exception text, including the stack trace, rather
                 // than just the message.
-                resultToReturn = new MethodResult(666, ex.ToString());
+                resultToReturn = new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
 
             return resultToReturn;
@@ -113,23 +113,23 @@ namespace Mirora.R3D.RepositoryManager
                 //Trace the 0 entity situation
                 if (entitiesList.Count > 0)
                 {
-                    resultToReturn = new MethodResult(0, "Entities retrieved");
+                    resultToReturn = new MethodResult((int)ErrorCode.SUCCESS, "Entities retrieved");
                 }
                 else
                 {
                     // A well-formed response with no matching element reports code 500, the same
                     // code used for an entity missing from configuration.
-                    resultToReturn = new MethodResult(500, "Entities not found");
+                    resultToReturn = new MethodResult((int)ErrorCode.ENTITY_NOT_FOUND, "Entities not found");
                 }
             }
                 
             catch (XmlException ex)
             {
-                resultToReturn = new MethodResult(504, ex.Message);
+                resultToReturn = new MethodResult((int)ErrorCode.BAD_XML, ex.Message);
             }
             catch (Exception ex)
             {
-                resultToReturn = new MethodResult(666, ex.ToString());
+                resultToReturn = new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
             }
 
             return resultToReturn;
@@ -152,7 +152,7 @@ namespace Mirora.R3D.RepositoryManager
             {
                 if (string.IsNullOrEmpty(settings))
                 {
-                    return new MethodResult(100, "settings cannot be null or empty.");
+                    return new MethodResult((int)ErrorCode.INVALID_PARAMETER, "settings cannot be null or empty.");
                 }
 
                 try
@@ -169,16 +169,16 @@ namespace Mirora.R3D.RepositoryManager
                     // initialization can be retried.
                     _isInitialized = true;
 
-                    resultToReturn = new MethodResult(0, "Plugin initialized");
+                    resultToReturn = new MethodResult((int)ErrorCode.SUCCESS, "Plugin initialized");
                 }
                 catch (Exception ex)
                 {
-                    resultToReturn = new MethodResult(666, ex.ToString());
+                    resultToReturn = new MethodResult((int)ErrorCode.EXCEPTION, ex.ToString());
                 }
             }
             else
             {
-                resultToReturn = new MethodResult(103, "Plugin already initialized");
+                resultToReturn = new MethodResult((int)ErrorCode.PLUGIN_ALREADY_INITIALIZED, "Plugin already initialized");
             }
 
             return resultToReturn;
@@ -191,7 +191,7 @@ namespace Mirora.R3D.RepositoryManager
         {
             _client = null;
             _isInitialized = false;
-            MethodResult resultToReturn = new MethodResult(0, "Plugin disposed");
+            MethodResult resultToReturn = new MethodResult((int)ErrorCode.SUCCESS, "Plugin disposed");
 
             return resultToReturn;
         }
