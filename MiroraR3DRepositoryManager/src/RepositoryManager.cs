@@ -191,9 +191,8 @@ namespace Mirora.R3D.RepositoryManager
         {
             _client = null;
             _isInitialized = false;
-            MethodResult resultToReturn = new MethodResult((int)ErrorCode.SUCCESS, "Plugin disposed");
 
-            return resultToReturn;
+            return new MethodResult((int)ErrorCode.SUCCESS, "Plugin disposed");
         }
 
         public MethodResult CreateEntity(string entityName, Dictionary<string, string> parameters)
