@@ -74,10 +74,10 @@ namespace Mirora.R3D.TraceManagement
                     string mErrName = string.Empty;
 
                     if (!settings.TryGetValue("mainAuditName", out mAuditName))
-                        return new MethodResult(100, "mainAuditName parameter not found");
+                        return new MethodResult((int)ErrorCode.INVALID_PARAMETER, "mainAuditName parameter not found");
 
                     if (!settings.TryGetValue("mainErrorName", out mErrName))
-                        return new MethodResult(100, "mainErrorName parameter not found");
+                        return new MethodResult((int)ErrorCode.INVALID_PARAMETER, "mainErrorName parameter not found");
 
                     // Instanciato il log di errore; one left by an earlier attempt is closed first.
                     _mainLog?.Dispose();
@@ -89,7 +89,7 @@ namespace Mirora.R3D.TraceManagement
                 {
                     {"name", mErrName}
                 })).IsSuccess)
-                        return new MethodResult(701, tlResult.ReturnMessage);
+                        return new MethodResult((int)ErrorCode.MAIN_ERROR_INIT_FAILED, tlResult.ReturnMessage);
 
                     // Instanciato il log di auditing
                     _mainAudit = new Auditer();
@@ -97,7 +97,7 @@ namespace Mirora.R3D.TraceManagement
                 {
                     {"name", mAuditName}
                 })).IsSuccess)
-                        return new MethodResult(702, tlResult.ReturnMessage);
+                        return new MethodResult((int)ErrorCode.MAIN_AUDIT_INIT_FAILED, tlResult.ReturnMessage);
 
                     // Set only after both tracers succeed, so a failed start leaves the other
                     // methods returning PLUGIN_UNINITIALIZED.
@@ -128,18 +128,18 @@ namespace Mirora.R3D.TraceManagement
                     // Dispose MainAudit
                     MethodResult tlResult;
                     if (!(tlResult = _mainAudit.Dispose()).IsSuccess)
-                        return new MethodResult(704, tlResult.ReturnMessage);
+                        return new MethodResult((int)ErrorCode.MAIN_AUDIT_DISPOSE_FAILED, tlResult.ReturnMessage);
 
                     // Dispose MainLog
                     if (!(tlResult = _mainLog.Dispose()).IsSuccess)
-                        return new MethodResult(703, tlResult.ReturnMessage);
+                        return new MethodResult((int)ErrorCode.MAIN_ERROR_DISPOSE_FAILED, tlResult.ReturnMessage);
 
                     // Entries are cast to TracerHandler; an ITracerHandler of any other type
                     // throws InvalidCastException, which the catch turns into EXCEPTION.
                     foreach (TracerHandler item in _customTracers.SyncValues())
                     {
                         if (!(tlResult = item.Dispose()).IsSuccess)
-                            return new MethodResult(705, tlResult.ReturnMessage);
+                            return new MethodResult((int)ErrorCode.CUSTOM_TRACER_DISPOSE_FAILED, tlResult.ReturnMessage);
                     }
 
                     _customTracers.SyncClear();

@@ -27,7 +27,7 @@ namespace Mirora.R3D.TraceManagement
                     return _tracer.CreateSession(name);
                 }
                 else
-                    return new MethodResult(100, "Name parameter not found");
+                    return new MethodResult((int)ErrorCode.INVALID_PARAMETER, "Name parameter not found");
 
             }
             return new MethodResult((int)ErrorCode.PLUGIN_ALREADY_INITIALIZED, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
