@@ -42,28 +42,28 @@ namespace Mirora.R3D.TraceManagement
 
         private XmlNode CreateNode(string name, string id, bool open, bool allowChilds, string value = "")
         {
-            XmlNode tlNode = null;
+            XmlNode node = null;
 
-            tlNode = _xmlDoc.CreateElement(name);
+            node = _xmlDoc.CreateElement(name);
 
             XmlAttribute attrId = _xmlDoc.CreateAttribute("id");
             attrId.Value = id;
-            tlNode.Attributes.Append(attrId);
+            node.Attributes.Append(attrId);
 
             XmlAttribute attrOpen = _xmlDoc.CreateAttribute("open");
             // Lowercased so the XPath tests against 'true' match; bool.ToString gives "True".
             attrOpen.Value = open.ToString().ToLower();
-            tlNode.Attributes.Append(attrOpen);
+            node.Attributes.Append(attrOpen);
 
             XmlAttribute attrAllow = _xmlDoc.CreateAttribute("allowChilds");
             attrAllow.Value = allowChilds.ToString().ToLower();
-            tlNode.Attributes.Append(attrAllow);
+            node.Attributes.Append(attrAllow);
 
             // An empty message leaves the element empty instead of writing an empty text node.
             if (value != string.Empty)
-                tlNode.InnerText = value;
+                node.InnerText = value;
 
-            return tlNode;
+            return node;
         }
 
         /// <summary>
@@ -253,9 +253,9 @@ namespace Mirora.R3D.TraceManagement
                         // Plain entries get an id but are stored closed and childless, so they
                         // never become insertion points.
                         var id = Guid.NewGuid().ToString("N");
-                        var ae = CreateNode(traceName, id, false, false, message);
+                        var entryNode = CreateNode(traceName, id, false, false, message);
 
-                        root.AppendChild(ae);
+                        root.AppendChild(entryNode);
 
                         return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                     }
@@ -297,10 +297,10 @@ namespace Mirora.R3D.TraceManagement
                                 return new MethodResult((int)ErrorCode.OPEN_ATTRIBUTE_NOT_FOUND, ErrorCode.OPEN_ATTRIBUTE_NOT_FOUND.ToDescriptionString());
 
                             var id = Guid.NewGuid().ToString("N");
-                            var ae = CreateNode(traceName, id, false, false, message);
+                            var entryNode = CreateNode(traceName, id, false, false, message);
                             // The parent can have allowChilds false: only its open state is
                             // checked.
-                            trace.AppendChild(ae);
+                            trace.AppendChild(entryNode);
 
                             return new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                         }
