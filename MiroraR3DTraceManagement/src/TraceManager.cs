@@ -84,20 +84,20 @@ namespace Mirora.R3D.TraceManagement
                     _mainLog = new Logger();
                     // 701 means the error log failed and 702 the audit; on 702 the log already
                     // exists but _isInitialized stays false, so a retry builds both again.
-                    MethodResult tlResult;
-                    if (!(tlResult = _mainLog.Initialize(new Dictionary<string, string>() 
+                    MethodResult tracerResult;
+                    if (!(tracerResult = _mainLog.Initialize(new Dictionary<string, string>() 
                 {
                     {"name", mErrName}
                 })).IsSuccess)
-                        return new MethodResult((int)ErrorCode.MAIN_ERROR_INIT_FAILED, tlResult.ReturnMessage);
+                        return new MethodResult((int)ErrorCode.MAIN_ERROR_INIT_FAILED, tracerResult.ReturnMessage);
 
                     // Instanciato il log di auditing
                     _mainAudit = new Auditer();
-                    if (!(tlResult = _mainAudit.Initialize(new Dictionary<string, string>() 
+                    if (!(tracerResult = _mainAudit.Initialize(new Dictionary<string, string>() 
                 {
                     {"name", mAuditName}
                 })).IsSuccess)
-                        return new MethodResult((int)ErrorCode.MAIN_AUDIT_INIT_FAILED, tlResult.ReturnMessage);
+                        return new MethodResult((int)ErrorCode.MAIN_AUDIT_INIT_FAILED, tracerResult.ReturnMessage);
 
                     // Set only after both tracers succeed, so a failed start leaves the other
                     // methods returning PLUGIN_UNINITIALIZED.
@@ -126,20 +126,20 @@ namespace Mirora.R3D.TraceManagement
                 if (_isInitialized)
                 {
                     // Dispose MainAudit
-                    MethodResult tlResult;
-                    if (!(tlResult = _mainAudit.Dispose()).IsSuccess)
-                        return new MethodResult((int)ErrorCode.MAIN_AUDIT_DISPOSE_FAILED, tlResult.ReturnMessage);
+                    MethodResult tracerResult;
+                    if (!(tracerResult = _mainAudit.Dispose()).IsSuccess)
+                        return new MethodResult((int)ErrorCode.MAIN_AUDIT_DISPOSE_FAILED, tracerResult.ReturnMessage);
 
                     // Dispose MainLog
-                    if (!(tlResult = _mainLog.Dispose()).IsSuccess)
-                        return new MethodResult((int)ErrorCode.MAIN_ERROR_DISPOSE_FAILED, tlResult.ReturnMessage);
+                    if (!(tracerResult = _mainLog.Dispose()).IsSuccess)
+                        return new MethodResult((int)ErrorCode.MAIN_ERROR_DISPOSE_FAILED, tracerResult.ReturnMessage);
 
                     // Entries are cast to TracerHandler; an ITracerHandler of any other type
                     // throws InvalidCastException, which the catch turns into EXCEPTION.
                     foreach (TracerHandler item in _customTracers.SyncValues())
                     {
-                        if (!(tlResult = item.Dispose()).IsSuccess)
-                            return new MethodResult((int)ErrorCode.CUSTOM_TRACER_DISPOSE_FAILED, tlResult.ReturnMessage);
+                        if (!(tracerResult = item.Dispose()).IsSuccess)
+                            return new MethodResult((int)ErrorCode.CUSTOM_TRACER_DISPOSE_FAILED, tracerResult.ReturnMessage);
                     }
 
                     _customTracers.SyncClear();
