@@ -34,11 +34,11 @@ namespace Mirora.R3D.TraceManagement
         /// Adds a leaf entry under an event still open; a closed or unknown parent is reported by
         /// the tracer, not here.
         /// </summary>
-        public MethodResult TraceEventInfo(string parentEvenId, string name, string message)
+        public MethodResult TraceEventInfo(string parentEventId, string name, string message)
         {
             if (_tracer != null)
             {
-                return _tracer.TraceIn(parentEvenId, name, message);
+                return _tracer.TraceIn(parentEventId, name, message);
             }
             return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
