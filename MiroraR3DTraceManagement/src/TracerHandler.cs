@@ -11,7 +11,7 @@ namespace Mirora.R3D.TraceManagement
     public class TracerHandler : ITracerHandler
     {
         protected XmlTracer _tracer = null;
-        public MethodResult Initialize(Dictionary<string, string> configParamaters)
+        public MethodResult Initialize(Dictionary<string, string> configParameters)
         {
             // A second Initialize fails even after Dispose, because Dispose closes the session but
             // keeps _tracer.
@@ -19,7 +19,7 @@ namespace Mirora.R3D.TraceManagement
             {
                 string name;
 
-                if (configParamaters.TryGetValue("name", out name))
+                if (configParameters.TryGetValue("name", out name))
                 {
                     _tracer = new XmlTracer();
                     // If CreateSession fails, _tracer is still set, so this handler cannot be
