@@ -161,7 +161,7 @@ namespace Mirora.R3D.TraceManagement
         /// duplicate name makes SyncAdd throw, reported as EXCEPTION, and the out value still
         /// holds the unregistered instance.
         /// </summary>
-        public MethodResult CreatTracer<T>(string name, out T tracer) where T : class, ITracerHandler, new()
+        public MethodResult CreateTracer<T>(string name, out T tracer) where T : class, ITracerHandler, new()
         {
             tracer = default(T);
             try

@@ -80,11 +80,11 @@ namespace Mirora.R3D.TraceManagement.Tests
             Assert.True(manager.Initialize(Settings).IsSuccess);
             try
             {
-                Assert.True(manager.CreatTracer(name, out Auditer created).IsSuccess);
+                Assert.True(manager.CreateTracer(name, out Auditer created).IsSuccess);
                 Assert.True(created.Initialize(new Dictionary<string, string> { { "name", "Custom" } }).IsSuccess);
                 Assert.True(manager.OpenTracer(name, out Auditer opened).IsSuccess);
                 Assert.Same(created, opened);
-                Assert.Equal((int)ErrorCode.EXCEPTION, manager.CreatTracer(name, out Auditer _).ReturnCode);
+                Assert.Equal((int)ErrorCode.EXCEPTION, manager.CreateTracer(name, out Auditer _).ReturnCode);
                 Assert.True(manager.DeleteTracer(name).IsSuccess);
                 manager.OpenTracer(name, out opened);
                 Assert.Null(opened);
@@ -102,12 +102,12 @@ namespace Mirora.R3D.TraceManagement.Tests
             string name = "custom" + Guid.NewGuid().ToString("N");
             var tracerSettings = new Dictionary<string, string> { { "name", "Custom" } };
             Assert.True(manager.Initialize(Settings).IsSuccess);
-            Assert.True(manager.CreatTracer(name, out Logger first).IsSuccess);
+            Assert.True(manager.CreateTracer(name, out Logger first).IsSuccess);
             Assert.True(first.Initialize(tracerSettings).IsSuccess);
             Assert.True(manager.Dispose().IsSuccess);
 
             Assert.True(manager.Initialize(Settings).IsSuccess);
-            Assert.True(manager.CreatTracer(name, out Logger second).IsSuccess);
+            Assert.True(manager.CreateTracer(name, out Logger second).IsSuccess);
             Assert.True(second.Initialize(tracerSettings).IsSuccess);
             Assert.True(manager.Dispose().IsSuccess);
         }
@@ -117,7 +117,7 @@ namespace Mirora.R3D.TraceManagement.Tests
         {
             var manager = TraceManager.Instance;
             Assert.Equal((int)ErrorCode.PLUGIN_UNINITIALIZED, manager.Dispose().ReturnCode);
-            Assert.Equal((int)ErrorCode.PLUGIN_UNINITIALIZED, manager.CreatTracer("x", out Logger _).ReturnCode);
+            Assert.Equal((int)ErrorCode.PLUGIN_UNINITIALIZED, manager.CreateTracer("x", out Logger _).ReturnCode);
             Assert.Equal(100, manager.Initialize(new Dictionary<string, string> { { "mainAuditName", "A" } }).ReturnCode);
             Assert.Equal((int)ErrorCode.PLUGIN_UNINITIALIZED, new Auditer().StartEvent("E", true, out _).ReturnCode);
 

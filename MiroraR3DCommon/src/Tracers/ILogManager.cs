@@ -15,7 +15,7 @@ namespace Mirora.R3D.Common.Tracers
         /// The new() constraint lets the manager construct the tracer itself. OpenTracer lacks it
         /// because it returns an existing one.
         /// </summary>
-        MethodResult CreatTracer<T>(string name, out T tracer) where T : class, ITracerHandler, new();
+        MethodResult CreateTracer<T>(string name, out T tracer) where T : class, ITracerHandler, new();
         MethodResult OpenTracer<T>(string name, out T tracer) where T : class, ITracerHandler;
         /// <summary>
         /// Tracers are identified by name across create, open and delete.
