@@ -74,30 +74,30 @@ namespace Mirora.R3D.TraceManagement
                     string mErrName = string.Empty;
 
                     if (!settings.TryGetValue("mainAuditName", out mAuditName))
-                        return new MethodResult(100, "mainAuditName parameter not found");
+                        return new MethodResult((int)ErrorCode.INVALID_PARAMETER, "mainAuditName parameter not found");
 
                     if (!settings.TryGetValue("mainErrorName", out mErrName))
-                        return new MethodResult(100, "mainErrorName parameter not found");
+                        return new MethodResult((int)ErrorCode.INVALID_PARAMETER, "mainErrorName parameter not found");
 
                     // Instanciato il log di errore; one left by an earlier attempt is closed first.
                     _mainLog?.Dispose();
                     _mainLog = new Logger();
                     // 701 means the error log failed and 702 the audit; on 702 the log already
                     // exists but _isInitialized stays false, so a retry builds both again.
-                    MethodResult tlResult;
-                    if (!(tlResult = _mainLog.Initialize(new Dictionary<string, string>() 
+                    MethodResult tracerResult;
+                    if (!(tracerResult = _mainLog.Initialize(new Dictionary<string, string>() 
                 {
                     {"name", mErrName}
                 })).IsSuccess)
-                        return new MethodResult(701, tlResult.ReturnMessage);
+                        return new MethodResult((int)ErrorCode.MAIN_ERROR_INIT_FAILED, tracerResult.ReturnMessage);
 
                     // Instanciato il log di auditing
                     _mainAudit = new Auditer();
-                    if (!(tlResult = _mainAudit.Initialize(new Dictionary<string, string>() 
+                    if (!(tracerResult = _mainAudit.Initialize(new Dictionary<string, string>() 
                 {
                     {"name", mAuditName}
                 })).IsSuccess)
-                        return new MethodResult(702, tlResult.ReturnMessage);
+                        return new MethodResult((int)ErrorCode.MAIN_AUDIT_INIT_FAILED, tracerResult.ReturnMessage);
 
                     // Set only after both tracers succeed, so a failed start leaves the other
                     // methods returning PLUGIN_UNINITIALIZED.
@@ -126,20 +126,20 @@ namespace Mirora.R3D.TraceManagement
                 if (_isInitialized)
                 {
                     // Dispose MainAudit
-                    MethodResult tlResult;
-                    if (!(tlResult = _mainAudit.Dispose()).IsSuccess)
-                        return new MethodResult(704, tlResult.ReturnMessage);
+                    MethodResult tracerResult;
+                    if (!(tracerResult = _mainAudit.Dispose()).IsSuccess)
+                        return new MethodResult((int)ErrorCode.MAIN_AUDIT_DISPOSE_FAILED, tracerResult.ReturnMessage);
 
                     // Dispose MainLog
-                    if (!(tlResult = _mainLog.Dispose()).IsSuccess)
-                        return new MethodResult(703, tlResult.ReturnMessage);
+                    if (!(tracerResult = _mainLog.Dispose()).IsSuccess)
+                        return new MethodResult((int)ErrorCode.MAIN_ERROR_DISPOSE_FAILED, tracerResult.ReturnMessage);
 
                     // Entries are cast to TracerHandler; an ITracerHandler of any other type
                     // throws InvalidCastException, which the catch turns into EXCEPTION.
                     foreach (TracerHandler item in _customTracers.SyncValues())
                     {
-                        if (!(tlResult = item.Dispose()).IsSuccess)
-                            return new MethodResult(705, tlResult.ReturnMessage);
+                        if (!(tracerResult = item.Dispose()).IsSuccess)
+                            return new MethodResult((int)ErrorCode.CUSTOM_TRACER_DISPOSE_FAILED, tracerResult.ReturnMessage);
                     }
 
                     _customTracers.SyncClear();
@@ -161,7 +161,7 @@ namespace Mirora.R3D.TraceManagement
         /// duplicate name makes SyncAdd throw, reported as EXCEPTION, and the out value still
         /// holds the unregistered instance.
         /// </summary>
-        public MethodResult CreatTracer<T>(string name, out T tracer) where T : class, ITracerHandler, new()
+        public MethodResult CreateTracer<T>(string name, out T tracer) where T : class, ITracerHandler, new()
         {
             tracer = default(T);
             try
