@@ -59,7 +59,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
 			}
 		}
 
-		public static FileSysteRepositoryResult Export<T>(T instance, RepositoryInfo info, string destinationFolder = "")
+		public static FileSystemRepositoryResult Export<T>(T instance, RepositoryInfo info, string destinationFolder = "")
 		{
 			var serializer = serializers[typeof(T)];
 			return serializer.Export(instance, info, destinationFolder);

@@ -36,9 +36,9 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
             return value;
         }
 
-        public FileSysteRepositoryResult Save<T>(T instance, RepositoryInfo info)
+        public FileSystemRepositoryResult Save<T>(T instance, RepositoryInfo info)
         {
-            FileSysteRepositoryResult result = new FileSysteRepositoryResult();
+            FileSystemRepositoryResult result = new FileSystemRepositoryResult();
 
 
             // Code 10 means the info is not a FileSystemRepositoryInfo; the codes are 0 success,
@@ -86,9 +86,9 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
 
         }
 
-        public FileSysteRepositoryResult Delete<T>(RepositoryInfo info)
+        public FileSystemRepositoryResult Delete<T>(RepositoryInfo info)
         {
-            FileSysteRepositoryResult result = new FileSysteRepositoryResult();
+            FileSystemRepositoryResult result = new FileSystemRepositoryResult();
 
             if (!(info is FileSystemRepositoryInfo fileSystemRepositoryInfo))
             {
@@ -111,7 +111,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
             }
         }
 
-        public FileSysteRepositoryResult Export<T>(T instance, RepositoryInfo info, string destinationFolder = "")
+        public FileSystemRepositoryResult Export<T>(T instance, RepositoryInfo info, string destinationFolder = "")
         {
             return FileSerializer.Export<T>(instance, info, destinationFolder);
         }

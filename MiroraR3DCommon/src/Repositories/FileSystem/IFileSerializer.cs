@@ -31,7 +31,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
         /// The empty default for destinationFolder leaves the choice of destination to the
         /// implementation.
         /// </summary>
-        FileSysteRepositoryResult Export(object instance, RepositoryInfo info, string destinationFolder = "");
+        FileSystemRepositoryResult Export(object instance, RepositoryInfo info, string destinationFolder = "");
         IEnumerable<RepositoryInfo> GetElements();
         /// <summary>
         /// The filter takes no argument and returns a RepositoryInfo, so it cannot test individual

@@ -249,10 +249,10 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
         }
 
         // Export
-        public FileSysteRepositoryResult Export(object instance, RepositoryInfo info, string destinationFolder = "")
+        public FileSystemRepositoryResult Export(object instance, RepositoryInfo info, string destinationFolder = "")
         {
             // A new result keeps its default return code when no exception is caught.
-            FileSysteRepositoryResult result = new FileSysteRepositoryResult();
+            FileSystemRepositoryResult result = new FileSystemRepositoryResult();
             if (instance is Procedure)
             {
                 // Any failure in copying or saving is turned into CANNOT_DO_OPERATION carrying the

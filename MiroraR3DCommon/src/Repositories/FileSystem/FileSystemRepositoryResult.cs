@@ -3,9 +3,9 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
     /// <summary>
     /// Starts as success; callers only change ReturnCode when something fails.
     /// </summary>
-    public class FileSysteRepositoryResult : MethodResult
+    public class FileSystemRepositoryResult : MethodResult
     {
-        public FileSysteRepositoryResult()
+        public FileSystemRepositoryResult()
         {
             ReturnCode = 0; //SUCCESS
         }
