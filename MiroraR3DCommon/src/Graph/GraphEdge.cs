@@ -194,18 +194,18 @@ namespace Mirora.R3D.Common.Graph
             XAttribute attr = element.Attribute(XName.Get(GRAPH_EDGE_IS_DIRECT));
             if (attr != null)
             {
-                if (bool.TryParse(attr.Value, out bool flag))
+                if (bool.TryParse(attr.Value, out bool isDirect))
                 {
-                    IsDirect = flag;
+                    IsDirect = isDirect;
                 }
             }
             attr = element.Attribute(XName.Get(GRAPH_EDGE_WEIGHT));
             if (attr != null)
             {
                 // Parses in the invariant form the weight was written in, whatever the current culture.
-                if (double.TryParse(attr.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double num))
+                if (double.TryParse(attr.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double weight))
                 {
-                    Weight = num;
+                    Weight = weight;
                 }
             }
 
