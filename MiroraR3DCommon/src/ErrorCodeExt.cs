@@ -89,10 +89,10 @@ namespace Mirora.R3D.Common
         /// <summary>
         /// Reads the description table above. A code without an entry gives an empty string.
         /// </summary>
-        public static string ToDescriptionString(this ErrorCode val)
+        public static string ToDescriptionString(this ErrorCode errorCode)
         {
             string description;
-            return _errorCodeDescription.TryGetValue(val, out description) ? description : String.Empty;
+            return _errorCodeDescription.TryGetValue(errorCode, out description) ? description : String.Empty;
         }
     }
 }
