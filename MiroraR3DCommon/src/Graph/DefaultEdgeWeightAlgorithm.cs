@@ -31,11 +31,11 @@ namespace Mirora.R3D.Common.Graph
         {
             var weight = 1.0;
 
-            var list = vertex.OutgoingEdges.OrderBy(e => (e.Weight));
+            var edgesByWeight = vertex.OutgoingEdges.OrderBy(e => (e.Weight));
 
-            foreach (var item in list)
+            foreach (var edge in edgesByWeight)
             {
-                item.Weight = weight++;
+                edge.Weight = weight++;
             }
         }
     }
