@@ -61,18 +61,18 @@ namespace Mirora.R3D.Common
             {
                 // Splits key again instead of using the stored parts. Only the M_ and S_ prefixes
                 // are recognized, and anything else is Unknown.
-                var stringToEvaluate = key.Split(new string[] { "|" }, System.StringSplitOptions.None);
+                var keyParts = key.Split(new string[] { "|" }, System.StringSplitOptions.None);
 
-                if (stringToEvaluate.Length != 2)
+                if (keyParts.Length != 2)
                 {
                     return ValuesSourceType.Unknown;
                 }
 
-                if (stringToEvaluate[1].StartsWith("M_"))
+                if (keyParts[1].StartsWith("M_"))
                 {
                     return ValuesSourceType.Manual;
                 }
-                else if (stringToEvaluate[1].StartsWith("S_"))
+                else if (keyParts[1].StartsWith("S_"))
                 {
                     return ValuesSourceType.Setting;
                 }
