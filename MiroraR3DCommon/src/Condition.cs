@@ -130,25 +130,25 @@ namespace Mirora.R3D.Common
             // Splits on single spaces and keeps empty entries, so two adjacent spaces add a token
             // and the count check fails. Operand text must hold no spaces. A null string throws
             // here.
-            string[] operands = stringToEvaluate.Split(new string[] { " " }, System.StringSplitOptions.None);
+            string[] tokens = stringToEvaluate.Split(new string[] { " " }, System.StringSplitOptions.None);
 
-            if (operands.Length == 3 || operands.Length == 4)
+            if (tokens.Length == 3 || tokens.Length == 4)
             {
-                if (toReturn &= Operand.TryParse(operands[0], out Operand leftOperand))
+                if (toReturn &= Operand.TryParse(tokens[0], out Operand leftOperand))
                 {
                     condition.LeftOperand = leftOperand;
                 }
 
-                condition.Operator = new Operator { Symbol = operands[1] };
+                condition.Operator = new Operator { Symbol = tokens[1] };
 
-                if (toReturn &= Operand.TryParse(operands[2], out Operand rightOperand))
+                if (toReturn &= Operand.TryParse(tokens[2], out Operand rightOperand))
                 {
                     condition.RightOperand = rightOperand;
                 }
 
-                if (operands.Length == 4)
+                if (tokens.Length == 4)
                 {
-                    string waitUntilString = operands[3];
+                    string waitUntilString = tokens[3];
                     bool waitUntilBool = false;
 
                     // Replace drops every "W_", leaving "True" or "False" for bool.TryParse.
