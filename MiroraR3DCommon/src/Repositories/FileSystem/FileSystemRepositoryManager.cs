@@ -133,9 +133,9 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
                 Directory.CreateDirectory(dirPath.Replace(sourcePath, destPath));
 
             //copy all files to destination
-            foreach (string newPath in Directory.GetFiles(sourcePath, "*.*",
+            foreach (string sourceFilePath in Directory.GetFiles(sourcePath, "*.*",
                 SearchOption.AllDirectories))
-                File.Copy(newPath, newPath.Replace(sourcePath, destPath), true);
+                File.Copy(sourceFilePath, sourceFilePath.Replace(sourcePath, destPath), true);
         }
 
         /// <summary>
