@@ -94,11 +94,9 @@ namespace Mirora.R3D.Common.Graph
         /// </summary>
         public IEnumerable<GraphVertex> FindAncestors()
         {
-            IEnumerable<GraphVertex> data = null;
             // Deferred: the result reflects Owner.Edges at enumeration time, not at call time. It
             // is ordered by edge OrderIndex, and a vertex reached by two edges appears twice.
-            data = IncomingEdges.Select(oe => oe.Source);
-            return data;
+            return IncomingEdges.Select(oe => oe.Source);
         }
         /// <summary>
         /// Finds immediate ancestors matching a given predicate.
@@ -115,10 +113,8 @@ namespace Mirora.R3D.Common.Graph
         /// </summary>
         public IEnumerable<GraphVertex> FindDescendats()
         {
-            IEnumerable<GraphVertex> data = null;
             // Deferred and ordered by OrderIndex, like FindAncestors. Duplicates are kept.
-            data = OutgoingEdges.Select(oe => oe.Target);
-            return data;
+            return OutgoingEdges.Select(oe => oe.Target);
         }
 
         public override string ToString()
