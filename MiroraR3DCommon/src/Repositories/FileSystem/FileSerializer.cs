@@ -54,8 +54,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
 			IFileSerializer serializer = serializers[typeof(T)];
 			using (StreamReader reader = new StreamReader(stream))
 			{
-				T data = (T) serializer.Deserialize(reader);
-				return data;
+				return (T) serializer.Deserialize(reader);
 			}
 		}
 

@@ -167,16 +167,12 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
         /// </summary>
         public static string ComposeDestinationFile(string baseFolder, string path, string filename, string ext)
         {
-            string tempRes = "";
-            tempRes = String.Format("{0}{1}", System.IO.Path.Combine(ComposeDestinationPath(baseFolder, path), filename), ext);
-            return tempRes;
+            return String.Format("{0}{1}", System.IO.Path.Combine(ComposeDestinationPath(baseFolder, path), filename), ext);
         }
 
         public static string ComposeDestinationPath(string baseFolder, string path)
         {
-            string tempRes = "";
-            tempRes = System.IO.Path.Combine(baseFolder, path);
-            return tempRes;
+            return System.IO.Path.Combine(baseFolder, path);
         }
     }
 }

@@ -31,9 +31,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
                 return default(T);
             }
 
-            T value = default(T);
-            value = FileSerializer.Deserialize<T>(fileSystemRepositoryInfo.ComposeFile());
-            return value;
+            return FileSerializer.Deserialize<T>(fileSystemRepositoryInfo.ComposeFile());
         }
 
         public FileSystemRepositoryResult Save<T>(T instance, RepositoryInfo info)
