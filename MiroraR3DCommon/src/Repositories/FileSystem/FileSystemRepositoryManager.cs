@@ -44,7 +44,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
             // failed.
             if (!(info is FileSystemRepositoryInfo fileSystemRepositoryInfo))
             {
-                result.ReturnCode = 10;
+                result.ReturnCode = (int)FileSystemRepositoryErrorCode.INVALID_REPOSISTORY_INFO_FORMAT;
                 return result;
             }
 
@@ -62,7 +62,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
                 }
                 catch (Exception ex)
                 {
-                    result.ReturnCode = 20;
+                    result.ReturnCode = (int)FileSystemRepositoryErrorCode.FAILED_ON_CREATE_DIRECTORY;
                     result.ReturnMessage = ex.Message;
                     return result;
                 }
@@ -76,7 +76,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
             }
             catch (Exception ex)
             {
-                result.ReturnCode = 30;
+                result.ReturnCode = (int)FileSystemRepositoryErrorCode.SERIALIZATION_FAILED;
                 result.ReturnMessage = ex.Message;
                 return result;
             }
@@ -90,7 +90,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
 
             if (!(info is FileSystemRepositoryInfo fileSystemRepositoryInfo))
             {
-                result.ReturnCode = 10;
+                result.ReturnCode = (int)FileSystemRepositoryErrorCode.INVALID_REPOSISTORY_INFO_FORMAT;
                 return result;
             }
 
@@ -103,7 +103,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
             }
             catch (Exception ex)
             {
-                result.ReturnCode = 40;
+                result.ReturnCode = (int)FileSystemRepositoryErrorCode.DELETE_FAILED;
                 result.ReturnMessage = ex.Message;
                 return result;
             }

@@ -7,7 +7,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
     {
         public FileSystemRepositoryResult()
         {
-            ReturnCode = 0; //SUCCESS
+            ReturnCode = (int)FileSystemRepositoryErrorCode.SUCCESS; //SUCCESS
         }
     }
 }
