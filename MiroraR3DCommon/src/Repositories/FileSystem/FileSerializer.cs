@@ -54,12 +54,11 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
 			IFileSerializer serializer = serializers[typeof(T)];
 			using (StreamReader reader = new StreamReader(stream))
 			{
-				T data = (T) serializer.Deserialize(reader);
-				return data;
+				return (T) serializer.Deserialize(reader);
 			}
 		}
 
-		public static FileSysteRepositoryResult Export<T>(T instance, RepositoryInfo info, string destinationFolder = "")
+		public static FileSystemRepositoryResult Export<T>(T instance, RepositoryInfo info, string destinationFolder = "")
 		{
 			var serializer = serializers[typeof(T)];
 			return serializer.Export(instance, info, destinationFolder);

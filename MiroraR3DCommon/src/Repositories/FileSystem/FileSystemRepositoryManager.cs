@@ -31,14 +31,12 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
                 return default(T);
             }
 
-            T value = default(T);
-            value = FileSerializer.Deserialize<T>(fileSystemRepositoryInfo.ComposeFile());
-            return value;
+            return FileSerializer.Deserialize<T>(fileSystemRepositoryInfo.ComposeFile());
         }
 
-        public FileSysteRepositoryResult Save<T>(T instance, RepositoryInfo info)
+        public FileSystemRepositoryResult Save<T>(T instance, RepositoryInfo info)
         {
-            FileSysteRepositoryResult result = new FileSysteRepositoryResult();
+            FileSystemRepositoryResult result = new FileSystemRepositoryResult();
 
 
             // Code 10 means the info is not a FileSystemRepositoryInfo; the codes are 0 success,
@@ -46,7 +44,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
             // failed.
             if (!(info is FileSystemRepositoryInfo fileSystemRepositoryInfo))
             {
-                result.ReturnCode = 10;
+                result.ReturnCode = (int)FileSystemRepositoryErrorCode.INVALID_REPOSISTORY_INFO_FORMAT;
                 return result;
             }
 
@@ -64,7 +62,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
                 }
                 catch (Exception ex)
                 {
-                    result.ReturnCode = 20;
+                    result.ReturnCode = (int)FileSystemRepositoryErrorCode.FAILED_ON_CREATE_DIRECTORY;
                     result.ReturnMessage = ex.Message;
                     return result;
                 }
@@ -78,7 +76,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
             }
             catch (Exception ex)
             {
-                result.ReturnCode = 30;
+                result.ReturnCode = (int)FileSystemRepositoryErrorCode.SERIALIZATION_FAILED;
                 result.ReturnMessage = ex.Message;
                 return result;
             }
@@ -86,13 +84,13 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
 
         }
 
-        public FileSysteRepositoryResult Delete<T>(RepositoryInfo info)
+        public FileSystemRepositoryResult Delete<T>(RepositoryInfo info)
         {
-            FileSysteRepositoryResult result = new FileSysteRepositoryResult();
+            FileSystemRepositoryResult result = new FileSystemRepositoryResult();
 
             if (!(info is FileSystemRepositoryInfo fileSystemRepositoryInfo))
             {
-                result.ReturnCode = 10;
+                result.ReturnCode = (int)FileSystemRepositoryErrorCode.INVALID_REPOSISTORY_INFO_FORMAT;
                 return result;
             }
 
@@ -105,13 +103,13 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
             }
             catch (Exception ex)
             {
-                result.ReturnCode = 40;
+                result.ReturnCode = (int)FileSystemRepositoryErrorCode.DELETE_FAILED;
                 result.ReturnMessage = ex.Message;
                 return result;
             }
         }
 
-        public FileSysteRepositoryResult Export<T>(T instance, RepositoryInfo info, string destinationFolder = "")
+        public FileSystemRepositoryResult Export<T>(T instance, RepositoryInfo info, string destinationFolder = "")
         {
             return FileSerializer.Export<T>(instance, info, destinationFolder);
         }
@@ -133,9 +131,9 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
                 Directory.CreateDirectory(dirPath.Replace(sourcePath, destPath));
 
             //copy all files to destination
-            foreach (string newPath in Directory.GetFiles(sourcePath, "*.*",
+            foreach (string sourceFilePath in Directory.GetFiles(sourcePath, "*.*",
                 SearchOption.AllDirectories))
-                File.Copy(newPath, newPath.Replace(sourcePath, destPath), true);
+                File.Copy(sourceFilePath, sourceFilePath.Replace(sourcePath, destPath), true);
         }
 
         /// <summary>
