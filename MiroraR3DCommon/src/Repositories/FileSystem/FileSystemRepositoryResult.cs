@@ -7,7 +7,7 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
     {
         public FileSystemRepositoryResult()
         {
-            ReturnCode = (int)FileSystemRepositoryErrorCode.SUCCESS; //SUCCESS
+            ReturnCode = (int)FileSystemRepositoryErrorCode.SUCCESS;
         }
     }
 }
