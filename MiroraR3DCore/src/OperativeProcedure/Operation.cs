@@ -108,18 +108,18 @@ namespace Mirora.R3D.Core.OperativeProcedure
         /// </summary>
         public override System.Xml.Linq.XElement Serialize()
         {
-            var ll = new List<XAttribute>();
+            var attributes = new List<XAttribute>();
             // node_type goes first, then the base attributes, then the Info attributes, all on one
             // element. If two of them share a name, the XElement constructor throws
             // InvalidOperationException.
-            ll.Add(new XAttribute(XName.Get("node_type"),
+            attributes.Add(new XAttribute(XName.Get("node_type"),
                 GraphElementSpecification.NodeOperation));
             // Only the attributes of the base element are copied. Any child elements it held are
             // not carried over.
-            ll.AddRange(base.Serialize().Attributes());
-            ll.AddRange(this.Info.Serialize().Attributes());
+            attributes.AddRange(base.Serialize().Attributes());
+            attributes.AddRange(this.Info.Serialize().Attributes());
 
-            return new XElement(OPERATION_XML_ELEMENT_NAME, ll.ToArray());
+            return new XElement(OPERATION_XML_ELEMENT_NAME, attributes.ToArray());
         }
 
         /// <summary>

@@ -162,14 +162,14 @@ namespace Mirora.R3D.Core.OperativeProcedure
         /// <returns> The XML-formated serialized data.</returns>
         public override System.Xml.Linq.XElement Serialize()
         {
-            var ll = new List<XAttribute>();
+            var attributes = new List<XAttribute>();
             // Base and Info attributes are merged onto one element. A repeated attribute name
             // makes the XElement constructor throw InvalidOperationException.
-            ll.AddRange(base.Serialize().Attributes());
-            ll.AddRange(this.Info.Serialize().Attributes());
+            attributes.AddRange(base.Serialize().Attributes());
+            attributes.AddRange(this.Info.Serialize().Attributes());
 
             var result = new XElement(PROCEDURE_XML_ELEMENT_NAME,
-                    ll.ToArray());
+                    attributes.ToArray());
 
             // The warehouse is the only child element written. Base content survives only as
             // attributes.

@@ -118,17 +118,17 @@ namespace Mirora.R3D.Core.OperativeProcedure
         /// <returns> The XML-formated serialized data.</returns>
         public override System.Xml.Linq.XElement Serialize()
         {
-            var ll = new List<XAttribute>();
-            ll.AddRange(base.Serialize().Attributes());
-            ll.AddRange(this.Info.Serialize().Attributes());
+            var attributes = new List<XAttribute>();
+            attributes.AddRange(base.Serialize().Attributes());
+            attributes.AddRange(this.Info.Serialize().Attributes());
             // Type is added last and written as the enum name. Deserialize reads that name back
             // with Enum.Parse. A same-named attribute from base or Info makes the constructor
             // throw.
-            ll.Add(new XAttribute(XName.Get(
+            attributes.Add(new XAttribute(XName.Get(
                 RELATION_INFO_TYPE), this.Type));
 
             return new XElement(RELATION_XML_ELEMENT_NAME,
-                    ll.ToArray());
+                    attributes.ToArray());
         }
 
         /// <summary>
