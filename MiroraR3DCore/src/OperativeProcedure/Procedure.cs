@@ -102,13 +102,13 @@ namespace Mirora.R3D.Core.OperativeProcedure
             // Only features[0] is used, and it must be a GraphElementSpecification or the cast
             // throws InvalidCastException. A null or empty array falls back to Undefined, and
             // extra entries are ignored.
-            GraphElementSpecification featureEdge =
+            GraphElementSpecification edgeSpecification =
                 (features != null && features.Count() > 0) ? (GraphElementSpecification)features[0] :
                 GraphElementSpecification.Undefined;
 
             // With "as", a created element that is not a GraphEdge comes back as null rather than
             // throwing.
-            return ProcedureLocator.Create(GraphElementType.Edge, featureEdge, true) as GraphEdge;
+            return ProcedureLocator.Create(GraphElementType.Edge, edgeSpecification, true) as GraphEdge;
         }
 
         /// <summary>
