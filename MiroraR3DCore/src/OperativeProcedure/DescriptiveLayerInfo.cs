@@ -17,13 +17,13 @@ namespace Mirora.R3D.Core.OperativeProcedure
         /// <summary>
         /// Rebuilt on every access, so each type query walks all layers.
         /// </summary>
-        private ILookup<DescriptiveLayerType, DescriptiveLayerValue> hashtable { get { return descriptiveLayers.Values.ToLookup(dl => dl.Type); } }
+        private ILookup<DescriptiveLayerType, DescriptiveLayerValue> LayersByType { get { return descriptiveLayers.Values.ToLookup(dl => dl.Type); } }
 
         /// <summary>
         /// The result is materialised so it does not change when the layers are modified later.
         /// </summary>
-        public IEnumerable<DescriptiveLayerType> DescriptiveLayersKeys { get { return hashtable.Select(i => i.Key).ToList(); } }
-        public IEnumerable<DescriptiveLayerValue> this[DescriptiveLayerType index] { get { return hashtable[index]; } }
+        public IEnumerable<DescriptiveLayerType> DescriptiveLayersKeys { get { return LayersByType.Select(i => i.Key).ToList(); } }
+        public IEnumerable<DescriptiveLayerValue> this[DescriptiveLayerType index] { get { return LayersByType[index]; } }
 
         public DescriptiveLayerInfo()
         {
@@ -41,7 +41,7 @@ namespace Mirora.R3D.Core.OperativeProcedure
         {
             // The ids are collected first because removing entries while enumerating the
             // dictionary would throw.
-            List<int> idsToRemove = this.descriptiveLayers.Values.Where(I => I.Type == type).Select(I => I.InternalId).ToList();
+            List<int> idsToRemove = this.descriptiveLayers.Values.Where(layer => layer.Type == type).Select(layer => layer.InternalId).ToList();
             foreach (int id in idsToRemove)
                 this.descriptiveLayers.Remove(id);
             return (idsToRemove.Count > 0);
@@ -51,7 +51,7 @@ namespace Mirora.R3D.Core.OperativeProcedure
         {
             // Removes only the first layer of that type whose Value matches; any later duplicates
             // stay.
-            DescriptiveLayerValue descriptiveLayer = (hashtable[type]).FirstOrDefault(i => i.Value == referenceId);
+            DescriptiveLayerValue descriptiveLayer = (LayersByType[type]).FirstOrDefault(i => i.Value == referenceId);
 
             return (descriptiveLayer != null ? descriptiveLayers.Remove(descriptiveLayer.InternalId) : false);
         }
