@@ -32,29 +32,29 @@ namespace Mirora.R3D.Core.OperativeProcedure
         {
             base.Deserialize(element);
 
-            XAttribute enumElement = element.Attribute(XName.Get(ACTION_INFO_TYPE));
-            if (enumElement != null)
+            XAttribute attribute = element.Attribute(XName.Get(ACTION_INFO_TYPE));
+            if (attribute != null)
             {
                 // Enum.Parse throws if the stored text is not an ActionTypes name or number.
-                this.Type = (ActionTypes)Enum.Parse(typeof(ActionTypes), enumElement.Value);
+                this.Type = (ActionTypes)Enum.Parse(typeof(ActionTypes), attribute.Value);
             }
 
-            enumElement = element.Attribute(XName.Get(ACTION_INFO_EXPECTED_EXECUTION_TIME));
+            attribute = element.Attribute(XName.Get(ACTION_INFO_EXPECTED_EXECUTION_TIME));
 
             double expectedExecutionValue;
             // Serialize writes the time in the invariant culture, so it is read back in it too.
-            if (enumElement != null && double.TryParse(enumElement.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out expectedExecutionValue))
+            if (attribute != null && double.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out expectedExecutionValue))
                 ExpectedExecutionTime = expectedExecutionValue;
 
-            enumElement = element.Attribute(XName.Get(ACTION_INFO_SELECTEDGAMEACTION_ID));
-            long actionPluginIdValue;
-            if (enumElement != null)
-                SelectedGameActionId = long.TryParse(enumElement.Value, out actionPluginIdValue) ? actionPluginIdValue : -1;
+            attribute = element.Attribute(XName.Get(ACTION_INFO_SELECTEDGAMEACTION_ID));
+            long gameActionIdValue;
+            if (attribute != null)
+                SelectedGameActionId = long.TryParse(attribute.Value, out gameActionIdValue) ? gameActionIdValue : -1;
 
-            enumElement = element.Attribute(XName.Get(ACTION_INFO_SELECTEDGAMEACTION_TITLE));
-            if (enumElement != null)
+            attribute = element.Attribute(XName.Get(ACTION_INFO_SELECTEDGAMEACTION_TITLE));
+            if (attribute != null)
 
-                SelectedGameActionTitle = enumElement.Value;
+                SelectedGameActionTitle = attribute.Value;
 
         }
 
