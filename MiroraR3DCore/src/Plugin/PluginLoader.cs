@@ -36,7 +36,7 @@ namespace Mirora.R3D.Core.Plugin
         }
 
         // Middleware
-        static IDevices dm = null;
+        static IDevices deviceManager = null;
         /// <summary>
         /// The device manager is created once. If its Initialize fails it is still cached and
         /// returned, and the error is recorded only in lastError.
@@ -45,22 +45,22 @@ namespace Mirora.R3D.Core.Plugin
         {
             get
             {
-                if (dm == null)
+                if (deviceManager == null)
                 {
                     try
                     {
                         // create a new device manager                        
-                        dm = new DeviceManager();
+                        deviceManager = new DeviceManager();
 
                         // retrieve the ocnfiguration for 
                         var config = string.Empty;
                         // Initialize must be called with "IDevices" before the first read of this
-                        // property. A configuration added later is never applied, because dm is
+                        // property. A configuration added later is never applied, because deviceManager is
                         // already set.
                         if (pluginsConfigurations.TryGetValue("IDevices", out config))
                         {
                             // compsoe the config path
-                            var result = dm.Initialize(config);
+                            var result = deviceManager.Initialize(config);
                             if (!result.IsSuccess)
                             {
                                 lastError = result.ReturnMessage;
@@ -69,18 +69,18 @@ namespace Mirora.R3D.Core.Plugin
                     }
                     catch (Exception ex)
                     {
-                        // If the constructor itself throws, dm stays null. Then null is returned,
+                        // If the constructor itself throws, deviceManager stays null. Then null is returned,
                         // and the next read tries to create it again.
                         lastError = ex.ToString();
                     }
                 }
 
-                return dm;
+                return deviceManager;
             }
         }
 
         // Repositories
-        static RepositoryManager.RepositoryManager rm = null;
+        static RepositoryManager.RepositoryManager repositoryManager = null;
         /// <summary>
         /// Unlike MiddlewareIntegration, nothing here catches exceptions and the result of
         /// Initialize is ignored.
@@ -89,10 +89,10 @@ namespace Mirora.R3D.Core.Plugin
         {
             get
             {
-                if (rm == null)
+                if (repositoryManager == null)
                 {
                     // create a new repository manager
-                    rm = new RepositoryManager.RepositoryManager();
+                    repositoryManager = new RepositoryManager.RepositoryManager();
 
                     // retrieve the ocnfiguration for 
                     var config = string.Empty;
@@ -101,11 +101,11 @@ namespace Mirora.R3D.Core.Plugin
                     if (pluginsConfigurations.TryGetValue("IRepositories", out config))
                     {
                         // compsoe the config path
-                        rm.Initialize(config);
+                        repositoryManager.Initialize(config);
                     }
                 }
 
-                return rm;
+                return repositoryManager;
             }
         }
     }
