@@ -167,7 +167,7 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
             
             // Graph vertex
             //  parse each node
-            Dictionary<string, GraphVertex> vertexs = new Dictionary<string, GraphVertex>();
+            Dictionary<string, GraphVertex> verticesById = new Dictionary<string, GraphVertex>();
             // nodes
             var nodes = element.Element(XName.Get(NODE_XML_ELEMENT_COLLECTION));
             // A procedure without a nodes collection loads with no vertices. Any relations in it
@@ -186,16 +186,16 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                     if (type != null)
                     {
                         // create a node e
-                        GraphElementSpecification t = (GraphElementSpecification)Enum.Parse(typeof(GraphElementSpecification), type.Value);
+                        GraphElementSpecification specification = (GraphElementSpecification)Enum.Parse(typeof(GraphElementSpecification), type.Value);
                         // Enum.Parse throws on an unknown node_type, and a duplicate internal_id
-                        // makes vertexs.Add throw, so one bad node fails the whole load.
-                        var node = ProcedureLocator.Create(GraphElementType.Vertex, t, Id) as GraphVertex;
+                        // makes verticesById.Add throw, so one bad node fails the whole load.
+                        var node = ProcedureLocator.Create(GraphElementType.Vertex, specification, Id) as GraphVertex;
 
                         // deseilize content
                         node.Deserialize(n);
 
                         // index node with its ID
-                        vertexs.Add(Id, node);
+                        verticesById.Add(Id, node);
 
                         // add node to the procedure
                         procedure.AddVertex(node);
@@ -227,17 +227,17 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                     if (type != null)
                     {
                         // create a node e
-                        GraphElementSpecification t = (GraphElementSpecification)Enum.Parse(typeof(GraphElementSpecification), type.Value);
-                        var edge = ProcedureLocator.Create(GraphElementType.Edge, t, Id) as GraphEdge;
+                        GraphElementSpecification specification = (GraphElementSpecification)Enum.Parse(typeof(GraphElementSpecification), type.Value);
+                        var edge = ProcedureLocator.Create(GraphElementType.Edge, specification, Id) as GraphEdge;
 
                         // deseilize content
                         edge.Deserialize(e);
 
                         // set vertex relation
-                        edge.Source = vertexs[source];
+                        edge.Source = verticesById[source];
                         // Source and target must name nodes already read above; an unknown ID
                         // throws KeyNotFoundException.
-                        edge.Target = vertexs[target];
+                        edge.Target = verticesById[target];
 
                         // ad edge to the procedure
                         procedure.AddEdge(edge);
@@ -309,12 +309,12 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                                 // A Path layer that has a type but no value attribute throws here
                                 // and aborts the export.
                                 var resourcePath = descriptive.Attribute("value").Value;
-                                Uri pathExist = new Uri(resourcePath, Path.IsPathRooted(resourcePath) ? UriKind.Absolute : UriKind.RelativeOrAbsolute);
+                                Uri resourceUri = new Uri(resourcePath, Path.IsPathRooted(resourcePath) ? UriKind.Absolute : UriKind.RelativeOrAbsolute);
                                 // Relative values are treated as already exported and are left
                                 // unchanged, so an export can run again on its own output. A
                                 // rooted path is asked for as absolute, since RelativeOrAbsolute
                                 // reads "/dir/file" as relative on Unix.
-                                if (pathExist.IsAbsoluteUri)
+                                if (resourceUri.IsAbsoluteUri)
                                 {
                                     // identify filename and extension
                                     var resourceFilename = Path.GetFileNameWithoutExtension(resourcePath);
@@ -332,7 +332,7 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
 
                                     if (!File.Exists(destinationFile))
                                     {
-                                        File.Copy(pathExist.LocalPath, destinationFile, true);
+                                        File.Copy(resourceUri.LocalPath, destinationFile, true);
                                     }
 
 
@@ -356,8 +356,8 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
                                 var type = descriptive.Attribute("artarget_type");
                                 if (type != null)
                                 {
-                                    var pathExist = new Uri(arTarget.Value, Path.IsPathRooted(arTarget.Value) ? UriKind.Absolute : UriKind.RelativeOrAbsolute);
-                                    if (pathExist.IsAbsoluteUri)
+                                    var arTargetUri = new Uri(arTarget.Value, Path.IsPathRooted(arTarget.Value) ? UriKind.Absolute : UriKind.RelativeOrAbsolute);
+                                    if (arTargetUri.IsAbsoluteUri)
                                     {
                                         var resourceFilename = Path.GetFileNameWithoutExtension(arTarget.Value);
                                         var resourceExtension = Path.GetExtension(arTarget.Value);
@@ -370,7 +370,7 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
 
                                         if (!File.Exists(destinationFile))
                                         {
-                                            File.Copy(pathExist.LocalPath, destinationFile, true);
+                                            File.Copy(arTargetUri.LocalPath, destinationFile, true);
                                         }
 
                                         // update resource value
