@@ -211,27 +211,27 @@ namespace Mirora.R3D.Core.OperativeProcedure
          XElement element = new XElement(Action.ACTION_XML_ELEMENT_NAME, attributes.ToArray());
          element.Add(DescriptiveLayers.Serialize());
          // Containers are written even when empty so that Deserialize finds all three.
-         XElement objects = new XElement(Action.ACTION_OBJECTS_ELEMENT_COLLECTION);
-         element.Add(objects);
+         XElement objectsElement = new XElement(Action.ACTION_OBJECTS_ELEMENT_COLLECTION);
+         element.Add(objectsElement);
          // Items come out in dictionary enumeration order, which is not guaranteed to be the order
          // they were added.
          foreach(var item in this.objects.Values)
          {
-            objects.Add(item.Serialize());
+            objectsElement.Add(item.Serialize());
          }
 
-         XElement objectsTo = new XElement(Action.ACTION_OBJECTS_TO_ELEMENT_COLLECTION);
-         element.Add(objectsTo);
+         XElement objectsToElement = new XElement(Action.ACTION_OBJECTS_TO_ELEMENT_COLLECTION);
+         element.Add(objectsToElement);
          foreach (var item in this.objectsTo.Values)
          {
-            objectsTo.Add(item.Serialize());
+            objectsToElement.Add(item.Serialize());
          }
 
-         XElement objectsWith = new XElement(Action.ACTION_OBJECTS_WITH_ELEMENT_COLLECTION);
-         element.Add(objectsWith);
+         XElement objectsWithElement = new XElement(Action.ACTION_OBJECTS_WITH_ELEMENT_COLLECTION);
+         element.Add(objectsWithElement);
          foreach (var item in this.objectsWith.Values)
          {
-            objectsWith.Add(item.Serialize());
+            objectsWithElement.Add(item.Serialize());
          }
 
          return element;
@@ -255,23 +255,23 @@ namespace Mirora.R3D.Core.OperativeProcedure
          {
             // The set's type comes from the container the item sits in. The key is the
             // WarehouseElementId read from the item.
-            ActionElement action = new ActionElement() { ObjectType = ActionObjectType.Object };
-            action.Deserialize(item);
-            this.objects.Add(action.WarehouseElementId, action);
+            ActionElement actionElement = new ActionElement() { ObjectType = ActionObjectType.Object };
+            actionElement.Deserialize(item);
+            this.objects.Add(actionElement.WarehouseElementId, actionElement);
          }
 
          foreach (var item in element.Element(XName.Get(Action.ACTION_OBJECTS_TO_ELEMENT_COLLECTION)).Elements())
          {
-            ActionElement action = new ActionElement() { ObjectType = ActionObjectType.ObjectTo };
-            action.Deserialize(item);
-            this.objectsTo.Add(action.WarehouseElementId, action);
+            ActionElement actionElement = new ActionElement() { ObjectType = ActionObjectType.ObjectTo };
+            actionElement.Deserialize(item);
+            this.objectsTo.Add(actionElement.WarehouseElementId, actionElement);
          }
 
          foreach (var item in element.Element(XName.Get(Action.ACTION_OBJECTS_WITH_ELEMENT_COLLECTION)).Elements())
          {
-            ActionElement action = new ActionElement() { ObjectType = ActionObjectType.ObjectWith };
-            action.Deserialize(item);
-            this.objectsWith.Add(action.WarehouseElementId, action);
+            ActionElement actionElement = new ActionElement() { ObjectType = ActionObjectType.ObjectWith };
+            actionElement.Deserialize(item);
+            this.objectsWith.Add(actionElement.WarehouseElementId, actionElement);
          }
       }
       #endregion
