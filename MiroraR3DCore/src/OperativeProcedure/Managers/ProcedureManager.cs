@@ -238,7 +238,7 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
         public T Get<T>(Handle handle, String propertyName)
         {
             GraphObject item;
-            T@default = default(T);
+            T result = default(T);
             // The procedure's own ID resolves to the procedure, which is not in the handle table.
             if (handle == this.currentProcedure.ID)
                 item = currentProcedure;
@@ -250,10 +250,10 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
                 T value = item.GetValue<T>(propertyName);
                 // An unknown handle, or a property whose value is null, yields default(T).
                 if (value != null)
-                    @default = value;
+                    result = value;
 
             }
-            return @default;
+            return result;
         }
 
 
@@ -440,17 +440,17 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
         public SwapEdgeWeightResult SwapWeight(Handle edgeHandle, double newValue)
         {
             var result = new SwapEdgeWeightResult { Source = edgeHandle };
-            GraphObject handle;
+            GraphObject edge;
 
-            if (this.handles.TryGetValue(edgeHandle, out handle))
+            if (this.handles.TryGetValue(edgeHandle, out edge))
             {
                 // Pega o edge de destino com o mesmo valor de peso
-                var target = (handle as GraphEdge).Source.OutgoingEdges.FirstOrDefault(oe => oe.Weight == newValue);
+                var target = (edge as GraphEdge).Source.OutgoingEdges.FirstOrDefault(oe => oe.Weight == newValue);
 
                 if (target != null)
                 {
                     result.Target = target.ID;
-                    SwapWeight(handle, target, ref result);
+                    SwapWeight(edge, target, ref result);
                     return result;
                 }
             }
