@@ -304,9 +304,7 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
 
             if (handle == this.currentProcedure.ID)
             {
-                var procedure = this.currentProcedure;
-                item = procedure;
-                return procedure;
+                return this.currentProcedure;
             }
             else
                 this.handles.TryGetValue(handle, out item);
