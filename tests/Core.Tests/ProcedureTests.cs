@@ -242,7 +242,7 @@ namespace Mirora.R3D.Core.Tests
             var copy = new Element("no-id-either");
             copy.Deserialize(element.Serialize());
             Assert.Equal(element.Id, copy.Id);
-            Assert.Equal("img-1", copy.InterestedArea.Single().Resource);
+            Assert.Equal("img-1", copy.AttachedResources.Single().Resource);
         }
 
         [Fact]

@@ -74,7 +74,7 @@ namespace Mirora.R3D.Core.Inventory
         /// This exposes the live list without copying it. A caller that casts it back to a list can
         /// change it, bypassing AddAttachedReource.
         /// </summary>
-        public IEnumerable<AttachedResource> InterestedArea { get { return attachedResources; } }
+        public IEnumerable<AttachedResource> AttachedResources { get { return attachedResources; } }
         #endregion
 
         // Constructor
