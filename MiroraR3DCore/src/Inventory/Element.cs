@@ -114,12 +114,12 @@ namespace Mirora.R3D.Core.Inventory
         /// </summary>
         public bool AddAttachedReource(ResourceReference resourceId, ItemReferenceType referenceType = ItemReferenceType.Id)
         {
-            AttachedResource r = new AttachedResource()
+            AttachedResource attachedResource = new AttachedResource()
             {
                 Resource = resourceId.ID,
                 ReferenceType = referenceType
             };
-            attachedResources.Add(r);
+            attachedResources.Add(attachedResource);
 
             return true;
         }
@@ -194,12 +194,12 @@ namespace Mirora.R3D.Core.Inventory
             {
                 // The collection element is written only when there are resources, so an element
                 // with none has no attached_resources child.
-                XElement attachedAreaCollection = new XElement(XName.Get(INFO_ATTACHED_RESOURCES_ELEMENT_COLLECTION));
-                foreach (var area in attachedResources)
+                XElement attachedResourcesCollection = new XElement(XName.Get(INFO_ATTACHED_RESOURCES_ELEMENT_COLLECTION));
+                foreach (var attachedResource in attachedResources)
                 {
-                    attachedAreaCollection.Add(area.Serialize());
+                    attachedResourcesCollection.Add(attachedResource.Serialize());
                 }
-                result.Add(attachedAreaCollection);
+                result.Add(attachedResourcesCollection);
             }
 
             return result;
