@@ -89,12 +89,10 @@ namespace Mirora.R3D.Core.Repositories
             // evaluate provider type
             // and set specifici provider properties 
             // in generic repo info
-            ProviderTypes provider = ProviderType;
-
             // if we want save the procedure on
             // the file system, we need to fill 
             // the file system specific info
-            switch (provider)
+            switch (ProviderType)
             {
                 // Only the file system provider needs a file name. The name becomes the key that
                 // GetElements later splits back into ID and name.
