@@ -102,13 +102,13 @@ namespace Mirora.R3D.Core.OperativeProcedure
             // Only features[0] is used, and it must be a GraphElementSpecification or the cast
             // throws InvalidCastException. A null or empty array falls back to Undefined, and
             // extra entries are ignored.
-            GraphElementSpecification featureEdge =
+            GraphElementSpecification edgeSpecification =
                 (features != null && features.Count() > 0) ? (GraphElementSpecification)features[0] :
                 GraphElementSpecification.Undefined;
 
             // With "as", a created element that is not a GraphEdge comes back as null rather than
             // throwing.
-            return ProcedureLocator.Create(GraphElementType.Edge, featureEdge, true) as GraphEdge;
+            return ProcedureLocator.Create(GraphElementType.Edge, edgeSpecification, true) as GraphEdge;
         }
 
         /// <summary>
@@ -162,14 +162,14 @@ namespace Mirora.R3D.Core.OperativeProcedure
         /// <returns> The XML-formated serialized data.</returns>
         public override System.Xml.Linq.XElement Serialize()
         {
-            var ll = new List<XAttribute>();
+            var attributes = new List<XAttribute>();
             // Base and Info attributes are merged onto one element. A repeated attribute name
             // makes the XElement constructor throw InvalidOperationException.
-            ll.AddRange(base.Serialize().Attributes());
-            ll.AddRange(this.Info.Serialize().Attributes());
+            attributes.AddRange(base.Serialize().Attributes());
+            attributes.AddRange(this.Info.Serialize().Attributes());
 
             var result = new XElement(PROCEDURE_XML_ELEMENT_NAME,
-                    ll.ToArray());
+                    attributes.ToArray());
 
             // The warehouse is the only child element written. Base content survives only as
             // attributes.
