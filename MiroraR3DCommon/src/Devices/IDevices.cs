@@ -24,7 +24,7 @@ namespace Mirora.R3D.Common.Devices
         /// </summary>
         MethodResult AddDataProvider(string providerId, string xml);
         MethodResult RemoveDataProvider(string providerId);
-        MethodResult GetStatus(string provideId, out DeviceStatus status);
+        MethodResult GetStatus(string providerId, out DeviceStatus status);
         MethodResult GetData(string providerId, out string value);
         MethodResult SetData(string providerId, string data);
         MethodResult Subscribe(string providerId);

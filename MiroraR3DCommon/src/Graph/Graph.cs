@@ -200,7 +200,7 @@ namespace Mirora.R3D.Common.Graph
 
                     // Los vecinos son nodos descendiente con los cuales current esta enlazado por medio de una arista
                     // no deben ser expuestos para siempre
-                    IEnumerable<GraphVertex> unexposedNeighbors = current.FindDescendats().Where(n => !visited.Contains(n));
+                    IEnumerable<GraphVertex> unexposedNeighbors = current.FindDescendants().Where(n => !visited.Contains(n));
 
                     // Ingresando a la pila los nodos que requieren inspeccion
                     foreach (var node in unexposedNeighbors.Reverse())

@@ -26,7 +26,7 @@ namespace Mirora.R3D.Common.Graph
         /// <summary>
         /// Represents a child as a graph groups group
         /// </summary>
-        public IEnumerable<GraphGroup> ChildGropus { get; }
+        public IEnumerable<GraphGroup> ChildGroups { get; }
 
         /// <summary>
         /// A collection of edges in a graph group

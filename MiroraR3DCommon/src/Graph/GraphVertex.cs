@@ -111,7 +111,7 @@ namespace Mirora.R3D.Common.Graph
         /// <summary>
         /// Finds immediate descendats.
         /// </summary>
-        public IEnumerable<GraphVertex> FindDescendats()
+        public IEnumerable<GraphVertex> FindDescendants()
         {
             // Deferred and ordered by OrderIndex, like FindAncestors. Duplicates are kept.
             return OutgoingEdges.Select(oe => oe.Target);

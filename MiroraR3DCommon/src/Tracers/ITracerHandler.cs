@@ -12,7 +12,7 @@ namespace Mirora.R3D.Common.Tracers
         /// <summary>
         /// The shared lifecycle of audit and log handlers: initialize, flush, dispose.
         /// </summary>
-        MethodResult Initialize(Dictionary<string, string> configParamaters);
+        MethodResult Initialize(Dictionary<string, string> configParameters);
         MethodResult Dispose();
         /// <summary>
         /// Flush writes to the given path on each call.

@@ -27,9 +27,9 @@ namespace Mirora.R3D.Core.OperativeProcedure
         {
             get
             {
-                // FindDescendats is re-run on each enumeration, and only descendants that are Step
+                // FindDescendants is re-run on each enumeration, and only descendants that are Step
                 // are yielded. Any other node type below the operation is skipped.
-                return FindDescendats().OfType<Step>();
+                return FindDescendants().OfType<Step>();
             }
         }
 

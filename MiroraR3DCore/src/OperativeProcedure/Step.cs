@@ -15,7 +15,7 @@ namespace Mirora.R3D.Core.OperativeProcedure
         {
             // The query is lazy and runs again on every enumeration, so ToString walks the
             // descendants twice.
-            get { return from node in FindDescendats() where node is Action select node as Action; }
+            get { return from node in FindDescendants() where node is Action select node as Action; }
         }
 
         public StepInfo Info

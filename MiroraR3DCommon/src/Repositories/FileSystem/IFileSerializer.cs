@@ -37,6 +37,6 @@ namespace Mirora.R3D.Common.Repositories.FileSystem
         /// The filter takes no argument and returns a RepositoryInfo, so it cannot test individual
         /// elements.
         /// </summary>
-        IEnumerable<RepositoryInfo> GetElements(Func<RepositoryInfo> fiterFunction);
+        IEnumerable<RepositoryInfo> GetElements(Func<RepositoryInfo> filterFunction);
     }
 }

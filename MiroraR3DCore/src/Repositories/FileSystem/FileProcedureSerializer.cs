@@ -424,13 +424,13 @@ namespace Mirora.R3D.Core.Repositories.FileSystem
         /// example a FileSystemRepositoryInfo of a package folder; GetElements() gives the one
         /// registered for Procedure. The infos returned carry the same data area and path.
         /// </summary>
-        public IEnumerable<RepositoryInfo> GetElements(Func<RepositoryInfo> fiterFunction)
+        public IEnumerable<RepositoryInfo> GetElements(Func<RepositoryInfo> filterFunction)
         {
             // create a collector
             List<RepositoryInfo> repos = new List<RepositoryInfo>();
             
             // get repository info for Procedure
-            RepositoryInfo repo = fiterFunction();
+            RepositoryInfo repo = filterFunction();
             // When the function gives no repository info (none is registered for Procedure), or it
             // is not file-system based, the result is an empty list, not an error.
             if (repo != null)
