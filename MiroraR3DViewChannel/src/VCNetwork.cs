@@ -62,18 +62,18 @@ namespace Mirora.R3D.ViewChannel
         {
             String name;
             if (settings.TryGetValue("Name", out name) == false)
-                return new MethodResult(100, "Name parameter not found");
+                return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "Name parameter not found");
 
             String description;
             if (settings.TryGetValue("Description", out description) == false)
-                return new MethodResult(100, "Description parameter not found");
+                return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "Description parameter not found");
 
             String address;
             if (settings.TryGetValue("Address", out address) == false)
-                return new MethodResult(100, "Address parameter not found");
+                return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "Address parameter not found");
 
             _myContact = new VCContact(name, description, address);
-            return new MethodResult(0, ErrorCode.SUCCESS.ToDescriptionString());
+            return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
         }
 
         private void OnAnnouncementReceived(object sender, VCReceivedMessageEventArgs e)
@@ -138,15 +138,15 @@ namespace Mirora.R3D.ViewChannel
 
                     _isInitialized = true;
 
-                    return new MethodResult(0, ErrorCode.SUCCESS.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
                 catch (Exception ex)
                 {
-                    return new MethodResult(666, ex.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, ex.ToString());
                 }
             }
             else
-                return new MethodResult(103, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_ALREADY_INITIALIZED, ErrorCode.PLUGIN_ALREADY_INITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -166,15 +166,15 @@ namespace Mirora.R3D.ViewChannel
 
                     _isInitialized = false;
 
-                    return new MethodResult(0, ErrorCode.SUCCESS.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
                 catch (Exception ex)
                 {
-                    return new MethodResult(666, ex.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, ex.ToString());
                 }
             }
             else
-                return new MethodResult(102, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
         #endregion
 
@@ -209,15 +209,15 @@ namespace Mirora.R3D.ViewChannel
                         addressList = _contactList.Values.ToList<VCContact>().Cast<IContact>().ToList<IContact>();
                     }
 
-                    return new MethodResult(0, ErrorCode.SUCCESS.ToDescriptionString());
+                    return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                 }
                 catch (Exception ex)
                 {
-                    return new MethodResult(666, ex.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, ex.ToString());
                 }
             }
             else
-                return new MethodResult(102, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
 
         /// <summary>
@@ -242,18 +242,18 @@ namespace Mirora.R3D.ViewChannel
                     if (isExists == true)
                     {
                         contact = vcContact;
-                        return new MethodResult(0, ErrorCode.SUCCESS.ToDescriptionString());
+                        return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
                     }
                     else
-                        return new MethodResult(809, ErrorCode.CONTACT_NOT_FOUND.ToDescriptionString());
+                        return new MethodResult((Int32)ErrorCode.CONTACT_NOT_FOUND, ErrorCode.CONTACT_NOT_FOUND.ToDescriptionString());
                 }
                 catch (Exception ex)
                 {
-                    return new MethodResult(666, ex.ToString());
+                    return new MethodResult((Int32)ErrorCode.EXCEPTION, ex.ToString());
                 }
             }
             else
-                return new MethodResult(102, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
+                return new MethodResult((Int32)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
         }
         #endregion
     }
