@@ -202,18 +202,18 @@ namespace Mirora.R3D.ViewChannel
             // Every setting is required. The first one that is missing or unparsable returns
             // INVALID_PARAMETER. Settings read before it stay assigned, and
             // settings after it keep their old values.
-            string s; // New Option
+            string value; // New Option
             // C'è l'indirizzo del broker?
-            if (parameters.TryGetValue("MqttServerAddress", out s))
-                _mqttServerAddress = s;
+            if (parameters.TryGetValue("MqttServerAddress", out value))
+                _mqttServerAddress = value;
             else
                 return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "MqttServerAddress parameter not found");
 
-            Int32 temp;
+            Int32 number;
             // The inner else belongs to TryParse and the outer else belongs to TryGetValue.
-            if (parameters.TryGetValue("MqttServerPort", out s))
-                if (Int32.TryParse(s, out temp))
-                    _mqttServerPort = temp;
+            if (parameters.TryGetValue("MqttServerPort", out value))
+                if (Int32.TryParse(value, out number))
+                    _mqttServerPort = number;
                 else
                     return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "MqttServerPort must be a valid int");
             else
@@ -221,26 +221,26 @@ namespace Mirora.R3D.ViewChannel
 
             // This timeout, in milliseconds, bounds how long Dispose waits for the two worker
             // threads.
-            if (parameters.TryGetValue("WaitThreadEndToMs", out s))
-                if (Int32.TryParse(s, out temp))
-                    _waitThreadEndTimeoutMs = temp;
+            if (parameters.TryGetValue("WaitThreadEndToMs", out value))
+                if (Int32.TryParse(value, out number))
+                    _waitThreadEndTimeoutMs = number;
                 else
                     return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "WaitThreadEndToMs must be a valid int");
             else
                 return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "WaitThreadEndToMs parameter not found");
 
-            if (parameters.TryGetValue("MessageTopic", out s))
-                _messageTopic = s;
+            if (parameters.TryGetValue("MessageTopic", out value))
+                _messageTopic = value;
             else
                 return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "MessageTopic parameter not found");
 
-            if (parameters.TryGetValue("AnnouncementTopic", out s))
-                _announcementTopic = s;
+            if (parameters.TryGetValue("AnnouncementTopic", out value))
+                _announcementTopic = value;
             else
                 return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "AnnouncementTopic parameter not found");
 
-            if (parameters.TryGetValue("Address", out s))
-                _myAddress = s;
+            if (parameters.TryGetValue("Address", out value))
+                _myAddress = value;
             else
                 return new MethodResult((Int32)ErrorCode.INVALID_PARAMETER, "Address parameter not found");
 
