@@ -41,7 +41,7 @@ namespace Mirora.R3D.ViewChannel
                 // items of the same priority.
                 if (data[ci].CompareTo(data[pi]) >= 0)
                     break; // child item is larger than (or equal) parent so we're done
-                T tmp = data[ci]; data[ci] = data[pi]; data[pi] = tmp;
+                T child = data[ci]; data[ci] = data[pi]; data[pi] = child;
                 ci = pi;
             }
         }
@@ -72,7 +72,7 @@ namespace Mirora.R3D.ViewChannel
                 if (rc <= li && data[rc].CompareTo(data[ci]) < 0) // if there is a rc (ci + 1), and it is smaller than left child, use the rc instead
                     ci = rc;
                 if (data[pi].CompareTo(data[ci]) <= 0) break; // parent is smaller than (or equal to) smallest child so done
-                T tmp = data[pi]; data[pi] = data[ci]; data[ci] = tmp; // swap parent and child
+                T parent = data[pi]; data[pi] = data[ci]; data[ci] = parent; // swap parent and child
                 pi = ci;
             }
 
