@@ -86,8 +86,7 @@ namespace Mirora.R3D.ViewChannel
         public T Peek()
         {
             // The queue must not be empty, or the list indexer throws ArgumentOutOfRangeException.
-            T frontItem = data[0];
-            return frontItem;
+            return data[0];
         }
 
         /// <summary>
