@@ -146,10 +146,8 @@ namespace Mirora.R3D.GamificationManager
                 // may be empty and is still sent.
                 if (!string.IsNullOrEmpty(userId))
                 {
-                    int backendErrorCode = -1;
-                    int tmp = this.postGetUserScore(_settings.apiSettings.ApiBaseUrl, userId, currentGameId, out playerScore);
-                    backendErrorCode = tmp;
-                    return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
+                    int backendErrorCode = this.postGetUserScore(_settings.apiSettings.ApiBaseUrl, userId, currentGameId, out playerScore);
+                    return new MethodResult(backendErrorCode, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
                 }
                 else return new MethodResult((int)ErrorCode.MISSING_PARAMETER, ErrorCode.MISSING_PARAMETER.ToDescriptionString());
             }
@@ -169,10 +167,8 @@ namespace Mirora.R3D.GamificationManager
                     // EXCEPTION, not PLUGIN_UNINITIALIZED.
                     if (_client != null)
                     {
-                        int backendErrorCode = -1;
-                        int tmp = this.postNotifyUserAction(_settings.apiSettings.ApiBaseUrl, userId, currentGameTitle, currentActionTitle);
-                        backendErrorCode = tmp;
-                        return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
+                        int backendErrorCode = this.postNotifyUserAction(_settings.apiSettings.ApiBaseUrl, userId, currentGameTitle, currentActionTitle);
+                        return new MethodResult(backendErrorCode, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
                     }
                     else return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
                 }
@@ -192,10 +188,8 @@ namespace Mirora.R3D.GamificationManager
                 {
                     if (_client != null)
                     {
-                        int backendErrorCode = -1;
-                        int tmp = this.postNotifyUserActionById(_settings.apiSettings.ApiBaseUrl, userId, currentGameId, currentActionId);
-                        backendErrorCode = tmp;
-                        return new MethodResult(tmp, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
+                        int backendErrorCode = this.postNotifyUserActionById(_settings.apiSettings.ApiBaseUrl, userId, currentGameId, currentActionId);
+                        return new MethodResult(backendErrorCode, ErrorCodeExt.ToDescriptionString((ErrorCode)backendErrorCode));
                     }
                     else return new MethodResult((int)ErrorCode.PLUGIN_UNINITIALIZED, ErrorCode.PLUGIN_UNINITIALIZED.ToDescriptionString());
                 }
