@@ -40,10 +40,10 @@ namespace Mirora.R3D.GamificationManager
             score = -1;
             string apiCompleteUrl = String.Format("{0}/jsonws/gamification-portlet.gamification/get-user-score?userGameId={1}&gameId={2}", apiUrl, userId, gameId);
             string apiResult = string.Empty;
-            MethodResult rl;
-            // Assigning rl inside the condition keeps the failed result available for the return
+            MethodResult requestResult;
+            // Assigning requestResult inside the condition keeps the failed result available for the return
             // below.
-            if ((rl = _client.ExecutePostGamificationRequest(apiCompleteUrl, null, ref apiResult)).IsSuccess)
+            if ((requestResult = _client.ExecutePostGamificationRequest(apiCompleteUrl, null, ref apiResult)).IsSuccess)
             {
                 if (!string.IsNullOrEmpty(apiResult))
                 {
@@ -55,7 +55,7 @@ namespace Mirora.R3D.GamificationManager
                 }
                 else return (int)ErrorCode.SCORE_NOT_FOUND;
             }
-            return rl.ReturnCode;
+            return requestResult.ReturnCode;
         }
 
         #region public interfaces
