@@ -283,7 +283,7 @@ namespace Mirora.R3D.LinkSmartDevices
                             EasyLog.Log("SubscribeToMqttTopic: OK ConnectToMqtt");
                             // The handler is attached before subscribing so that no message
                             // published right after the subscribe is missed.
-                            client.MessagePublished += new MqttClientWrapper.MessagePublishedHanlder(Client_MessagePublished);
+                            client.MessagePublished += new MqttClientWrapper.MessagePublishedHandler(Client_MessagePublished);
                             if (client.Subscribe(topic))
                             {
                                 EasyLog.Log("SubscribeToMqttTopic: OK Subscribe");

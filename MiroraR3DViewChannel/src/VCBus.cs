@@ -271,7 +271,7 @@ namespace Mirora.R3D.ViewChannel
                 {
                     // The handler is attached only after Connect succeeds. On failure _isConnected
                     // stays false.
-                    _mqttClient.MessagePublished += new MqttClientWrapper.MessagePublishedHanlder(Mqtt_MessagePublished);
+                    _mqttClient.MessagePublished += new MqttClientWrapper.MessagePublishedHandler(Mqtt_MessagePublished);
 
                     _isConnected = true;
                     return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
@@ -296,7 +296,7 @@ namespace Mirora.R3D.ViewChannel
                 {
                     // Removing a new delegate instance works because delegates compare equal when
                     // their target and method match.
-                    _mqttClient.MessagePublished -= new MqttClientWrapper.MessagePublishedHanlder(Mqtt_MessagePublished);
+                    _mqttClient.MessagePublished -= new MqttClientWrapper.MessagePublishedHandler(Mqtt_MessagePublished);
 
                     _isConnected = false;
                     return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());

@@ -11,12 +11,12 @@ namespace Mirora.R3D.Protocols.Mqtt
     /// </summary>
     public class MqttClientWrapper
     {
-        public delegate void MessagePublishedHanlder(object sender, MessageReceivedEventArgs e);
+        public delegate void MessagePublishedHandler(object sender, MessageReceivedEventArgs e);
 
         /// <summary>
         /// Raised on the client's receive thread for each message on a subscribed topic.
         /// </summary>
-        public event MessagePublishedHanlder MessagePublished;
+        public event MessagePublishedHandler MessagePublished;
 
         private MqttClient _client;
 
@@ -110,7 +110,7 @@ namespace Mirora.R3D.Protocols.Mqtt
 
         private void Client_MqttMsgPublishReceived(object sender, MqttMsgPublishEventArgs e)
         {
-            MessagePublishedHanlder handler = MessagePublished;
+            MessagePublishedHandler handler = MessagePublished;
             if (handler != null)
                 handler(this, new MessageReceivedEventArgs(e.Topic, Encoding.UTF8.GetString(e.Message)));
         }
