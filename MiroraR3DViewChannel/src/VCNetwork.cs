@@ -206,7 +206,7 @@ namespace Mirora.R3D.ViewChannel
                     {
                         // Copied under the lock, so the caller gets a snapshot that later
                         // announcements do not change.
-                        addressList = _contactList.Values.ToList<VCContact>().Cast<IContact>().ToList<IContact>();
+                        addressList = _contactList.Values.Cast<IContact>().ToList();
                     }
 
                     return new MethodResult((Int32)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString());
