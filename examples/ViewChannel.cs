@@ -87,8 +87,8 @@ namespace Mirora.R3D.Examples
         }
 
         /// <summary>
-        /// A message's text after its leading severity and content-type words (009's names, e.g.
-        /// "CRITICAL", "IMAGE"); INFORMATION and TEXT when there are none.
+        /// A message's text after its leading severity and content-type words (the view channel's
+        /// names, e.g. "CRITICAL", "IMAGE"); INFORMATION and TEXT when there are none.
         /// </summary>
         private static string Kind(string text, out MessageSeverities severity, out MessageContentTypes type)
         {
