@@ -83,9 +83,9 @@ public class MQTTController : MonoBehaviour
             // The handler is attached after Connect, and it is attached even when the connect
             // attempt failed.
             client.MqttMsgPublishReceived += client_MqttMsgPublishReceived;
-            var ar = new byte[1] { 2 };
+            var qosLevels = new byte[1] { MqttMsgBase.QOS_LEVEL_EXACTLY_ONCE };
             // One QoS byte for each topic; 2 requests exactly-once delivery.
-            client.Subscribe(new string[] { nfcTopic }, ar);   //QoS 2
+            client.Subscribe(new string[] { nfcTopic }, qosLevels);   //QoS 2
         }
 
 
