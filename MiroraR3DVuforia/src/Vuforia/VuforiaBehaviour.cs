@@ -8,24 +8,24 @@ namespace Vuforia
         {
             // Falls back to the null player when no branch matches. Android and iOS are checked
             // before play mode, so a device build never gets the play-mode player.
-            IUnityPlayer nullUnityPlayer = new NullUnityPlayer();
+            IUnityPlayer unityPlayer = new NullUnityPlayer();
             if (Application.platform == RuntimePlatform.Android)
             {
-                nullUnityPlayer = new AndroidUnityPlayer();
+                unityPlayer = new AndroidUnityPlayer();
             }
             else if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                nullUnityPlayer = new IOSUnityPlayer();
+                unityPlayer = new IOSUnityPlayer();
             }
             else if (VuforiaRuntimeUtilities.IsPlayMode())
             {
-                nullUnityPlayer = new PlayModeUnityPlayer();
+                unityPlayer = new PlayModeUnityPlayer();
             }
             else if (VuforiaRuntimeUtilities.IsWSARuntime())
             {
-                nullUnityPlayer = new WSAUnityPlayer();
+                unityPlayer = new WSAUnityPlayer();
             }
-            base.SetUnityPlayerImplementation(nullUnityPlayer);
+            base.SetUnityPlayerImplementation(unityPlayer);
             base.gameObject.AddComponent<ComponentFactoryStarterBehaviour>();
             base.Awake();
         }
