@@ -13,40 +13,40 @@ namespace Vuforia
         private void OnTrackingFound()
         {
             // Passing true includes inactive children, so switched-off objects still get toggled.
-            Renderer[] componentsInChildren = base.GetComponentsInChildren<Renderer>(true);
-            Collider[] colliderArray = base.GetComponentsInChildren<Collider>(true);
-            WireframeBehaviour[] behaviourArray = base.GetComponentsInChildren<WireframeBehaviour>(true);
-            foreach (Renderer renderer in componentsInChildren)
+            Renderer[] renderers = base.GetComponentsInChildren<Renderer>(true);
+            Collider[] colliders = base.GetComponentsInChildren<Collider>(true);
+            WireframeBehaviour[] wireframes = base.GetComponentsInChildren<WireframeBehaviour>(true);
+            foreach (Renderer renderer in renderers)
             {
                 renderer.enabled = true;
             }
-            foreach (Collider collider in colliderArray)
+            foreach (Collider collider in colliders)
             {
                 collider.enabled = true;
             }
-            foreach (WireframeBehaviour behaviour in behaviourArray)
+            foreach (WireframeBehaviour wireframe in wireframes)
             {
-                behaviour.enabled = true;
+                wireframe.enabled = true;
             }
             Debug.Log("Trackable " + this.mTrackableBehaviour.TrackableName + " found");
         }
 
         private void OnTrackingLost()
         {
-            Renderer[] componentsInChildren = base.GetComponentsInChildren<Renderer>(true);
-            Collider[] colliderArray = base.GetComponentsInChildren<Collider>(true);
-            WireframeBehaviour[] behaviourArray = base.GetComponentsInChildren<WireframeBehaviour>(true);
-            foreach (Renderer renderer in componentsInChildren)
+            Renderer[] renderers = base.GetComponentsInChildren<Renderer>(true);
+            Collider[] colliders = base.GetComponentsInChildren<Collider>(true);
+            WireframeBehaviour[] wireframes = base.GetComponentsInChildren<WireframeBehaviour>(true);
+            foreach (Renderer renderer in renderers)
             {
                 renderer.enabled = false;
             }
-            foreach (Collider collider in colliderArray)
+            foreach (Collider collider in colliders)
             {
                 collider.enabled = false;
             }
-            foreach (WireframeBehaviour behaviour in behaviourArray)
+            foreach (WireframeBehaviour wireframe in wireframes)
             {
-                behaviour.enabled = false;
+                wireframe.enabled = false;
             }
             Debug.Log("Trackable " + this.mTrackableBehaviour.TrackableName + " lost");
         }
