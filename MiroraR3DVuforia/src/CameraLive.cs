@@ -89,15 +89,14 @@ public class CameraLive : MonoBehaviour
         if (wct.width < Screen.width)
         {
             aspect = (float)Screen.width / (float)Screen.height;
-            scale = aspect / (float)((float)wct.width / (float)wct.height);
+            scale = aspect / ((float)wct.width / (float)wct.height);
 
             // This branch runs when the feed is wider than the screen, and the plane takes the
             // feed's aspect. For example, screen 1.333 and feed 1.778 give scale 0.75, then aspect
             // 1.333/0.75 = 1.778 and scale 1.
             if (scale < 1.0f)
             {
-                float temp = aspect;
-                aspect = (1.0f / scale) * temp;
+                aspect = (1.0f / scale) * aspect;
                 scale = 1;
             }
         }
