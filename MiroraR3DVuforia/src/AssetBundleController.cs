@@ -226,7 +226,7 @@ public class AssetBundleController : MonoBehaviour {
 				int assetVersion = procedures ["procedures"] [i] ["version"].AsInt;
 				string thumbName = procedures ["procedures"] [i] ["thumb"];
 				string targetPlatform = procedures ["procedures"] [i] ["targetPlatform"];
-				string goUp = (string)procedures ["procedures"] [i] ["telraVelEnabled"];
+				string goUp = procedures ["procedures"] [i] ["telraVelEnabled"];
 				string serial = procedures ["procedures"] [i] ["serial"];
 				Procedure remoteProc = new Procedure ();
 				remoteProc.name = title;
@@ -386,7 +386,7 @@ public class AssetBundleController : MonoBehaviour {
 				int assetVersion = procedures ["procedures"] [i] ["version"].AsInt;
 				string thumbName = procedures ["procedures"] [i] ["thumb"];
 				string targetPlatform = procedures ["procedures"] [i] ["targetPlatform"];
-				string goUp = (string)procedures ["procedures"] [i] ["telraVelEnabled"];
+				string goUp = procedures ["procedures"] [i] ["telraVelEnabled"];
 				string serial = procedures ["procedures"] [i] ["serial"];
 				Procedure remoteProc = new Procedure ();
 				remoteProc.name = title;
@@ -745,7 +745,7 @@ public class AssetBundleController : MonoBehaviour {
 							localProc.version = version.ToString ();
 
 						Procedures local_procedures = new Procedures ();
-						local_procedures.procedures = (List<Procedure>)_localProceduresList;
+						local_procedures.procedures = _localProceduresList;
 						string jsonString = JsonConvert.SerializeObject (_localProceduresList);
 						Debug.Log (jsonString);
 						jsonString = "{" + '"' + "procedures" + '"' + ':' + jsonString + "}";
@@ -845,7 +845,7 @@ public class AssetBundleController : MonoBehaviour {
 					string procedures = PreviewLabs.PlayerPrefs.GetString ("procedures");
 					Debug.Log (procedures);
 					Procedures proceduresObj = JsonConvert.DeserializeObject<Procedures> (procedures);
-					_proceduresList = (List<Procedure>)proceduresObj.procedures;
+					_proceduresList = proceduresObj.procedures;
 					Debug.Log (Enumerable.Count (_proceduresList));
 				}
 			
