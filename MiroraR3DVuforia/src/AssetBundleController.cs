@@ -226,7 +226,7 @@ public class AssetBundleController : MonoBehaviour {
 				int assetVersion = procedures ["procedures"] [i] ["version"].AsInt;
 				string thumbName = procedures ["procedures"] [i] ["thumb"];
 				string targetPlatform = procedures ["procedures"] [i] ["targetPlatform"];
-				string goUp = procedures ["procedures"] [i] ["telraVelEnabled"];
+				string telraVelEnabled = procedures ["procedures"] [i] ["telraVelEnabled"];
 				string serial = procedures ["procedures"] [i] ["serial"];
 				Procedure remoteProc = new Procedure ();
 				remoteProc.name = title;
@@ -234,7 +234,7 @@ public class AssetBundleController : MonoBehaviour {
 				remoteProc.version = assetVersion.ToString ();
 				remoteProc.thumb = thumbName;
 				remoteProc.targetPlatform = targetPlatform;
-				remoteProc.telraVelEnabled = Convert.ToBoolean (goUp);
+				remoteProc.telraVelEnabled = Convert.ToBoolean (telraVelEnabled);
 				remoteProc.serial = serial;
 
 				_proceduresList.Add (remoteProc);
@@ -386,7 +386,7 @@ public class AssetBundleController : MonoBehaviour {
 				int assetVersion = procedures ["procedures"] [i] ["version"].AsInt;
 				string thumbName = procedures ["procedures"] [i] ["thumb"];
 				string targetPlatform = procedures ["procedures"] [i] ["targetPlatform"];
-				string goUp = procedures ["procedures"] [i] ["telraVelEnabled"];
+				string telraVelEnabled = procedures ["procedures"] [i] ["telraVelEnabled"];
 				string serial = procedures ["procedures"] [i] ["serial"];
 				Procedure remoteProc = new Procedure ();
 				remoteProc.name = title;
@@ -394,7 +394,7 @@ public class AssetBundleController : MonoBehaviour {
 				remoteProc.version = assetVersion.ToString ();
 				remoteProc.thumb = thumbName;
 				remoteProc.targetPlatform = targetPlatform;
-				remoteProc.telraVelEnabled = Convert.ToBoolean (goUp);
+				remoteProc.telraVelEnabled = Convert.ToBoolean (telraVelEnabled);
 				remoteProc.serial = serial;
 				
 				_proceduresList.Add (remoteProc);
