@@ -34,7 +34,7 @@ public class AssetBundleController : MonoBehaviour {
 	private Transform barFill;
 	private Text barText;
 
-	private int _isDownload;
+	private int _pendingDownloads;
 	private bool _local;
 	public bool ActiveBundleDownload = true;
 	public List<procedureQRInfo> localProcedureNames;
@@ -114,7 +114,7 @@ public class AssetBundleController : MonoBehaviour {
 	}
 
 	private IEnumerator DownloadJson(string fileName, string prefsKey) {
-		_isDownload++;
+		_pendingDownloads++;
 		_local = false;
 		R3DMsgHandler (DateTime.Now + ": Downloading " + fileName);
 		Debug.Log ("Downloading Json: " + fileName);
@@ -144,12 +144,12 @@ public class AssetBundleController : MonoBehaviour {
 			if (!PreviewLabs.PlayerPrefs.HasKey (prefsKey)) {
 				Debug.Log ("No internet and no cache!");
 				noInternetPopup.SetActive (true);
-				_isDownload--;
+				_pendingDownloads--;
 				yield break;
 			}
 			_local = true;
 			noInternetButton.SetActive (true);
-			_isDownload--;
+			_pendingDownloads--;
 		} else {
 			noInternetButton.SetActive (false);
 			Debug.Log ("JSON Download");
@@ -157,7 +157,7 @@ public class AssetBundleController : MonoBehaviour {
 			Debug.Log (www.downloadHandler.text);
 			PreviewLabs.PlayerPrefs.SetString (prefsKey, www.downloadHandler.text);
 			PreviewLabs.PlayerPrefs.Flush ();
-			_isDownload--;
+			_pendingDownloads--;
 		}
 	}
 
@@ -168,7 +168,7 @@ public class AssetBundleController : MonoBehaviour {
 	public IEnumerator PopulateProceduresCarouselBySerial(bool waitDownload, string qRserialNumber) {
 		R3DMsgHandler (DateTime.Now + ": Populating Carousel");
 		if (waitDownload) {
-			while (_isDownload > 0) {
+			while (_pendingDownloads > 0) {
 				yield return new WaitForSeconds (0.1f);
 			}
 		}
@@ -329,7 +329,7 @@ public class AssetBundleController : MonoBehaviour {
 	private IEnumerator PopulateProceduresCarousel(bool waitDownload) {
 		R3DMsgHandler (DateTime.Now + ": Populating Carousel");
 		if (waitDownload) {
-			while (_isDownload > 0) {
+			while (_pendingDownloads > 0) {
 				yield return new WaitForSeconds (0.1f);
 			}
 		}
@@ -487,7 +487,7 @@ public class AssetBundleController : MonoBehaviour {
 		
 		R3DMsgHandler (DateTime.Now + ": Populating Carousel");		
 		if (waitDownload) {
-			while (_isDownload > 0) {
+			while (_pendingDownloads > 0) {
 				yield return new WaitForSeconds (0.1f);
 			}
 		}
