@@ -314,8 +314,7 @@ public class AssetBundleController : MonoBehaviour {
 
 			instanceTransf.Find("ThumbContainer/Thumb").GetComponent<Image>().sprite = ConvertTexture(thumb);
 			instanceTransf.Find("Title").GetComponent<Text>().text = title;
-			Button b = instanceTransf.GetComponent<Button>();
-			AddListener(b, assetName, assetVersion, title);
+			AddListener(instanceTransf.GetComponent<Button>(), assetName, assetVersion, title);
 		}
 
 		loadingJSON.SetActive(false);
@@ -473,8 +472,7 @@ public class AssetBundleController : MonoBehaviour {
 
 			instanceTransf.Find("ThumbContainer/Thumb").GetComponent<Image>().sprite = ConvertTexture(thumb);
 			instanceTransf.Find("Title").GetComponent<Text>().text = title;
-			Button b = instanceTransf.GetComponent<Button>();
-			AddListener(b, assetName, assetVersion, title);
+			AddListener(instanceTransf.GetComponent<Button>(), assetName, assetVersion, title);
 		}
 
 		loadingJSON.SetActive(false);
@@ -536,8 +534,7 @@ public class AssetBundleController : MonoBehaviour {
 
 			instanceTransf.Find("ThumbContainer/Thumb").GetComponent<Image>().sprite = ConvertTexture(thumb);
 			instanceTransf.Find("Title").GetComponent<Text>().text = title;
-			Button b = instanceTransf.GetComponent<Button>();
-			AddListener(b, sessionId);
+			AddListener(instanceTransf.GetComponent<Button>(), sessionId);
 		}
 
 		if (_localProceduresList != null)
