@@ -575,14 +575,14 @@ public class AssetBundleController : MonoBehaviour {
 		carousel.SetActive(true);
 	}
 
-	private void AddListener(Button b, string assetName, int assetVersion, string title) {
-		b.onClick.AddListener (delegate {
+	private void AddListener(Button button, string assetName, int assetVersion, string title) {
+		button.onClick.AddListener (delegate {
 			DownloadBundle (assetName, assetVersion, title);
 		});
 	}
 
-	private void AddListener(Button b, string sessionId) {
-		b.onClick.AddListener (delegate {
+	private void AddListener(Button button, string sessionId) {
+		button.onClick.AddListener (delegate {
 			StartSession (sessionId);
 		});
 	}
