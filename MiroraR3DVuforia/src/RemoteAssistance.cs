@@ -78,13 +78,10 @@ public class websocketStream : MonoBehaviour
         Debug.Log(coreController.apiURL);
         apiURL = coreController.apiURL.Substring(8, coreController.apiURL.Length - 8);
         Debug.Log(apiURL);
-        char chr = '/';
-        string[] words = apiURL.Split(chr);
-        apiURL = words[0];
+        apiURL = apiURL.Split('/')[0];
         Debug.Log(apiURL);
 
-        string myIP = LocalIPAddress();
-        Debug.Log(myIP);
+        Debug.Log(LocalIPAddress());
         readyToSendVideo = false;
         Debug.Log(coreController.loginInfo.UserData.UserGameId.ToString());
         // The socket path ends with the user's game id, so login data must be loaded before Start
