@@ -328,7 +328,7 @@ public class websocketStream : MonoBehaviour
             Debug.Log(currentTexture.height);
             //This step is very slow and the images are barely working
             //file size tweaking 
-            byte[] pngBytes = currentTexture.EncodeToJPG(35);
+            byte[] jpgBytes = currentTexture.EncodeToJPG(35);
 
 
             //wait for sync response from socket
@@ -337,7 +337,7 @@ public class websocketStream : MonoBehaviour
             // overwritten, and the wait below cannot miss it.
             UnityMainThreadDispatcher.Instance().Enqueue(() =>
             {
-                System.Threading.Tasks.Task.Run(() => { ws.Send(pngBytes); OnSendImageComplete(ws.ReadyState == WebSocketState.Open); });
+                System.Threading.Tasks.Task.Run(() => { ws.Send(jpgBytes); OnSendImageComplete(ws.ReadyState == WebSocketState.Open); });
                 Debug.Log("image sent");
             });
 
