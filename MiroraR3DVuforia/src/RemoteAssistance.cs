@@ -443,12 +443,12 @@ public class websocketStream : MonoBehaviour
     /// </summary>
     public static GamificationSettings readGamificationSettings(string xmlPath)
     {
-        XmlSerializer xml = new XmlSerializer(typeof(GamificationSettings));
+        XmlSerializer serializer = new XmlSerializer(typeof(GamificationSettings));
 
         GamificationSettings settings;
         using (FileStream settingsFile = new FileStream(xmlPath, FileMode.Open))
         {
-            settings = (GamificationSettings)xml.Deserialize(settingsFile);
+            settings = (GamificationSettings)serializer.Deserialize(settingsFile);
         }
         return settings;
     }
