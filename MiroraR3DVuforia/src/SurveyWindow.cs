@@ -363,17 +363,17 @@ public class SurveyWindow : MonoBehaviour
     {
         if (elementToDeactivate != null && _answersToggle.ContainsKey(elementToDeactivate))
         {
-            foreach (Toggle answerObj in _answersToggle[elementToDeactivate])
+            foreach (Toggle answerToggle in _answersToggle[elementToDeactivate])
             {
-                answerObj.gameObject.SetActive(false);
+                answerToggle.gameObject.SetActive(false);
             }
         }
 
         if (_answersToggle.ContainsKey(_currentNode.Value))
         {
-            foreach (Toggle answerObj in _answersToggle[_currentNode.Value])
+            foreach (Toggle answerToggle in _answersToggle[_currentNode.Value])
             {
-                answerObj.gameObject.SetActive(true);
+                answerToggle.gameObject.SetActive(true);
             }
         }
     }
@@ -385,10 +385,10 @@ public class SurveyWindow : MonoBehaviour
     {
         foreach (KeyValuePair<XElement, List<Toggle>> entry in _answersToggle)
         {
-            foreach (Toggle answerObj in entry.Value)
+            foreach (Toggle answerToggle in entry.Value)
             {
-                answerObj.onValueChanged.RemoveAllListeners();
-                Destroy(answerObj.gameObject, 0f);
+                answerToggle.onValueChanged.RemoveAllListeners();
+                Destroy(answerToggle.gameObject, 0f);
             }
             entry.Value.Clear();
         }
