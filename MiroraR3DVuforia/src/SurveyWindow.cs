@@ -424,8 +424,7 @@ public class SurveyWindow : MonoBehaviour
             }
             else
             {
-                XAttribute selectAttribute = new XAttribute(XName.Get("selected"), v.ToString());
-                selectedEl.Add(selectAttribute);
+                selectedEl.Add(new XAttribute(XName.Get("selected"), v.ToString()));
             }
 
         }
