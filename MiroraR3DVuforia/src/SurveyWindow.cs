@@ -406,13 +406,13 @@ public class SurveyWindow : MonoBehaviour
         OnHide();
     }
 
-    private void OnAnswerClick(Toggle selectedAnswer, bool v)
+    private void OnAnswerClick(Toggle selectedAnswer, bool isOn)
     {
-        string txt = selectedAnswer.GetComponentInChildren<Text>().text;
+        string answerText = selectedAnswer.GetComponentInChildren<Text>().text;
 
         // The answer is found by its displayed text. SingleOrDefault throws if two answers of the
         // current question share a text.
-        XElement selectedEl = _currentNode.Value.Descendants(XName.Get(SURVEY_ANSWER_NAME, SURVEY_XML_NAMESPACE)).SingleOrDefault(el => el.Attribute(XName.Get("text")).Value == txt);
+        XElement selectedEl = _currentNode.Value.Descendants(XName.Get(SURVEY_ANSWER_NAME, SURVEY_XML_NAMESPACE)).SingleOrDefault(el => el.Attribute(XName.Get("text")).Value == answerText);
         if (selectedEl != null)
         {
             XAttribute selectAttr = selectedEl.Attribute(XName.Get("selected"));
@@ -420,11 +420,11 @@ public class SurveyWindow : MonoBehaviour
             if (selectAttr != null)
             {
                 // Stored as "True" or "False", which Save compares case-insensitively.
-                selectAttr.Value = v.ToString();
+                selectAttr.Value = isOn.ToString();
             }
             else
             {
-                selectedEl.Add(new XAttribute(XName.Get("selected"), v.ToString()));
+                selectedEl.Add(new XAttribute(XName.Get("selected"), isOn.ToString()));
             }
 
         }
