@@ -127,9 +127,7 @@ public class MeshSelector : MonoBehaviour
         // only one material.
         if (models_selected != -1)
         {
-            GameObject ResetSelected = models_selectableMeshes[models_selected];
-            Renderer ResetSelectedRenderer = ResetSelected.GetComponent<Renderer>();
-            ResetSelectedRenderer.material = prevMat;
+            models_selectableMeshes[models_selected].GetComponent<Renderer>().material = prevMat;
         }
         // -2 clears the selection after restoring the material; ResetSelect relies on this.
         if (iRelSel == -2)
