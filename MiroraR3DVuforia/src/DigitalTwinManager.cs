@@ -13,8 +13,8 @@ public class DigitalTwinManager : MonoBehaviour
     void Start()
     {
         // The view lives on its own new GameObject, apart from this component.
-        GameObject gameObject = new GameObject("UniWebView");
-        webView = gameObject.AddComponent<UniWebView>();
+        GameObject webViewGameObject = new GameObject("UniWebView");
+        webView = webViewGameObject.AddComponent<UniWebView>();
         webView.ReferenceRectTransform = myUITransform;
         webView.Frame = new Rect(0, 0, Screen.width, Screen.height);
 
