@@ -192,11 +192,11 @@ public class MQTTController : MonoBehaviour
     /// <summary>
     /// Publish the MQTT Message
     /// </summary>
-    /// <param name="_topic">topic</param>
+    /// <param name="topic">topic</param>
     /// <param name="msg">mesage</param>
-    private void Publish(string _topic, string msg)
+    private void Publish(string topic, string msg)
     {
-        client.Publish(_topic, Encoding.UTF8.GetBytes(msg), MqttMsgBase.QOS_LEVEL_AT_MOST_ONCE, false);
+        client.Publish(topic, Encoding.UTF8.GetBytes(msg), MqttMsgBase.QOS_LEVEL_AT_MOST_ONCE, false);
     }
 
     // Update is called once per frame

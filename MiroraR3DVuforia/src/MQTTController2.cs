@@ -292,9 +292,9 @@ public class MQTTController2 : MonoBehaviour
     /// <summary>
     /// Uses QoS 0 and no retain, so the message is not redelivered if it is lost.
     /// </summary>
-    private void Publish(string _topic, string msg)
+    private void Publish(string topic, string msg)
     {
-        client.Publish(_topic, Encoding.UTF8.GetBytes(msg), MqttMsgBase.QOS_LEVEL_AT_MOST_ONCE, false);
+        client.Publish(topic, Encoding.UTF8.GetBytes(msg), MqttMsgBase.QOS_LEVEL_AT_MOST_ONCE, false);
     }
 
     /// <summary>
