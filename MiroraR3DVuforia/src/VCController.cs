@@ -384,9 +384,9 @@ public class VCController : MonoBehaviour
                               xmlParser.SelectSingleNode("//MessageTopic").InnerText,
                               xmlParser.SelectSingleNode("//AnnouncementTopic").InnerText);
         }
-        catch (Exception atException)
+        catch (Exception ex)
         {
-            CoreController.R3DMsgHandler("Setting Initialize Exception: " + atException.ToString());
+            CoreController.R3DMsgHandler("Setting Initialize Exception: " + ex.ToString());
             return false;
         }
     }
