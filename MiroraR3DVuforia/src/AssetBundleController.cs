@@ -34,7 +34,7 @@ public class AssetBundleController : MonoBehaviour {
 	private Transform barFill;
 	private Text barText;
 
-	private int _isDownload;
+	private int _pendingDownloads;
 	private bool _local;
 	public bool ActiveBundleDownload = true;
 	public List<procedureQRInfo> localProcedureNames;
@@ -114,7 +114,7 @@ public class AssetBundleController : MonoBehaviour {
 	}
 
 	private IEnumerator DownloadJson(string fileName, string prefsKey) {
-		_isDownload++;
+		_pendingDownloads++;
 		_local = false;
 		R3DMsgHandler (DateTime.Now + ": Downloading " + fileName);
 		Debug.Log ("Downloading Json: " + fileName);
@@ -144,12 +144,12 @@ public class AssetBundleController : MonoBehaviour {
 			if (!PreviewLabs.PlayerPrefs.HasKey (prefsKey)) {
 				Debug.Log ("No internet and no cache!");
 				noInternetPopup.SetActive (true);
-				_isDownload--;
+				_pendingDownloads--;
 				yield break;
 			}
 			_local = true;
 			noInternetButton.SetActive (true);
-			_isDownload--;
+			_pendingDownloads--;
 		} else {
 			noInternetButton.SetActive (false);
 			Debug.Log ("JSON Download");
@@ -157,7 +157,7 @@ public class AssetBundleController : MonoBehaviour {
 			Debug.Log (www.downloadHandler.text);
 			PreviewLabs.PlayerPrefs.SetString (prefsKey, www.downloadHandler.text);
 			PreviewLabs.PlayerPrefs.Flush ();
-			_isDownload--;
+			_pendingDownloads--;
 		}
 	}
 
@@ -168,7 +168,7 @@ public class AssetBundleController : MonoBehaviour {
 	public IEnumerator PopulateProceduresCarouselBySerial(bool waitDownload, string qRserialNumber) {
 		R3DMsgHandler (DateTime.Now + ": Populating Carousel");
 		if (waitDownload) {
-			while (_isDownload > 0) {
+			while (_pendingDownloads > 0) {
 				yield return new WaitForSeconds (0.1f);
 			}
 		}
@@ -226,7 +226,7 @@ public class AssetBundleController : MonoBehaviour {
 				int assetVersion = procedures ["procedures"] [i] ["version"].AsInt;
 				string thumbName = procedures ["procedures"] [i] ["thumb"];
 				string targetPlatform = procedures ["procedures"] [i] ["targetPlatform"];
-				string goUp = (string)procedures ["procedures"] [i] ["telraVelEnabled"];
+				string telraVelEnabled = procedures ["procedures"] [i] ["telraVelEnabled"];
 				string serial = procedures ["procedures"] [i] ["serial"];
 				Procedure remoteProc = new Procedure ();
 				remoteProc.name = title;
@@ -234,7 +234,7 @@ public class AssetBundleController : MonoBehaviour {
 				remoteProc.version = assetVersion.ToString ();
 				remoteProc.thumb = thumbName;
 				remoteProc.targetPlatform = targetPlatform;
-				remoteProc.telraVelEnabled = Convert.ToBoolean (goUp);
+				remoteProc.telraVelEnabled = Convert.ToBoolean (telraVelEnabled);
 				remoteProc.serial = serial;
 
 				_proceduresList.Add (remoteProc);
@@ -314,8 +314,7 @@ public class AssetBundleController : MonoBehaviour {
 
 			instanceTransf.Find("ThumbContainer/Thumb").GetComponent<Image>().sprite = ConvertTexture(thumb);
 			instanceTransf.Find("Title").GetComponent<Text>().text = title;
-			Button b = instanceTransf.GetComponent<Button>();
-			AddListener(b, assetName, assetVersion, title);
+			AddListener(instanceTransf.GetComponent<Button>(), assetName, assetVersion, title);
 		}
 
 		loadingJSON.SetActive(false);
@@ -329,7 +328,7 @@ public class AssetBundleController : MonoBehaviour {
 	private IEnumerator PopulateProceduresCarousel(bool waitDownload) {
 		R3DMsgHandler (DateTime.Now + ": Populating Carousel");
 		if (waitDownload) {
-			while (_isDownload > 0) {
+			while (_pendingDownloads > 0) {
 				yield return new WaitForSeconds (0.1f);
 			}
 		}
@@ -386,7 +385,7 @@ public class AssetBundleController : MonoBehaviour {
 				int assetVersion = procedures ["procedures"] [i] ["version"].AsInt;
 				string thumbName = procedures ["procedures"] [i] ["thumb"];
 				string targetPlatform = procedures ["procedures"] [i] ["targetPlatform"];
-				string goUp = (string)procedures ["procedures"] [i] ["telraVelEnabled"];
+				string telraVelEnabled = procedures ["procedures"] [i] ["telraVelEnabled"];
 				string serial = procedures ["procedures"] [i] ["serial"];
 				Procedure remoteProc = new Procedure ();
 				remoteProc.name = title;
@@ -394,7 +393,7 @@ public class AssetBundleController : MonoBehaviour {
 				remoteProc.version = assetVersion.ToString ();
 				remoteProc.thumb = thumbName;
 				remoteProc.targetPlatform = targetPlatform;
-				remoteProc.telraVelEnabled = Convert.ToBoolean (goUp);
+				remoteProc.telraVelEnabled = Convert.ToBoolean (telraVelEnabled);
 				remoteProc.serial = serial;
 				
 				_proceduresList.Add (remoteProc);
@@ -473,8 +472,7 @@ public class AssetBundleController : MonoBehaviour {
 
 			instanceTransf.Find("ThumbContainer/Thumb").GetComponent<Image>().sprite = ConvertTexture(thumb);
 			instanceTransf.Find("Title").GetComponent<Text>().text = title;
-			Button b = instanceTransf.GetComponent<Button>();
-			AddListener(b, assetName, assetVersion, title);
+			AddListener(instanceTransf.GetComponent<Button>(), assetName, assetVersion, title);
 		}
 
 		loadingJSON.SetActive(false);
@@ -487,7 +485,7 @@ public class AssetBundleController : MonoBehaviour {
 		
 		R3DMsgHandler (DateTime.Now + ": Populating Carousel");		
 		if (waitDownload) {
-			while (_isDownload > 0) {
+			while (_pendingDownloads > 0) {
 				yield return new WaitForSeconds (0.1f);
 			}
 		}
@@ -536,8 +534,7 @@ public class AssetBundleController : MonoBehaviour {
 
 			instanceTransf.Find("ThumbContainer/Thumb").GetComponent<Image>().sprite = ConvertTexture(thumb);
 			instanceTransf.Find("Title").GetComponent<Text>().text = title;
-			Button b = instanceTransf.GetComponent<Button>();
-			AddListener(b, sessionId);
+			AddListener(instanceTransf.GetComponent<Button>(), sessionId);
 		}
 
 		if (_localProceduresList != null)
@@ -578,14 +575,14 @@ public class AssetBundleController : MonoBehaviour {
 		carousel.SetActive(true);
 	}
 
-	private void AddListener(Button b, string assetName, int assetVersion, string title) {
-		b.onClick.AddListener (delegate {
+	private void AddListener(Button button, string assetName, int assetVersion, string title) {
+		button.onClick.AddListener (delegate {
 			DownloadBundle (assetName, assetVersion, title);
 		});
 	}
 
-	private void AddListener(Button b, string sessionId) {
-		b.onClick.AddListener (delegate {
+	private void AddListener(Button button, string sessionId) {
+		button.onClick.AddListener (delegate {
 			StartSession (sessionId);
 		});
 	}
@@ -745,7 +742,7 @@ public class AssetBundleController : MonoBehaviour {
 							localProc.version = version.ToString ();
 
 						Procedures local_procedures = new Procedures ();
-						local_procedures.procedures = (List<Procedure>)_localProceduresList;
+						local_procedures.procedures = _localProceduresList;
 						string jsonString = JsonConvert.SerializeObject (_localProceduresList);
 						Debug.Log (jsonString);
 						jsonString = "{" + '"' + "procedures" + '"' + ':' + jsonString + "}";
@@ -845,7 +842,7 @@ public class AssetBundleController : MonoBehaviour {
 					string procedures = PreviewLabs.PlayerPrefs.GetString ("procedures");
 					Debug.Log (procedures);
 					Procedures proceduresObj = JsonConvert.DeserializeObject<Procedures> (procedures);
-					_proceduresList = (List<Procedure>)proceduresObj.procedures;
+					_proceduresList = proceduresObj.procedures;
 					Debug.Log (Enumerable.Count (_proceduresList));
 				}
 			

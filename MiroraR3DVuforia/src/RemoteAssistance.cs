@@ -78,13 +78,10 @@ public class websocketStream : MonoBehaviour
         Debug.Log(coreController.apiURL);
         apiURL = coreController.apiURL.Substring(8, coreController.apiURL.Length - 8);
         Debug.Log(apiURL);
-        char chr = '/';
-        string[] words = apiURL.Split(chr);
-        apiURL = words[0];
+        apiURL = apiURL.Split('/')[0];
         Debug.Log(apiURL);
 
-        string myIP = LocalIPAddress();
-        Debug.Log(myIP);
+        Debug.Log(LocalIPAddress());
         readyToSendVideo = false;
         Debug.Log(coreController.loginInfo.UserData.UserGameId.ToString());
         // The socket path ends with the user's game id, so login data must be loaded before Start
@@ -331,7 +328,7 @@ public class websocketStream : MonoBehaviour
             Debug.Log(currentTexture.height);
             //This step is very slow and the images are barely working
             //file size tweaking 
-            byte[] pngBytes = currentTexture.EncodeToJPG(35);
+            byte[] jpgBytes = currentTexture.EncodeToJPG(35);
 
 
             //wait for sync response from socket
@@ -340,7 +337,7 @@ public class websocketStream : MonoBehaviour
             // overwritten, and the wait below cannot miss it.
             UnityMainThreadDispatcher.Instance().Enqueue(() =>
             {
-                System.Threading.Tasks.Task.Run(() => { ws.Send(pngBytes); OnSendImageComplete(ws.ReadyState == WebSocketState.Open); });
+                System.Threading.Tasks.Task.Run(() => { ws.Send(jpgBytes); OnSendImageComplete(ws.ReadyState == WebSocketState.Open); });
                 Debug.Log("image sent");
             });
 
@@ -446,12 +443,12 @@ public class websocketStream : MonoBehaviour
     /// </summary>
     public static GamificationSettings readGamificationSettings(string xmlPath)
     {
-        XmlSerializer xml = new XmlSerializer(typeof(GamificationSettings));
+        XmlSerializer serializer = new XmlSerializer(typeof(GamificationSettings));
 
         GamificationSettings settings;
         using (FileStream settingsFile = new FileStream(xmlPath, FileMode.Open))
         {
-            settings = (GamificationSettings)xml.Deserialize(settingsFile);
+            settings = (GamificationSettings)serializer.Deserialize(settingsFile);
         }
         return settings;
     }

@@ -363,17 +363,17 @@ public class SurveyWindow : MonoBehaviour
     {
         if (elementToDeactivate != null && _answersToggle.ContainsKey(elementToDeactivate))
         {
-            foreach (Toggle answerObj in _answersToggle[elementToDeactivate])
+            foreach (Toggle answerToggle in _answersToggle[elementToDeactivate])
             {
-                answerObj.gameObject.SetActive(false);
+                answerToggle.gameObject.SetActive(false);
             }
         }
 
         if (_answersToggle.ContainsKey(_currentNode.Value))
         {
-            foreach (Toggle answerObj in _answersToggle[_currentNode.Value])
+            foreach (Toggle answerToggle in _answersToggle[_currentNode.Value])
             {
-                answerObj.gameObject.SetActive(true);
+                answerToggle.gameObject.SetActive(true);
             }
         }
     }
@@ -385,10 +385,10 @@ public class SurveyWindow : MonoBehaviour
     {
         foreach (KeyValuePair<XElement, List<Toggle>> entry in _answersToggle)
         {
-            foreach (Toggle answerObj in entry.Value)
+            foreach (Toggle answerToggle in entry.Value)
             {
-                answerObj.onValueChanged.RemoveAllListeners();
-                Destroy(answerObj.gameObject, 0f);
+                answerToggle.onValueChanged.RemoveAllListeners();
+                Destroy(answerToggle.gameObject, 0f);
             }
             entry.Value.Clear();
         }
@@ -406,13 +406,13 @@ public class SurveyWindow : MonoBehaviour
         OnHide();
     }
 
-    private void OnAnswerClick(Toggle selectedAnswer, bool v)
+    private void OnAnswerClick(Toggle selectedAnswer, bool isOn)
     {
-        string txt = selectedAnswer.GetComponentInChildren<Text>().text;
+        string answerText = selectedAnswer.GetComponentInChildren<Text>().text;
 
         // The answer is found by its displayed text. SingleOrDefault throws if two answers of the
         // current question share a text.
-        XElement selectedEl = _currentNode.Value.Descendants(XName.Get(SURVEY_ANSWER_NAME, SURVEY_XML_NAMESPACE)).SingleOrDefault(el => el.Attribute(XName.Get("text")).Value == txt);
+        XElement selectedEl = _currentNode.Value.Descendants(XName.Get(SURVEY_ANSWER_NAME, SURVEY_XML_NAMESPACE)).SingleOrDefault(el => el.Attribute(XName.Get("text")).Value == answerText);
         if (selectedEl != null)
         {
             XAttribute selectAttr = selectedEl.Attribute(XName.Get("selected"));
@@ -420,12 +420,11 @@ public class SurveyWindow : MonoBehaviour
             if (selectAttr != null)
             {
                 // Stored as "True" or "False", which Save compares case-insensitively.
-                selectAttr.Value = v.ToString();
+                selectAttr.Value = isOn.ToString();
             }
             else
             {
-                XAttribute selectAttribute = new XAttribute(XName.Get("selected"), v.ToString());
-                selectedEl.Add(selectAttribute);
+                selectedEl.Add(new XAttribute(XName.Get("selected"), isOn.ToString()));
             }
 
         }
