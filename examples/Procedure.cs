@@ -162,7 +162,7 @@ namespace Mirora.R3D.Examples
                     foreach (var action in step.Actions)
                     {
                         Console.WriteLine("    Action {0}.{1}.{2}: {3}", o, s, ++a, action.Info.Name);
-                        foreach (var layer in editor.ActionManager.GetDescrptiveLayersByTypes(action.ID, DescriptiveLayerType.All))
+                        foreach (var layer in editor.ActionManager.GetDescriptiveLayersByTypes(action.ID, DescriptiveLayerType.All))
                             Console.WriteLine("      {0}: {1}", layer.Type, layer.Value);
                         foreach (var used in editor.ActionManager.GetObjects(action.ID, ActionObjectType.All))
                             Console.WriteLine("      {0}: {1} (in stock: {2})", used.ObjectType, editor.InventoryManager.GetElement(procedure.ID, used.WarehouseElementId).Name,

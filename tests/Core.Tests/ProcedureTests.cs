@@ -125,7 +125,7 @@ namespace Mirora.R3D.Core.Tests
             Assert.Equal(new[] { "Turn valve", "Watch gauge" }, shutDown.Steps.First().Actions.Select(a => a.Info.Name));
 
             var turn = shutDown.Steps.First().Actions.First();
-            var layers = manager.Editor.ActionManager.GetDescrptiveLayersByTypes(turn.ID, DescriptiveLayerType.All).ToList();
+            var layers = manager.Editor.ActionManager.GetDescriptiveLayersByTypes(turn.ID, DescriptiveLayerType.All).ToList();
             Assert.Equal(new[] { DescriptiveLayerType.Textual, DescriptiveLayerType.Image }, layers.Select(l => l.Type));
             Assert.Equal("Turn the valve clockwise", layers[0].Value);
             Assert.Equal(Path.Combine(media, "valve.png"), layers[1].Value);
@@ -238,7 +238,7 @@ namespace Mirora.R3D.Core.Tests
         public void ElementWithAnUnreadableIdGetsANewIdAndKeepsItsResources()
         {
             var element = new Element("not-an-id");
-            Assert.True(element.AddAttachedReource(new Resource.ResourceReference { ID = "img-1" }));
+            Assert.True(element.AddAttachedResource(new Resource.ResourceReference { ID = "img-1" }));
             var copy = new Element("no-id-either");
             copy.Deserialize(element.Serialize());
             Assert.Equal(element.Id, copy.Id);
@@ -324,10 +324,10 @@ namespace Mirora.R3D.Core.Tests
 
             Assert.True(actions.Update(action, text, "Value", "new"));
             Assert.Equal(new[] { "new", "/media/a.mp3" },
-                actions.GetDescrptiveLayersByTypes(action, DescriptiveLayerType.Audio | DescriptiveLayerType.Textual).Select(l => l.Value));
+                actions.GetDescriptiveLayersByTypes(action, DescriptiveLayerType.Audio | DescriptiveLayerType.Textual).Select(l => l.Value));
             Assert.True(actions.RemoveDescriptiveLayer(action, DescriptiveLayerType.Audio));
             Assert.False(actions.RemoveDescriptiveLayer(action, DescriptiveLayerType.Audio));
-            Assert.Equal(ItemReferenceType.Id, actions.GetDescrptiveLayersByTypes(action, DescriptiveLayerType.All).Last().ReferenceType);
+            Assert.Equal(ItemReferenceType.Id, actions.GetDescriptiveLayersByTypes(action, DescriptiveLayerType.All).Last().ReferenceType);
         }
     }
 }

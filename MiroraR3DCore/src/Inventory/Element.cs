@@ -72,7 +72,7 @@ namespace Mirora.R3D.Core.Inventory
         private List<AttachedResource> attachedResources;
         /// <summary>
         /// This exposes the live list without copying it. A caller that casts it back to a list can
-        /// change it, bypassing AddAttachedReource.
+        /// change it, bypassing AddAttachedResource.
         /// </summary>
         public IEnumerable<AttachedResource> AttachedResources { get { return attachedResources; } }
         #endregion
@@ -112,7 +112,7 @@ namespace Mirora.R3D.Core.Inventory
         /// Duplicates are allowed, and the method always returns true. Only the ID of the resource
         /// reference is stored.
         /// </summary>
-        public bool AddAttachedReource(ResourceReference resourceId, ItemReferenceType referenceType = ItemReferenceType.Id)
+        public bool AddAttachedResource(ResourceReference resourceId, ItemReferenceType referenceType = ItemReferenceType.Id)
         {
             AttachedResource attachedResource = new AttachedResource()
             {

@@ -46,7 +46,7 @@ namespace Mirora.R3D.Core.Inventory.Managers
             if (attachedResources != null && attachedResources.Count() > 0)
             {
                 foreach (Resource.ResourceReference item in attachedResources)
-                    warehouseElement.AddAttachedReource(item, ItemReferenceType.Id);
+                    warehouseElement.AddAttachedResource(item, ItemReferenceType.Id);
             }
 
             Warehouse warehouse = OperativeProcedureManager.Instance.Editor.ProcedureManager.Get<Warehouse>(procedureHandle, "Warehouse");
@@ -105,7 +105,7 @@ namespace Mirora.R3D.Core.Inventory.Managers
         public bool AddResource(Handle procedureHandle, ElementId elementId, Resource.ResourceReference resourceId, ItemReferenceType referenceType = ItemReferenceType.Id)
         {
             WarehouseElement warehouseElement = GetElement(procedureHandle, elementId);
-            return warehouseElement.AddAttachedReource(resourceId, referenceType);
+            return warehouseElement.AddAttachedResource(resourceId, referenceType);
         }
 
         public bool RemoveResource(Handle procedureHandle, ElementId elementId, Resource.ResourceReference resourceId)

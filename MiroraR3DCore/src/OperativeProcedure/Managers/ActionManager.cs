@@ -136,7 +136,7 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
         /// ones. Absent keys are skipped so the indexer is never hit for a missing type. An unknown
         /// handle gives an empty list.
         /// </summary>
-        public IEnumerable<DescriptiveLayerValue> GetDescrptiveLayersByTypes(Handle handleAction, DescriptiveLayerType types)
+        public IEnumerable<DescriptiveLayerValue> GetDescriptiveLayersByTypes(Handle handleAction, DescriptiveLayerType types)
         {
             var result = new List<DescriptiveLayerValue>();
             Action action = null;

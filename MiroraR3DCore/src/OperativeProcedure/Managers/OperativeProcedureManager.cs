@@ -149,19 +149,19 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
         /// to a Procedure. A non-empty name first refreshes the procedure ID so that it is stored
         /// as a new entry.
         /// </summary>
-        public MethodResult Save(Handle procedureHandle, String alternativaName = "")
+        public MethodResult Save(Handle procedureHandle, String alternativeName = "")
         {
             var procedure = this.Editor.ProcedureManager.GetObjectByHandle(procedureHandle) as Procedure;
             if (procedure == null)
                 return new OperativeProcedureResult() { ReturnCode = -1 };
 
             //VERIFICO CHE CI SIA UN NOME PER LA PROCEDURA
-            if(!string.IsNullOrEmpty(alternativaName))
+            if(!string.IsNullOrEmpty(alternativeName))
             {
                 this.Editor.ProcedureManager.UpdateProcedureID();
             }
 
-            return this.RepositoryManager.Save(procedure, alternativaName);
+            return this.RepositoryManager.Save(procedure, alternativeName);
         }
 
         public void SaveAll()

@@ -36,7 +36,7 @@ namespace Mirora.R3D.Core.OperativeProcedure.Managers
 
         #region Check
 
-        public IEnumerable<ErrorInfo> Check(GraphElementSpecification nodeTpye)
+        public IEnumerable<ErrorInfo> Check(GraphElementSpecification nodeType)
         {
             return null;
         }

@@ -1,11 +1,11 @@
 namespace Mirora.R3D.Core.OperativeProcedure.Player
 {
     /// <summary>
-    /// Result of a call; ErrorCode and Message are meaningful when IsSucess is false.
+    /// Result of a call; ErrorCode and Message are meaningful when IsSuccess is false.
     /// </summary>
     public struct AROP_ReturnValue
     {
-        public bool IsSucess { get; set; }
+        public bool IsSuccess { get; set; }
 
         public int ErrorCode { get; set; }
 
