@@ -426,7 +426,7 @@ namespace Mirora.R3D.LinkSmartDevices
         /// Stops at the first protocol that reports success. The REST branch runs for any REST
         /// entry, whatever its methods.
         /// </summary>
-        private bool UnsuscribeByProtocols(string deviceId, IList<Protocol> protocols, bool isDispose)
+        private bool UnsubscribeByProtocols(string deviceId, IList<Protocol> protocols, bool isDispose)
         {
             bool result = false;
             if (protocols.Count > 0)
@@ -436,10 +436,10 @@ namespace Mirora.R3D.LinkSmartDevices
                     switch (protocols[i].Type)
                     {
                         case MQTT_PROTOCOL_NAME:
-                            result = UnsuscribeFromMqttTopic(deviceId, protocols[i].Endpoint.Topic, isDispose);
+                            result = UnsubscribeFromMqttTopic(deviceId, protocols[i].Endpoint.Topic, isDispose);
                             break;
                         case REST_PROTOCOL_NAME:
-                            result = UnsuscribeFromRest(deviceId);
+                            result = UnsubscribeFromRest(deviceId);
                             break;
                         default:
                             result = false;
@@ -455,7 +455,7 @@ namespace Mirora.R3D.LinkSmartDevices
         /// cache, so GetData still works. Only events stop. With isDispose true, the client is
         /// disconnected, and the entry is removed only if the disconnect succeeds.
         /// </summary>
-        private bool UnsuscribeFromMqttTopic(string id, string topic, bool isDispose)
+        private bool UnsubscribeFromMqttTopic(string id, string topic, bool isDispose)
         {
             if (_mqttSubscriptions != null)
             {
@@ -502,7 +502,7 @@ namespace Mirora.R3D.LinkSmartDevices
         /// Removing a REST subscription always stops its poller and drops it. There is no
         /// events-off-only mode here, unlike MQTT.
         /// </summary>
-        private bool UnsuscribeFromRest(string id)
+        private bool UnsubscribeFromRest(string id)
         {
             if (_restSubscriptions != null)
             {
@@ -758,11 +758,11 @@ namespace Mirora.R3D.LinkSmartDevices
                 {
                     if ((protocols = GetProtocols(_mqttSubscriptions[i].Id, _mqttSubscriptions[i].LinksmartType)) != null)
                     {
-                        UnsuscribeByProtocols(_mqttSubscriptions[i].Id, protocols, true);
+                        UnsubscribeByProtocols(_mqttSubscriptions[i].Id, protocols, true);
                     }
                     else
                     {
-                        UnsuscribeFromMqttTopic(_mqttSubscriptions[i].Id, _mqttSubscriptions[i].Topic, true);
+                        UnsubscribeFromMqttTopic(_mqttSubscriptions[i].Id, _mqttSubscriptions[i].Topic, true);
                     }
                 }
 
@@ -773,11 +773,11 @@ namespace Mirora.R3D.LinkSmartDevices
                 {
                     if ((protocols = GetProtocols(_restSubscriptions[i].Id, _restSubscriptions[i].LinksmartType)) != null)
                     {
-                        UnsuscribeByProtocols(_restSubscriptions[i].Id, protocols, true);
+                        UnsubscribeByProtocols(_restSubscriptions[i].Id, protocols, true);
                     }
                     else
                     {
-                        UnsuscribeFromRest(_restSubscriptions[i].Id);
+                        UnsubscribeFromRest(_restSubscriptions[i].Id);
                     }
                 }
 
@@ -877,7 +877,7 @@ namespace Mirora.R3D.LinkSmartDevices
                             IList<Protocol> protocols = null;
                             if ((protocols = GetProtocols(thisProvider.LinkSmart.Id, thisProvider.LinkSmart.Type)) != null)
                             {
-                                return UnsuscribeByProtocols(thisProvider.LinkSmart.Id, protocols, true) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.UNSUSCRIBE_FAILED, ErrorCode.UNSUSCRIBE_FAILED.ToDescriptionString());
+                                return UnsubscribeByProtocols(thisProvider.LinkSmart.Id, protocols, true) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.UNSUSCRIBE_FAILED, ErrorCode.UNSUSCRIBE_FAILED.ToDescriptionString());
                             }
                             else
                             {
@@ -1133,7 +1133,7 @@ namespace Mirora.R3D.LinkSmartDevices
                     {
                         // Passes isDispose false. MQTT stays connected with events off, while REST
                         // polling is stopped and removed.
-                        result = UnsuscribeByProtocols(thisProvider.LinkSmart.Id, protocols, false) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.UNSUSCRIBE_FAILED, ErrorCode.UNSUSCRIBE_FAILED.ToDescriptionString());
+                        result = UnsubscribeByProtocols(thisProvider.LinkSmart.Id, protocols, false) ? new MethodResult((int)ErrorCode.SUCCESS, ErrorCode.SUCCESS.ToDescriptionString()) : new MethodResult((int)ErrorCode.UNSUSCRIBE_FAILED, ErrorCode.UNSUSCRIBE_FAILED.ToDescriptionString());
                     }
                     else
                     {
