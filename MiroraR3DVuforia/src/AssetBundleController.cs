@@ -741,8 +741,6 @@ public class AssetBundleController : MonoBehaviour {
 						} else
 							localProc.version = version.ToString ();
 
-						Procedures local_procedures = new Procedures ();
-						local_procedures.procedures = _localProceduresList;
 						string jsonString = JsonConvert.SerializeObject (_localProceduresList);
 						Debug.Log (jsonString);
 						jsonString = "{" + '"' + "procedures" + '"' + ':' + jsonString + "}";

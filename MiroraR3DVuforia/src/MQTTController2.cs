@@ -234,8 +234,6 @@ public class MQTTController2 : MonoBehaviour
         deviceValueReceived = false;
         deviceValueText.text = string.Empty;
 
-        WWWForm form = new WWWForm();
-
         Debug.Log(devicesConnectorAddress + "/resources/" + resourceName);
         using UnityWebRequest www = UnityWebRequest.Get(devicesConnectorAddress + "/resources/" + resourceName);
         www.certificateHandler = new myCertificateHandler();

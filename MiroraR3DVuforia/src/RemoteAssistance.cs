@@ -267,9 +267,6 @@ public class websocketStream : MonoBehaviour
         for (int i = 0; i < devices.Length; i++)
             print("Webcam available: " + devices[i].name);
 
-        //search for a renderer
-        Renderer rend = GetComponentInChildren<Renderer>();
-
         //use the first available webcam
         webCam = new WebCamTexture(devices[0].name, 640, 480);
         //assing the webcam to the image material texture

@@ -261,8 +261,4 @@ namespace UnityEngine
         {
         }
     }
-
-    public class WWWForm
-    {
-    }
 }
